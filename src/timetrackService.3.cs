@@ -14,7 +14,6 @@ using Microsoft.ApplicationBlocks.Data;
 using Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using DataLayer;
 
 namespace time.track
 {
@@ -91,7 +90,7 @@ namespace time.track
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " Finish export files " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                             }
 
-                            if (FolderDrarilinExport != "")
+                            if (FolderRenovaExport != "")
                             {
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " Start export Drarilin files " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
@@ -106,13 +105,13 @@ namespace time.track
                                 {
                                     dtEmployees = _logic.DbMethods.getAllEmployeesDetails(Oids.oidUsers, false, false);
                                 }
-                                bool retSucess = ProcessOutDrarilinFiles(FolderDrarilinExport, numberDaysBack, dtEmployees);
+                                bool retSucess = ProcessOutRenovaFiles(FolderRenovaExport, numberDaysBack, dtEmployees);
                                 // A failed export is retried up to 20 more times, one minute
                                 // apart, which can block this cycle for about 20 minutes.
                                 while (!retSucess && tries < 20)
                                 {
                                     Thread.Sleep(60000); // 1 minutos
-                                    retSucess = ProcessOutDrarilinFiles(FolderDrarilinExport, numberDaysBack, dtEmployees);
+                                    retSucess = ProcessOutRenovaFiles(FolderRenovaExport, numberDaysBack, dtEmployees);
                                     tries += 1;
                                 }
 
@@ -1273,8 +1272,8 @@ namespace time.track
                                                         // "isento". When HasEmployeeSchedule returns false
                                                         // on a non-holiday, the else branch sends the "no
                                                         // schedule" alert instead.
-                                                        if (!_logic.Core.VerifyHolidays(newLast, drMov["idEmployees"].ToString(), ref isHoliday, ref descHoliday) &&
-                                                            _logic.Core.HasEmployeeSchedule(drMov["idEmployees"].ToString(), newLast, ref dtLineSchedule, ref isHoliday, ref isRest))
+                                                        if (!_logic.Core.VerifyHolidays(newLast, drMov["idEmployees"].ToString(), out isHoliday, out descHoliday) &&
+                                                            _logic.Core.HasEmployeeSchedule(drMov["idEmployees"].ToString(), newLast, out dtLineSchedule, out isHoliday, out isRest))
                                                         {
                                                             // Exempt schedule lines skip every time-window
                                                             // check, so exempt employees never get an
@@ -1415,8 +1414,8 @@ namespace time.track
                                             // isRest's slot and the rest flag into isHoliday's
                                             // slot, which is the reverse of the order used in the
                                             // outside-schedule branch above.
-                                            if (!_logic.Core.VerifyHolidays(newLast, drEmployeesAlerts["idEmployees"].ToString(), ref isRest, ref descHoliday) &&
-                                                _logic.Core.HasEmployeeSchedule(drEmployeesAlerts["idEmployees"].ToString(), newLast, ref dtLineSchedule2, ref isRest, ref isHoliday))
+                                            if (!_logic.Core.VerifyHolidays(newLast, drEmployeesAlerts["idEmployees"].ToString(), out isRest, out descHoliday) &&
+                                                _logic.Core.HasEmployeeSchedule(drEmployeesAlerts["idEmployees"].ToString(), newLast, out dtLineSchedule2, out isRest, out isHoliday))
                                             {
                                                 if (!Convert.ToBoolean(dtLineSchedule2.Rows[0]["isento"]))
                                                 {

@@ -4,7 +4,7 @@ using System.Data;
 using System.Net;
 using System.Reflection;
 using time.track.logic;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 using timetrackService.TalrirelSAP;
 
 namespace time.track

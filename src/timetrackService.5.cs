@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DataLayer;
 using System.Data;
 using time.track.logic;
 using time.track.utils;

@@ -1,7 +1,7 @@
 using System;
 using System.ServiceProcess;
 using System.Timers;
-using time.track.utils.Shared;
+using time.track.utils;
 using time.track.logic;
 using time.track.framework;
 using System.Data;
@@ -11,22 +11,6 @@ namespace time.track
 {
     internal partial class timetrackService
     {
-        /// <summary>
-        /// When UseCloud is set, ClientId is prefixed to every log line so entries from different
-        /// clients can be told apart.
-        /// </summary>
-        public bool UseCloud { get; set; }
-        public string TimetrackPortalURL { get; set; }
-        public string ClientId { get; set; }
-        /// <summary>
-        /// This holds one accumulating row for schedule-failure mail. It is read and written only
-        /// when sendEmailScheduleFailure is false.
-        /// </summary>
-        DataTable _dtEmployeesMissingSchedule;
-
-        SAP sap;
-
-        private Logic _logic;
         /// <summary>
         /// Walks the visitor alert rows. Each row is processed by its type, and its last-process
         /// time is stamped so the run is recorded even when no message results.

@@ -1,4 +1,3 @@
-using DataLayer;
 using DeviceConnections;
 using log4net;
 using RestSharp;
@@ -8,7 +7,7 @@ using System.Data;
 using System.ServiceProcess;
 using System.Timers;
 using System.Collections;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 using Newtonsoft.Json;
 using time.track.logic;
 using System.IO;
@@ -686,7 +685,7 @@ namespace time.track
                             bool hasHolliday = false;
                             bool truantFaults = false;
 
-                            if (_logic.Core.HasEmployeeSchedule(idEmployees, date, ref dtEmployeeSchedule, ref hasHolliday, ref truantFaults))
+                            if (_logic.Core.HasEmployeeSchedule(idEmployees, date, out dtEmployeeSchedule, out hasHolliday, out truantFaults))
                             {
                                 if (dtEmployeeSchedule != null && dtEmployeeSchedule.Rows.Count > 0)
                                 {

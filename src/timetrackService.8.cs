@@ -20,22 +20,8 @@ namespace time.track
     /// builds supervisor reports that are queued as e-mails, and imports employees from Excel
     /// files.
     /// </summary>
-    internal class timetrackService
+    internal partial class timetrackService
     {
-        public Licence fLicence { get; }
-
-        private DataTable _dtEmployeesReport;
-        private DataTable _dtAccessReport;
-        private Logic _logic;
-
-        public bool UseCloud { get; set; } = false;
-
-        public string SaveReportsFiles { get; set; } = "";
-
-        
-        public bool CheckPing { get; set; } = false;
-        public bool OnlyTimeDevices { get; set; } = false;
-        public string ClientId { get; set; }
 
         /// <summary>
         /// Doubles single quotes so the value can sit inside a quoted SQL or DataTable filter

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using log4net;
 using time.track.logic;
 using time.track.utils;
-using time.track.utils.Enums;
 using System.IO;
 using System.ServiceProcess;
 using System.Net.Mail;
@@ -257,9 +256,9 @@ namespace time.track
                             // The date is skipped if the employee has no schedule on that day.
                             // When a schedule exists, dt2 is filled and its first row supplies
                             // minWorkHours below.
-                            if (!this._logic.Core.HasEmployeeSchedule(idEmployee, dt1, ref dt2, ref bTemp, ref saturdayWork))
+                            if (!this._logic.Core.HasEmployeeSchedule(idEmployee, dt1, out dt2, out bTemp, out saturdayWork))
                                 continue;
-                            if (this._logic.Core.VerifyHolidays(dt1, idEmployee, ref holidayFlag, ref holidayName))
+                            if (this._logic.Core.VerifyHolidays(dt1, idEmployee, out holidayFlag, out holidayName))
                                 continue;
                             // Weekends are skipped by comparing the English DayOfWeek name.
                             if (dt1.DayOfWeek.ToString().Equals("Saturday") || dt1.DayOfWeek.ToString().Equals("Sunday"))

@@ -1,4 +1,3 @@
-using DevExpress.XtraPrinting;
 using log4net;
 using log4net.Appender;
 using log4net.Config;

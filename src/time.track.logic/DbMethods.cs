@@ -1,0 +1,804 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace time.track.logic
+{
+    /// <summary>
+    /// Database access of the service. Later work adds partial files by area.
+    /// </summary>
+    public partial class DbMethods
+    {
+        private readonly Logic _logic;
+
+        public DbMethods(Logic logic)
+        {
+            _logic = logic;
+        }
+
+        /// <summary>
+        /// The connection string of this client's database (Logic's).
+        /// </summary>
+        public string ConnectionString
+        {
+            get { return _logic.ConnectionString; }
+        }
+
+        // ---- alerts, e-mail and SMS ----
+
+        public void AddAlertsEmail(string idAlerts, string emailTo, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddAlertsSMS(string idAlerts, string number, string body, bool checkSendOnDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteAlertsSMS(string idAlertsSMS)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteManualSMS(string idManualSMS)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAlertsSMSPendingConfirmation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllAlarms(bool onlyActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmailsToSend()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployeesAlertsByAlerts(string idAlerts)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployeesAlertsByLastProcess(DateTime lastProcess)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetManualSMSByNumber(string number)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetManualSMSPendingConfirmation()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetManualSMSToSend()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetSMSToSend()
+        {
+            throw new NotImplementedException();
+        }
+
+        public int GetTotalOfSMSSended()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetVisitorsToNotify()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAlertsEmail(string idAlertsEmail, DateTime sendDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAlertsSMSConfirmation(string idAlertsSMS, DateTime confirmationDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateEmployeesAlertsLastProcess(string idEmployeesAlerts, DateTime lastProcess)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateLastEmailSend(string idDevices)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateManualSMS(string idManualSMS, DateTime sendDate, int responseCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateManualSMSConfirmation(string idManualSMS, DateTime confirmationDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateVisitorsAlertsLastProcess(string idVisitorsAlerts, DateTime lastProcess)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateVisitorsNotification(string idVisitorsNotification)
+        {
+            throw new NotImplementedException();
+        }
+
+        // ---- application, users, parameters, services ----
+
+        public void AddServiceTask(string idCloudService)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int BackupDB(string backupFullNameFile, string databaseName)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void deleteServiceTask(string idCloudServiceTask, bool success)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int ExecuteQueries(string sql, bool useTransaction)
+        {
+            throw new NotImplementedException();
+        }
+
+        public AllAuxTab getAllAuxTables(bool onlyActive, bool loadDevices, string idUser)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllDevices()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllParameters()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllSchedulingTasksByDate(DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllServiceEnabled()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllServiceTask()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetCloudServiceEmployees(string idCloudService)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetCloudServiceTaskByName(string name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetInbioDoorName(string idDevices, int doorID)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTemperatureRecord(int type, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetUserFunctions(string idUser)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetUserRoles(string idUser)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateAppsVersion(string appName, string version, string hardwareId, string ipAddress)
+        {
+            throw new NotImplementedException();
+        }
+
+        // ---- employees, visitors, cities, cost centers ----
+
+        public string AddOrUpdateEmployee(
+            int number,
+            string name,
+            int taxTableIRS,
+            int numberOfHolidays,
+            DateTime fiscalIncapacityBegin,
+            string idDepartment,
+            string cellNumber,
+            string nameEmergencyContact,
+            DateTime birthDate,
+            string idCityBirthPlace,
+            string districtOfBirth,
+            string idCountryBirthPlace,
+            DateTime admissionOnCompany,
+            string idNationality,
+            string residenceAddress,
+            string zipCode,
+            string closeTo,
+            string idCity,
+            string idCountry,
+            string phone,
+            string mobilePhone,
+            string email,
+            string nifOfSpouse,
+            string namesOfChilds,
+            string numberOfDependentes,
+            string photo,
+            string irsOccupation,
+            string irsEntityPayPoint,
+            string ssType,
+            string ssPalace,
+            string ssDelegation,
+            bool isActive,
+            string contactEmail,
+            string lastAlertSendDate,
+            bool confirm,
+            string idProfile,
+            string password,
+            string idAcademicDegree,
+            string description,
+            string shortName,
+            int passwordType,
+            string license,
+            string cardNumber,
+            string totalExtraHours,
+            int useTimeBank,
+            int postalCode,
+            string bankAccount,
+            string imagePath,
+            int vacationsTypeCalc,
+            int vacationsAlertDays,
+            int vacationsAlertPeriod,
+            string netBankAccount,
+            int grossSalary,
+            string socialSecurityContribPerc,
+            int vacationsAllowSubsDiscountDaysPerc,
+            string employeeFlexible,
+            string employeeOnLeft,
+            string reportSendEmail,
+            string idPortCityOnEmployeeEstabelecement,
+            bool ignoreUseLegalHolidaysTolerance,
+            DateTime nextAdmissionDate,
+            string navision,
+            string fototag,
+            bool ignoreAutomaticAssignExtraHours,
+            bool alternateSuperior,
+            int pisCredit,
+            int pisDebit,
+            int fiscalInscricao,
+            bool isIregular,
+            bool extraFlag1,
+            string biometricOid,
+            bool extraFlag2,
+            bool alertOldAdmission,
+            string personalEmail,
+            string costCenter,
+            string mobilePhone2,
+            string acessToken,
+            string accountNumber,
+            string accountNumberDigit,
+            string accessCardNumber,
+            DateTime accessDateFrom,
+            DateTime accessDateUntil,
+            DateTime accessAuxDateFrom,
+            DateTime accessAuxDateUntil,
+            bool pppAuthorization,
+            bool requireRegisterPPP,
+            string mesId)
+        {
+            return AddOrUpdateEmployee(number, name, taxTableIRS, numberOfHolidays, fiscalIncapacityBegin, idDepartment, cellNumber, nameEmergencyContact, birthDate, idCityBirthPlace, districtOfBirth, idCountryBirthPlace, admissionOnCompany, idNationality, residenceAddress, zipCode, closeTo, idCity, idCountry, phone, mobilePhone, email, string.Empty, nifOfSpouse, namesOfChilds, numberOfDependentes, photo, irsOccupation, irsEntityPayPoint, ssType, ssPalace, ssDelegation, isActive, contactEmail, lastAlertSendDate, confirm, idProfile, password, idAcademicDegree, description, shortName, passwordType, license, cardNumber, totalExtraHours, useTimeBank, postalCode, bankAccount, imagePath, vacationsTypeCalc, vacationsAlertDays, vacationsAlertPeriod, netBankAccount, grossSalary, socialSecurityContribPerc, vacationsAllowSubsDiscountDaysPerc, employeeFlexible, employeeOnLeft, reportSendEmail, idPortCityOnEmployeeEstabelecement, ignoreUseLegalHolidaysTolerance, nextAdmissionDate, navision, fototag, ignoreAutomaticAssignExtraHours, alternateSuperior, pisCredit, pisDebit, fiscalInscricao, isIregular, extraFlag1, biometricOid, extraFlag2, alertOldAdmission, personalEmail, costCenter, mobilePhone2, acessToken, accountNumber, accountNumberDigit, accessCardNumber, accessDateFrom, accessDateUntil, accessAuxDateFrom, accessAuxDateUntil, pppAuthorization, requireRegisterPPP, mesId);
+        }
+
+        public string AddOrUpdateEmployee(
+            int number,
+            string name,
+            int taxTableIRS,
+            int numberOfHolidays,
+            DateTime fiscalIncapacityBegin,
+            string idDepartment,
+            string cellNumber,
+            string nameEmergencyContact,
+            DateTime birthDate,
+            string idCityBirthPlace,
+            string districtOfBirth,
+            string idCountryBirthPlace,
+            DateTime admissionOnCompany,
+            string idNationality,
+            string residenceAddress,
+            string zipCode,
+            string closeTo,
+            string idCity,
+            string idCountry,
+            string phone,
+            string mobilePhone,
+            string email,
+            string email2,
+            string nifOfSpouse,
+            string namesOfChilds,
+            string numberOfDependentes,
+            string photo,
+            string irsOccupation,
+            string irsEntityPayPoint,
+            string ssType,
+            string ssPalace,
+            string ssDelegation,
+            bool isActive,
+            string contactEmail,
+            string lastAlertSendDate,
+            bool confirm,
+            string idProfile,
+            string password,
+            string idAcademicDegree,
+            string description,
+            string shortName,
+            int passwordType,
+            string license,
+            string cardNumber,
+            string totalExtraHours,
+            int useTimeBank,
+            int postalCode,
+            string bankAccount,
+            string imagePath,
+            int vacationsTypeCalc,
+            int vacationsAlertDays,
+            int vacationsAlertPeriod,
+            string netBankAccount,
+            int grossSalary,
+            string socialSecurityContribPerc,
+            int vacationsAllowSubsDiscountDaysPerc,
+            string employeeFlexible,
+            string employeeOnLeft,
+            string reportSendEmail,
+            string idPortCityOnEmployeeEstabelecement,
+            bool ignoreUseLegalHolidaysTolerance,
+            DateTime nextAdmissionDate,
+            string navision,
+            string fototag,
+            bool ignoreAutomaticAssignExtraHours,
+            bool alternateSuperior,
+            int pisCredit,
+            int pisDebit,
+            int fiscalInscricao,
+            bool isIregular,
+            bool extraFlag1,
+            string biometricOid,
+            bool extraFlag2,
+            bool alertOldAdmission,
+            string personalEmail,
+            string costCenter,
+            string mobilePhone2,
+            string acessToken,
+            string accountNumber,
+            string accountNumberDigit,
+            string accessCardNumber,
+            DateTime accessDateFrom,
+            DateTime accessDateUntil,
+            DateTime accessAuxDateFrom,
+            DateTime accessAuxDateUntil,
+            bool pppAuthorization,
+            bool requireRegisterPPP,
+            string mesId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string AddCentrosCusto(string idCostCenter, string name, string description, string notes, string code)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool delEmployee(string idEmployee, bool deleteFromDevices)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void deleteEmployeesDataChanged(string idEmployeesDataChanged)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllAptitudeExamsEmployee(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllEmployeesDetails(string idUser, bool includeInactive, bool onlyVisible)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getCitiesById(string idCity)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getCitiesByName(string name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetCostCenterByCode(string code)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployee(string idEmployee, bool onlyActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeCareerFunction(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeContracts(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeDocuments(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeOperationalSkills(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeSkills(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeSuperior(string idEmployee)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getVisitor(string idVisitor)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getVisitorMoviments(string idVisitor, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateEmployeeRensanex(int number, string name, DateTime cardValidUntil, DateTime validFrom, string idEmployees)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateInactiveUsersInAccess()
+        {
+            throw new NotImplementedException();
+        }
+
+        // ---- schedules, absences, vacations, work resume ----
+
+        public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getSchedulesBreaks(string idSchedules)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTimeZonesOfEmployeeForDate(string idEmployee, DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
+        {
+            throw new NotImplementedException();
+        }
+
+        // ---- movements ----
+
+        public void addMoviment(DateTime date, string idEmployees, string idMovimentsType, string idDevices, string idReasons, string idUser, string description, string workCode, string latitude, string longitude, bool manualyClassified, bool approved, bool isTask, bool isAutomatic, int verifyMode, bool recalc, string notes)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetAllLastEmployeeMovimentsFrominterval(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetDeviceLastMoviment(string idDevices)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentInDB(string idEmployees, DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentLog(string idEmployees, DateTime date)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int getMovimentsCount()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsNotTrated()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void updateMovimentApproved(string idMoviments, bool approved)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void updateMovimentsNotTrated(string idMoviments)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateMovimentsSentToEticadata(string idsMoviments)
+        {
+            throw new NotImplementedException();
+        }
+
+        // ---- task management ----
+
+        public string AddOrUpdateTaskManagement(string idTaskManagement, string code, string name, string idTaskManagementProfile, int level, string externalCode, string idTaskManagementParent, string idEmployees, string idTaskManagementUnits, int estimatedHours, int estimatedQuantity, int executedQuantity, double price, string idCostCenter, string description, string notes, DateTime startDate, string idClient, string idMachine, byte[] image, string immobileCode, string idEticadataEmployee, string sectionCode, string exerciseCode, string extra1, string extra2, string extra3, string extra4, string extra5, string extra6, bool sendedEticadata)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void addTaskManagementUnits(string name)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string AddZones(string name, string coordinates, string radius, string externalCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void AddZonesTaskManagement(string idZones, string idTaskManagement)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable getAllTaskManagementUnits()
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetLastTaskManagementEmployeesOrMachinesMovements(string idTaskManagement, DateTime since)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskEmployeesHours(string idTaskManagement)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskMachinesCost(string idTaskManagement)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskManagementSectors(string idTaskManagement)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskManagementUpdatedInLastSector(DateTime since)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable GetTaskMovementsNotSentToEticadata()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateTaskManagementActiveByCreatedAt(bool active, DateTime createdBefore)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateTaskManagementName(string idTaskManagement, string name, string externalCode)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateTaskManagementSendedEticadata(string idTaskManagement, bool sended)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
