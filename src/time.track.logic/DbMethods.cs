@@ -16,13 +16,6 @@ namespace time.track.logic
             _logic = logic;
         }
 
-        /// <summary>
-        /// The connection string of this client's database (Logic's).
-        /// </summary>
-        public string ConnectionString
-        {
-            get { return _logic.ConnectionString; }
-        }
 
         // ---- alerts, e-mail and SMS ----
 
@@ -183,25 +176,9 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public int ExecuteQueries(string sql, bool useTransaction)
-        {
-            throw new NotImplementedException();
-        }
 
-        public AllAuxTab getAllAuxTables(bool onlyActive, bool loadDevices, string idUser)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getAllDevices()
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getAllParameters()
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetAllSchedulingTasksByDate(DateTime date)
         {
@@ -238,20 +215,8 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetUserFunctions(string idUser)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetUserRoles(string idUser)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void UpdateAppsVersion(string appName, string version, string hardwareId, string ipAddress)
-        {
-            throw new NotImplementedException();
-        }
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -460,10 +425,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllEmployeesDetails(string idUser, bool includeInactive, bool onlyVisible)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getCitiesById(string idCity)
         {
