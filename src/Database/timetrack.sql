@@ -157,3 +157,29 @@ INSERT INTO Departments (idDepartments, code, name) VALUES ('department-default'
 INSERT INTO CostCenters (idCostCenters, code, name) VALUES ('costcenter-default', '0', 'Default');
 INSERT INTO Employees (idEmployees, number, name, idDepartments, idCostCenters) VALUES ('employee-admin', 0, 'admin', 'department-default', 'costcenter-default');
 INSERT INTO Devices (idDevices, name, ipAddress, type) VALUES ('device-default', 'Default', '127.0.0.1', '');
+
+-- ---- queues of the messages to send: e-mails and SMS (filled by the alerts, sent every cycle) ----
+
+CREATE TABLE AlertsEmail (
+    idAlertsEmail NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idAlertType NVARCHAR,
+    emailsToSend NVARCHAR,
+    subjecToSend NVARCHAR,
+    bodyToSend NVARCHAR,
+    attachPath NVARCHAR DEFAULT '',
+    createdAt DATETIME,
+    sendDate DATETIME
+);
+
+CREATE TABLE AlertsSMS (
+    idAlertsSMS NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idAlertType NVARCHAR,
+    numberToSend NVARCHAR,
+    messageToSend NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
