@@ -3,7 +3,7 @@
 // the SQLite file <folder>/<name>.db. It accepts the T-SQL that the service sends: a leading
 // SET DATEFORMAT ymd (dropped), "if not exists (select ...) INSERT INTO t (...) VALUES (...)"
 // (run as INSERT ... SELECT ... WHERE NOT EXISTS), [bracketed] names and BACKUP DATABASE ... TO
-// DISK = '<file>' (run as VACUUM INTO). DateTime parameters are stored as yyyy-MM-dd HH:mm:ss.
+// DISK = '<file>' or @file (run as VACUUM INTO, backslashes as '/'). DateTime parameters are stored as yyyy-MM-dd HH:mm:ss.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -77,10 +77,10 @@ namespace Microsoft.ApplicationBlocks.Data
         public static string Translate(string sql)
         {
             sql = Regex.Replace(sql, @"^\s*SET\s+DATEFORMAT\s+ymd\s*;?", "", RegexOptions.IgnoreCase);
-            Match backup = Regex.Match(sql, @"^\s*BACKUP\s+DATABASE\s+\[?[^\]\s]+\]?\s+TO\s+DISK\s*=\s*'([^']*)'", RegexOptions.IgnoreCase);
+            Match backup = Regex.Match(sql, @"^\s*BACKUP\s+DATABASE\s+\S+\s+TO\s+DISK\s*=\s*('[^']*'|@\w+)", RegexOptions.IgnoreCase);
             if (backup.Success)
             {
-                return "VACUUM INTO '" + backup.Groups[1].Value.Replace('\\', '/') + "'";
+                return "VACUUM INTO replace(" + backup.Groups[1].Value + ", char(92), '/')";
             }
             StringBuilder result = new StringBuilder();
             int position = 0;

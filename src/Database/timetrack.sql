@@ -183,3 +183,60 @@ CREATE TABLE AlertsSMS (
     confirmationDate DATETIME,
     id INT
 );
+
+-- ---- scheduled services and their task queue ----
+
+CREATE TABLE CloudServiceType (
+    idCloudServiceType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE CloudService (
+    idCloudService NVARCHAR PRIMARY KEY,
+    idCloudServiceType NVARCHAR,
+    name NVARCHAR,
+    active BIT DEFAULT 1,
+    time NVARCHAR DEFAULT '00:00:00',
+    date DATETIME DEFAULT '1900-01-01 00:00:00',
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    repeatTime BIT DEFAULT 0,
+    timeToRepeat NVARCHAR DEFAULT '00:00:00',
+    repeatDuration NVARCHAR DEFAULT '00:00:00',
+    allEmployees BIT DEFAULT 1,
+    numberDaysBack INT DEFAULT 1,
+    companyCode NVARCHAR DEFAULT '',
+    onlyFromLastExport BIT DEFAULT 0,
+    fileName NVARCHAR DEFAULT '',
+    apiUrl NVARCHAR DEFAULT '',
+    sqlInstance NVARCHAR DEFAULT '',
+    sqlDatabase NVARCHAR DEFAULT '',
+    sqlLogin NVARCHAR DEFAULT '',
+    sqlPass NVARCHAR DEFAULT '',
+    lastRun DATETIME,
+    lastRunSuccess BIT
+);
+
+CREATE TABLE CloudServiceEmployees (
+    idCloudService NVARCHAR,
+    idEmployees NVARCHAR
+);
+
+CREATE TABLE CloudServiceTask (
+    idCloudServiceTask NVARCHAR PRIMARY KEY,
+    idCloudService NVARCHAR,
+    createdAt DATETIME
+);
+
+INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
+    ('service-alerts', 'Alerts'),
+    ('service-backup-database', 'Backup database'),
+    ('service-export-files', 'Export files'),
+    ('service-export-tasks-sgm', 'Export tasks SGM'),
+    ('service-import-moviments', 'Import movements'),
+    ('service-import-phc-tasks', 'Import PHC tasks'),
+    ('service-recalc-data', 'Recalculate data'),
+    ('service-recalc-moviments', 'Recalculate movements'),
+    ('service-recalc-statistics', 'Recalculate statistics'),
+    ('service-send-tasks-devices', 'Send tasks to devices'),
+    ('service-sync-time', 'Sync time');

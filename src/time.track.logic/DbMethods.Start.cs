@@ -90,13 +90,14 @@ namespace time.track.logic
         /// </summary>
         public DataTable getAllEmployeesDetails(string idUser, bool includeInactive, bool onlyVisible)
         {
-            return Query(@"SELECT e.*, d.name AS departmentName, c.name AS costCenterName
+            return Query(EmployeesDetailsSelect + " WHERE e.idEmployees <> @oidEmployee AND (@includeInactive = 1 OR (e.deleted = 0 AND e.active = 1)) ORDER BY e.number",
+                P("@oidEmployee", Oids.oidEmployee), P("@includeInactive", includeInactive));
+        }
+
+        const string EmployeesDetailsSelect = @"SELECT e.*, d.name AS departmentName, c.name AS costCenterName
                 FROM Employees e
                 LEFT JOIN Departments d ON d.idDepartments = e.idDepartments
-                LEFT JOIN CostCenters c ON c.idCostCenters = e.idCostCenters
-                WHERE e.idEmployees <> @oidEmployee AND (@includeInactive = 1 OR (e.deleted = 0 AND e.active = 1))
-                ORDER BY e.number", P("@oidEmployee", Oids.oidEmployee), P("@includeInactive", includeInactive));
-        }
+                LEFT JOIN CostCenters c ON c.idCostCenters = e.idCostCenters";
 
         /// <summary>Records the version of an application on this machine (one row per app and machine).</summary>
         public void UpdateAppsVersion(string appName, string version, string hardwareId, string ipAddress)

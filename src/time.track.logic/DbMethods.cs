@@ -161,20 +161,8 @@ namespace time.track.logic
 
         // ---- application, users, parameters, services ----
 
-        public void AddServiceTask(string idCloudService)
-        {
-            throw new NotImplementedException();
-        }
 
-        public int BackupDB(string backupFullNameFile, string databaseName)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void deleteServiceTask(string idCloudServiceTask, bool success)
-        {
-            throw new NotImplementedException();
-        }
 
 
 
@@ -185,20 +173,8 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllServiceEnabled()
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getAllServiceTask()
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetCloudServiceEmployees(string idCloudService)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetCloudServiceTaskByName(string name)
         {

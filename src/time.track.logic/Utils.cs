@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 
@@ -98,9 +100,13 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
+        /// <summary>Writes zipFileName holding fileName (under its own name).</summary>
         public static void ZipPack(string fileName, string zipFileName)
         {
-            throw new NotImplementedException();
+            using (ZipArchive zip = ZipFile.Open(zipFileName, ZipArchiveMode.Create))
+            {
+                zip.CreateEntryFromFile(fileName, Path.GetFileName(fileName));
+            }
         }
 
         public static string replaceStringTemplates(DataTable dtEmployee, string template, DateTime occurrenceDate, string movimentFailure,
