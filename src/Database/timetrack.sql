@@ -240,3 +240,103 @@ INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
     ('service-recalc-statistics', 'Recalculate statistics'),
     ('service-send-tasks-devices', 'Send tasks to devices'),
     ('service-sync-time', 'Sync time');
+
+-- ---- ERP integration: task-management extras (sectors, units, zones, machines, task movements, ERP flags), cost centres, vacation summaries ----
+
+ALTER TABLE TaskManagement ADD COLUMN idTaskManagementProfile NVARCHAR;
+ALTER TABLE TaskManagement ADD COLUMN level INT DEFAULT 0;
+ALTER TABLE TaskManagement ADD COLUMN idEmployees NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN idTaskManagementUnits NVARCHAR;
+ALTER TABLE TaskManagement ADD COLUMN estimatedHours INT DEFAULT 0;
+ALTER TABLE TaskManagement ADD COLUMN estimatedQuantity INT DEFAULT 0;
+ALTER TABLE TaskManagement ADD COLUMN executedQuantity INT DEFAULT 0;
+ALTER TABLE TaskManagement ADD COLUMN price FLOAT DEFAULT 0;
+ALTER TABLE TaskManagement ADD COLUMN idCostCenter NVARCHAR;
+ALTER TABLE TaskManagement ADD COLUMN description NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN notes NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN startDate DATETIME;
+ALTER TABLE TaskManagement ADD COLUMN idClient NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN idMachine NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN codeAuxiliar NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN idEticadataEmployee NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN codSeccao NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN codExercicio NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN numDoc NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN tipoDoc NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN codSeccao_encomenda NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN codExercicio_encomenda NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN numDoc_encomenda NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN tipoDoc_encomenda NVARCHAR DEFAULT '';
+ALTER TABLE TaskManagement ADD COLUMN sendedEticadata BIT DEFAULT 0;
+
+-- The sectors a task (work sheet) passes through; codeEticadata is the ERP state of the task in
+-- that sector. done / paused / updatedAt are kept by the product as the work goes on.
+CREATE TABLE TaskManagementSectors (
+    idTaskManagementSectors NVARCHAR PRIMARY KEY,
+    idTaskManagement NVARCHAR,
+    name NVARCHAR,
+    position INT DEFAULT 0,
+    codeEticadata NVARCHAR DEFAULT '',
+    lastSector BIT DEFAULT 0,
+    done BIT DEFAULT 0,
+    paused BIT DEFAULT 0,
+    updatedAt DATETIME
+);
+
+CREATE TABLE TaskManagementUnits (
+    idTaskManagementUnits NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE Machines (
+    idMachines NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    costPerHour FLOAT DEFAULT 0
+);
+
+-- The time an employee (idEmployees) or a machine (idMachines) worked on a task in a sector.
+CREATE TABLE TaskManagementMoviments (
+    idTaskManagementMoviments NVARCHAR PRIMARY KEY,
+    idTaskManagement NVARCHAR,
+    idTaskManagementSectors NVARCHAR,
+    idEmployees NVARCHAR,
+    idMachines NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    minutes FLOAT DEFAULT 0,
+    createdAt DATETIME
+);
+
+CREATE TABLE Zones (
+    idZones NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    coordinates NVARCHAR,
+    radius NVARCHAR,
+    idEmployees NVARCHAR DEFAULT '',
+    createdAt DATETIME
+);
+
+CREATE TABLE ZonesTaskManagement (
+    idZones NVARCHAR,
+    idTaskManagement NVARCHAR
+);
+
+-- An employee's vacation summary of a year: days due, days used, days left from earlier years.
+CREATE TABLE VacationsResume (
+    idVacationsResume NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    year INT,
+    days FLOAT DEFAULT 0,
+    used FLOAT DEFAULT 0,
+    older FLOAT DEFAULT 0,
+    code NVARCHAR DEFAULT '',
+    notes NVARCHAR DEFAULT '',
+    updatedAt DATETIME
+);
+
+ALTER TABLE CostCenters ADD COLUMN idCostCenterParent NVARCHAR DEFAULT '';
+ALTER TABLE CostCenters ADD COLUMN description NVARCHAR DEFAULT '';
+ALTER TABLE CostCenters ADD COLUMN notes NVARCHAR DEFAULT '';
+ALTER TABLE Moviments ADD COLUMN sentToEticadata BIT DEFAULT 0;
+
+INSERT INTO TaskManagementUnits (idTaskManagementUnits, name) VALUES ('taskunit-default', 'Padrão');

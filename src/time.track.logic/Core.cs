@@ -59,9 +59,26 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Sets the employee's vacation summary of the year: the days due (kept when the summary
+        /// exists, Parameters.VacationsDays otherwise), the approved vacation days taken in the year,
+        /// and the days left over from the year before (its days and older less its used).
+        /// </summary>
         public void CalcVacationsResume(string idEmployee, int year)
         {
-            throw new NotImplementedException();
+            double older = 0;
+            DataTable dtPrevious = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year - 1);
+            if (dtPrevious.Rows.Count > 0)
+            {
+                DataRow previous = dtPrevious.Rows[0];
+                older = Math.Max(0, Convert.ToDouble(previous["days"]) + Convert.ToDouble(previous["older"]) - Convert.ToDouble(previous["used"]));
+            }
+            DataTable dtResume = _logic.DbMethods.GetEmployeeYearVacationsResume(idEmployee, year);
+            DataRow resume = dtResume.Rows.Count > 0 ? dtResume.Rows[0] : null;
+            _logic.DbMethods.UpdateVacationsResume(resume != null ? resume["idVacationsResume"].ToString() : Guid.NewGuid().ToString(), idEmployee, year,
+                                                   resume != null ? Convert.ToInt32(resume["days"]) : _logic.Parameters.VacationsDays,
+                                                   _logic.DbMethods.GetEmployeeYearVacationsDays(idEmployee, year), older,
+                                                   resume != null ? resume["code"].ToString() : "", resume != null ? resume["notes"].ToString() : "");
         }
 
         public void automaticCloseDays(string idEmployee, DateTime evalDate, DataTable dtMoviments, DataTable dtSchedule,

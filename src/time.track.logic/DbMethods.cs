@@ -381,11 +381,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public string AddCentrosCusto(string idCostCenter, string name, string description, string notes, string code)
-        {
-            throw new NotImplementedException();
-        }
-
         public bool delEmployee(string idEmployee, bool deleteFromDevices)
         {
             throw new NotImplementedException();
@@ -403,16 +398,6 @@ namespace time.track.logic
 
 
         public DataTable getCitiesById(string idCity)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getCitiesByName(string name)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetCostCenterByCode(string code)
         {
             throw new NotImplementedException();
         }
@@ -477,11 +462,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateEmployeeRensanex(int number, string name, DateTime cardValidUntil, DateTime validFrom, string idEmployees)
         {
             throw new NotImplementedException();
@@ -534,11 +514,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getSchedulesBreaks(string idSchedules)
         {
             throw new NotImplementedException();
@@ -550,11 +525,6 @@ namespace time.track.logic
         }
 
         public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
             throw new NotImplementedException();
         }
@@ -651,89 +621,14 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateMovimentsSentToEticadata(string idsMoviments)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- task management ----
-
-        public string AddOrUpdateTaskManagement(string idTaskManagement, string code, string name, string idTaskManagementProfile, int level, string externalCode, string idTaskManagementParent, string idEmployees, string idTaskManagementUnits, int estimatedHours, int estimatedQuantity, int executedQuantity, double price, string idCostCenter, string description, string notes, DateTime startDate, string idClient, string idMachine, byte[] image, string immobileCode, string idEticadataEmployee, string sectionCode, string exerciseCode, string extra1, string extra2, string extra3, string extra4, string extra5, string extra6, bool sendedEticadata)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void addTaskManagementUnits(string name)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string AddZones(string name, string coordinates, string radius, string externalCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable getAllTaskManagementUnits()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetLastTaskManagementEmployeesOrMachinesMovements(string idTaskManagement, DateTime since)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskEmployeesHours(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskMachinesCost(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskManagementSectors(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskManagementUpdatedInLastSector(DateTime since)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskMovementsNotSentToEticadata()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementActiveByCreatedAt(bool active, DateTime createdBefore)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementName(string idTaskManagement, string name, string externalCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementSendedEticadata(string idTaskManagement, bool sended)
         {
             throw new NotImplementedException();
         }
