@@ -359,7 +359,7 @@ namespace time.track
                                 // stored row sharing those three values is marked imported,
                                 // whatever its other fields. Rows for which NewMoviment returns
                                 // false or throws are left with imported = 0.
-                                strSQLImported += string.Format("UPDATE [MovimentsFromDevice] SET imported = 1, description = '{0}', updatedAt = '{1}' WHERE idDevices = '{2}' AND dwEnrollNumber = '{3}' AND dwDate = '{4}';\\n", "Movimento importado com sucesso", Utils.DateTimeNowToString(), EscapeSqlValue(device.IdDevice), EscapeSqlValue(deviceMovs.Rows[i]["dwEnrollNumber"]), Utils.DateTimeToString(Convert.ToDateTime(deviceMovs.Rows[i]["dwDate"])));
+                                strSQLImported += string.Format("UPDATE [MovimentsFromDevice] SET imported = 1, description = '{0}', updatedAt = '{1}' WHERE idDevices = '{2}' AND dwEnrollNumber = '{3}' AND dwDate = '{4}';\n", "Movimento importado com sucesso", Utils.DateTimeNowToString(), EscapeSqlValue(device.IdDevice), EscapeSqlValue(deviceMovs.Rows[i]["dwEnrollNumber"]), Utils.DateTimeToString(Convert.ToDateTime(deviceMovs.Rows[i]["dwDate"])));
                             }
 
                         }

@@ -183,3 +183,64 @@ CREATE TABLE AlertsSMS (
     confirmationDate DATETIME,
     id INT
 );
+
+-- ---- terminals: punches read from the terminals, alarms on relays, tasks scheduled onto terminals, tasks ----
+
+CREATE TABLE MovimentsFromDevice (
+    idDevices NVARCHAR,
+    dwEnrollNumber NVARCHAR,
+    dwVerifyMode NVARCHAR,
+    dwInOUTMode NVARCHAR,
+    dwWorkCode NVARCHAR,
+    dwDate DATETIME,
+    doorID NVARCHAR,
+    tnaEvent NVARCHAR,
+    eventType NVARCHAR,
+    imported BIT DEFAULT 0,
+    description NVARCHAR,
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE Alarms (
+    idAlarms NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    active BIT DEFAULT 1,
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    date DATETIME,
+    time NVARCHAR,
+    secondsToPlay INT DEFAULT 10,
+    relay INT DEFAULT 1,
+    allDevices BIT DEFAULT 0,
+    devicesIds NVARCHAR DEFAULT '',
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE TaskManagement (
+    idTaskManagement NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR,
+    card NVARCHAR DEFAULT '',
+    idTaskManagementParent NVARCHAR,
+    active BIT DEFAULT 1,
+    finished BIT DEFAULT 0,
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE SchedulingTasks (
+    idSchedulingTasks NVARCHAR PRIMARY KEY,
+    idDevices NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    mondayTasks NVARCHAR DEFAULT '',
+    tuesdayTasks NVARCHAR DEFAULT '',
+    wednesdayTasks NVARCHAR DEFAULT '',
+    thursdayTasks NVARCHAR DEFAULT '',
+    fridayTasks NVARCHAR DEFAULT '',
+    saturdayTasks NVARCHAR DEFAULT '',
+    sundayTasks NVARCHAR DEFAULT '',
+    createdAt DATETIME
+);

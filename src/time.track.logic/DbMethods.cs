@@ -54,11 +54,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmailsToSend()
         {
             throw new NotImplementedException();
@@ -179,11 +174,6 @@ namespace time.track.logic
 
 
 
-
-        public DataTable GetAllSchedulingTasksByDate(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getAllServiceEnabled()
         {
@@ -511,11 +501,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateInactiveUsersInAccess()
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
         public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
@@ -600,11 +585,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
         {
             throw new NotImplementedException();
@@ -636,11 +616,6 @@ namespace time.track.logic
         }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -698,11 +673,6 @@ namespace time.track.logic
         }
 
         public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
         {
             throw new NotImplementedException();
         }

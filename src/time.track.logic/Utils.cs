@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
 namespace time.track.logic
@@ -68,9 +69,22 @@ namespace time.track.logic
             return "127.0.0.1";
         }
 
+        /// <summary>
+        /// Whether the host answers a ping within a second (false when it cannot be resolved).
+        /// </summary>
         public static bool PingHost(string ip)
         {
-            throw new NotImplementedException();
+            try
+            {
+                using (Ping ping = new Ping())
+                {
+                    return ping.Send(ip, 1000).Status == IPStatus.Success;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public static void SendEmail(Logic logic, string subject, string body, string emailsTo, string attachPath)
