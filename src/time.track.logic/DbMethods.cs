@@ -54,11 +54,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmailsToSend()
         {
             throw new NotImplementedException();
@@ -167,11 +162,6 @@ namespace time.track.logic
 
 
 
-
-        public DataTable GetAllSchedulingTasksByDate(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
 
 
@@ -467,11 +457,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateInactiveUsersInAccess()
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
         public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
@@ -546,11 +531,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
         {
             throw new NotImplementedException();
@@ -586,11 +566,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
@@ -622,11 +597,6 @@ namespace time.track.logic
         }
 
         // ---- task management ----
-
-        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
         {
