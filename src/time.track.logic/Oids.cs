@@ -32,9 +32,11 @@ namespace time.track.logic
 
         // Movement types
         public const string oidMovimentsTypeEntryWork = "movtype-entry-work";
+        public const string oidMovimentsTypeExitBreak = "movtype-exit-break";
         public const string oidMovimentsTypeEntryAfterBreak = "movtype-entry-after-break";
         public const string oidMovimentsTypeEntryExtraHours = "movtype-entry-extra-hours";
         public const string oidMovimentsTypeExitWork = "movtype-exit-work";
+        public const string oidMovimentsTypeExitExtraHours = "movtype-exit-extra-hours";
         public const string oidMovimentsTypeTaskStart = "movtype-task-start";
         public const string oidMovimentsTypeTaskStop = "movtype-task-stop";
 
