@@ -674,7 +674,7 @@ namespace time.track
                     for (int i = 0; i < dtEmployees.Rows.Count; i++)
                     {
 
-                        string idEmployees = dtEmployees.Rows[i]["id"].ToString();
+                        string idEmployees = dtEmployees.Rows[i]["idEmployees"].ToString();
                         DateTime date = startDate;
 
                         // Each date keeps the time of day of startDate. It steps one day at a time

@@ -208,8 +208,6 @@ CREATE TABLE Moviments (
     latitude NVARCHAR DEFAULT '',
     longitude NVARCHAR DEFAULT '',
     verifyMode INT DEFAULT 0,
-    inOutMode INT DEFAULT 0,
-    tnaEvent INT DEFAULT -1,
     manualyClassified BIT DEFAULT 0,
     approved BIT DEFAULT 1,
     isTask BIT DEFAULT 0,

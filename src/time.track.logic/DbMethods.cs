@@ -16,7 +16,6 @@ namespace time.track.logic
             _logic = logic;
         }
 
-
         // ---- alerts, e-mail and SMS ----
 
         public void AddAlertsEmail(string idAlerts, string emailTo, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate)
@@ -176,10 +175,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
-
-
-
         public DataTable GetAllSchedulingTasksByDate(DateTime date)
         {
             throw new NotImplementedException();
@@ -214,9 +209,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
-
-
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -425,7 +417,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
         public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
@@ -518,11 +509,6 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
@@ -543,11 +529,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
@@ -563,17 +544,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getSchedulesBreaks(string idSchedules)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetTimeZonesOfEmployeeForDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
         {
             throw new NotImplementedException();
         }
@@ -585,27 +556,12 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public void addMoviment(DateTime date, string idEmployees, string idMovimentsType, string idDevices, string idReasons, string idUser, string description, string workCode, string latitude, string longitude, bool manualyClassified, bool approved, bool isTask, bool isAutomatic, int verifyMode, bool recalc, string notes)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetAllLastEmployeeMovimentsFrominterval(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
         {
             throw new NotImplementedException();
         }
@@ -616,21 +572,6 @@ namespace time.track.logic
         }
 
         public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentInDB(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentLog(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int getMovimentsCount()
         {
             throw new NotImplementedException();
         }
@@ -650,27 +591,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsNotTrated()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void updateMovimentsNotTrated(string idMoviments)
         {
             throw new NotImplementedException();
         }
