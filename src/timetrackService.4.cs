@@ -132,13 +132,15 @@ namespace time.track
                                 }
                             case "nib":
                                 {
-                                    // Takes the last 21 characters of the IBAN and splits them
-                                    // into bank key (8), account number (11) and check digits (2).
+                                    // Takes the last 21 characters of the IBAN (the changed value)
+                                    // and splits them into bank key (8), account number (11) and
+                                    // check digits (2).
                                     // Example: "PT50003509950066660053019" (25 characters) loses
                                     // its first 4 characters. That leaves bankl "00350995", bankn
                                     // "00666600530" and bkont "19". Anything of 21 characters or
-                                    // fewer is only logged, and the three parts keep their
-                                    // previous values.
+                                    // fewer is not split, only logged: the bank update still sends
+                                    // the IBAN, and the three parts keep their previous values.
+                                    iban = value;
                                     if (iban.Length > 21)
                                     {
                                         string nib = iban;

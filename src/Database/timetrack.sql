@@ -183,3 +183,24 @@ CREATE TABLE AlertsSMS (
     confirmationDate DATETIME,
     id INT
 );
+
+-- ---- SAP HR web service: employees' data changes, cities ----
+
+CREATE TABLE Cities (
+    idCity NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- One row per changed field of an employee (name: the Employees column changed, e.g. address,
+-- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
+CREATE TABLE EmployeesDataChanged (
+    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    value NVARCHAR,
+    oldValue NVARCHAR,
+    approved BIT DEFAULT 0,
+    createdAt DATETIME
+);
+
+INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');

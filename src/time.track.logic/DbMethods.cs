@@ -415,21 +415,11 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void deleteEmployeesDataChanged(string idEmployeesDataChanged)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAllAptitudeExamsEmployee(string idEmployee)
         {
             throw new NotImplementedException();
         }
 
-
-        public DataTable getCitiesById(string idCity)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getCitiesByName(string name)
         {
@@ -472,11 +462,6 @@ namespace time.track.logic
         }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
         }
