@@ -563,3 +563,23 @@ ALTER TABLE CostCenters ADD COLUMN notes NVARCHAR DEFAULT '';
 ALTER TABLE Moviments ADD COLUMN sentToEticadata BIT DEFAULT 0;
 
 INSERT INTO TaskManagementUnits (idTaskManagementUnits, name) VALUES ('taskunit-default', 'Padrão');
+-- ---- SAP HR web service: employees' data changes, cities ----
+
+CREATE TABLE Cities (
+    idCity NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- One row per changed field of an employee (name: the Employees column changed, e.g. address,
+-- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
+CREATE TABLE EmployeesDataChanged (
+    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    value NVARCHAR,
+    oldValue NVARCHAR,
+    approved BIT DEFAULT 0,
+    createdAt DATETIME
+);
+
+INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');

@@ -369,17 +369,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void deleteEmployeesDataChanged(string idEmployeesDataChanged)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAllAptitudeExamsEmployee(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
         }
@@ -415,11 +405,6 @@ namespace time.track.logic
         }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
         }
