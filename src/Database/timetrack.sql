@@ -184,6 +184,63 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
+-- ---- scheduled services and their task queue ----
+
+CREATE TABLE CloudServiceType (
+    idCloudServiceType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE CloudService (
+    idCloudService NVARCHAR PRIMARY KEY,
+    idCloudServiceType NVARCHAR,
+    name NVARCHAR,
+    active BIT DEFAULT 1,
+    time NVARCHAR DEFAULT '00:00:00',
+    date DATETIME DEFAULT '1900-01-01 00:00:00',
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    repeatTime BIT DEFAULT 0,
+    timeToRepeat NVARCHAR DEFAULT '00:00:00',
+    repeatDuration NVARCHAR DEFAULT '00:00:00',
+    allEmployees BIT DEFAULT 1,
+    numberDaysBack INT DEFAULT 1,
+    companyCode NVARCHAR DEFAULT '',
+    onlyFromLastExport BIT DEFAULT 0,
+    fileName NVARCHAR DEFAULT '',
+    apiUrl NVARCHAR DEFAULT '',
+    sqlInstance NVARCHAR DEFAULT '',
+    sqlDatabase NVARCHAR DEFAULT '',
+    sqlLogin NVARCHAR DEFAULT '',
+    sqlPass NVARCHAR DEFAULT '',
+    lastRun DATETIME,
+    lastRunSuccess BIT
+);
+
+CREATE TABLE CloudServiceEmployees (
+    idCloudService NVARCHAR,
+    idEmployees NVARCHAR
+);
+
+CREATE TABLE CloudServiceTask (
+    idCloudServiceTask NVARCHAR PRIMARY KEY,
+    idCloudService NVARCHAR,
+    createdAt DATETIME
+);
+
+INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
+    ('service-alerts', 'Alerts'),
+    ('service-backup-database', 'Backup database'),
+    ('service-export-files', 'Export files'),
+    ('service-export-tasks-sgm', 'Export tasks SGM'),
+    ('service-import-moviments', 'Import movements'),
+    ('service-import-phc-tasks', 'Import PHC tasks'),
+    ('service-recalc-data', 'Recalculate data'),
+    ('service-recalc-moviments', 'Recalculate movements'),
+    ('service-recalc-statistics', 'Recalculate statistics'),
+    ('service-send-tasks-devices', 'Send tasks to devices'),
+    ('service-sync-time', 'Sync time');
+
 -- ---- terminals: punches read from the terminals, alarms on relays, tasks scheduled onto terminals, tasks ----
 
 CREATE TABLE MovimentsFromDevice (
@@ -214,6 +271,37 @@ CREATE TABLE Alarms (
     relay INT DEFAULT 1,
     allDevices BIT DEFAULT 0,
     devicesIds NVARCHAR DEFAULT '',
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE TaskManagement (
+    idTaskManagement NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR,
+    card NVARCHAR DEFAULT '',
+    idTaskManagementParent NVARCHAR,
+    active BIT DEFAULT 1,
+    finished BIT DEFAULT 0,
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE SchedulingTasks (
+    idSchedulingTasks NVARCHAR PRIMARY KEY,
+    idDevices NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    mondayTasks NVARCHAR DEFAULT '',
+    tuesdayTasks NVARCHAR DEFAULT '',
+    wednesdayTasks NVARCHAR DEFAULT '',
+    thursdayTasks NVARCHAR DEFAULT '',
+    fridayTasks NVARCHAR DEFAULT '',
+    saturdayTasks NVARCHAR DEFAULT '',
+    sundayTasks NVARCHAR DEFAULT '',
+    createdAt DATETIME
+);
+
 -- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
 -- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
 -- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
@@ -248,32 +336,6 @@ CREATE TABLE Moviments (
     updatedAt DATETIME
 );
 
-CREATE TABLE TaskManagement (
-    idTaskManagement NVARCHAR PRIMARY KEY,
-    code NVARCHAR,
-    name NVARCHAR,
-    card NVARCHAR DEFAULT '',
-    idTaskManagementParent NVARCHAR,
-    active BIT DEFAULT 1,
-    finished BIT DEFAULT 0,
-    createdAt DATETIME,
-    updatedAt DATETIME
-);
-
-CREATE TABLE SchedulingTasks (
-    idSchedulingTasks NVARCHAR PRIMARY KEY,
-    idDevices NVARCHAR,
-    startDate DATETIME,
-    endDate DATETIME,
-    mondayTasks NVARCHAR DEFAULT '',
-    tuesdayTasks NVARCHAR DEFAULT '',
-    wednesdayTasks NVARCHAR DEFAULT '',
-    thursdayTasks NVARCHAR DEFAULT '',
-    fridayTasks NVARCHAR DEFAULT '',
-    saturdayTasks NVARCHAR DEFAULT '',
-    sundayTasks NVARCHAR DEFAULT '',
-    createdAt DATETIME
-);
 CREATE TABLE Schedules (
     idSchedules NVARCHAR PRIMARY KEY,
     name NVARCHAR,
@@ -407,62 +469,27 @@ INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, e
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
--- ---- scheduled services and their task queue ----
 
-CREATE TABLE CloudServiceType (
-    idCloudServiceType NVARCHAR PRIMARY KEY,
+-- ---- SAP HR web service: employees' data changes, cities ----
+
+CREATE TABLE Cities (
+    idCity NVARCHAR PRIMARY KEY,
     name NVARCHAR
 );
 
-CREATE TABLE CloudService (
-    idCloudService NVARCHAR PRIMARY KEY,
-    idCloudServiceType NVARCHAR,
+-- One row per changed field of an employee (name: the Employees column changed, e.g. address,
+-- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
+CREATE TABLE EmployeesDataChanged (
+    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
     name NVARCHAR,
-    active BIT DEFAULT 1,
-    time NVARCHAR DEFAULT '00:00:00',
-    date DATETIME DEFAULT '1900-01-01 00:00:00',
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    repeatTime BIT DEFAULT 0,
-    timeToRepeat NVARCHAR DEFAULT '00:00:00',
-    repeatDuration NVARCHAR DEFAULT '00:00:00',
-    allEmployees BIT DEFAULT 1,
-    numberDaysBack INT DEFAULT 1,
-    companyCode NVARCHAR DEFAULT '',
-    onlyFromLastExport BIT DEFAULT 0,
-    fileName NVARCHAR DEFAULT '',
-    apiUrl NVARCHAR DEFAULT '',
-    sqlInstance NVARCHAR DEFAULT '',
-    sqlDatabase NVARCHAR DEFAULT '',
-    sqlLogin NVARCHAR DEFAULT '',
-    sqlPass NVARCHAR DEFAULT '',
-    lastRun DATETIME,
-    lastRunSuccess BIT
-);
-
-CREATE TABLE CloudServiceEmployees (
-    idCloudService NVARCHAR,
-    idEmployees NVARCHAR
-);
-
-CREATE TABLE CloudServiceTask (
-    idCloudServiceTask NVARCHAR PRIMARY KEY,
-    idCloudService NVARCHAR,
+    value NVARCHAR,
+    oldValue NVARCHAR,
+    approved BIT DEFAULT 0,
     createdAt DATETIME
 );
 
-INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
-    ('service-alerts', 'Alerts'),
-    ('service-backup-database', 'Backup database'),
-    ('service-export-files', 'Export files'),
-    ('service-export-tasks-sgm', 'Export tasks SGM'),
-    ('service-import-moviments', 'Import movements'),
-    ('service-import-phc-tasks', 'Import PHC tasks'),
-    ('service-recalc-data', 'Recalculate data'),
-    ('service-recalc-moviments', 'Recalculate movements'),
-    ('service-recalc-statistics', 'Recalculate statistics'),
-    ('service-send-tasks-devices', 'Send tasks to devices'),
-    ('service-sync-time', 'Sync time');
+INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
 
 -- ---- ERP integration: task-management extras (sectors, units, zones, machines, task movements, ERP flags), cost centres, vacation summaries ----
 
@@ -563,23 +590,3 @@ ALTER TABLE CostCenters ADD COLUMN notes NVARCHAR DEFAULT '';
 ALTER TABLE Moviments ADD COLUMN sentToEticadata BIT DEFAULT 0;
 
 INSERT INTO TaskManagementUnits (idTaskManagementUnits, name) VALUES ('taskunit-default', 'Padrão');
--- ---- SAP HR web service: employees' data changes, cities ----
-
-CREATE TABLE Cities (
-    idCity NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
--- One row per changed field of an employee (name: the Employees column changed, e.g. address,
--- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
-CREATE TABLE EmployeesDataChanged (
-    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    value NVARCHAR,
-    oldValue NVARCHAR,
-    approved BIT DEFAULT 0,
-    createdAt DATETIME
-);
-
-INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
