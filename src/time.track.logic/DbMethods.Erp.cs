@@ -179,11 +179,11 @@ namespace time.track.logic
             return Query("SELECT * FROM Cities WHERE name = @name", P("@name", name));
         }
 
-        /// <summary>Updates the employee's number, name, address and contacts, and whether active.</summary>
+        /// <summary>Updates the employee's number, name, address, company contacts (as AddOrUpdateEmployee keeps them) and whether active.</summary>
         public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
         {
             Execute(@"UPDATE Employees SET number = @number, name = @name, address = @address, postalCode = @postalCode, idCity = @idCity,
-                personalHousePhone = @phone, personalMobilePhone = @mobilePhone, personalEmail = @email, active = @active, updatedAt = @now
+                companyPhone = @phone, companyMobilePhone = @mobilePhone, companyEmail = @email, active = @active, updatedAt = @now
                 WHERE idEmployees = @idEmployees",
                 P("@number", number), P("@name", name), P("@address", address), P("@postalCode", zipCode), P("@idCity", idCity), P("@phone", phone),
                 P("@mobilePhone", mobilePhone), P("@email", email), P("@active", isActive), P("@now", DateTime.Now), P("@idEmployees", idEmployees));

@@ -246,7 +246,7 @@ namespace timetrackService.Tests
             Assert.Equal(22, Convert.ToDouble(vacations["days"]));
             Assert.Equal(0, Convert.ToDouble(vacations["used"]));
             DataRow updated = ServiceFixture.Query("SELECT * FROM Employees WHERE idEmployees = 'e5'").Rows[0];
-            Assert.Equal(new[] { "Rui Sousa", "Rua 1", "po", "912" }, new[] { "name", "address", "idCity", "personalMobilePhone" }.Select(c => updated[c].ToString()));
+            Assert.Equal(new[] { "Rui Sousa", "Rua 1", "po", "912" }, new[] { "name", "address", "idCity", "companyMobilePhone" }.Select(c => updated[c].ToString()));
             Assert.False(Convert.ToBoolean(updated["active"]));
         }
 
