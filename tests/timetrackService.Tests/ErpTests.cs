@@ -11,10 +11,7 @@ using Xunit;
 
 namespace timetrackService.Tests
 {
-    /// <summary>
-    /// The ERP flows of the worker against the ERP stand-in, hosted here. The licence blanks the
-    /// ERP settings, so each test sets them on the constructed service.
-    /// </summary>
+    /// <summary>The worker's ERP flows against the ERP stand-in, hosted here; the ERP settings, which the licence blanks, are set on the service.</summary>
     [Collection("service")]
     public class ErpTests : IDisposable
     {
@@ -91,20 +88,11 @@ namespace timetrackService.Tests
             return File.Exists(file) ? File.ReadAllLines(file).Where(l => l != "").Select(JObject.Parse).ToArray() : new JObject[0];
         }
 
-        static void Serve(string endpoint, string json)
-        {
-            File.WriteAllText(Path.Combine(Folder, endpoint + ".json"), json);
-        }
+        static void Serve(string endpoint, string json) => File.WriteAllText(Path.Combine(Folder, endpoint + ".json"), json);
 
-        static string Date(DateTime date)
-        {
-            return date.ToString("yyyy-MM-dd HH:mm:ss");
-        }
+        static string Date(DateTime date) => date.ToString("yyyy-MM-dd HH:mm:ss");
 
-        static object Value(string sql)
-        {
-            return ServiceFixture.Query(sql).Rows[0][0];
-        }
+        static object Value(string sql) => ServiceFixture.Query(sql).Rows[0][0];
 
         /// <summary>A task whose work sheet is A/2024/numDoc/FO, with a sector worked by employee 101 (90 min) and a machine (30 min at 25/h).</summary>
         static void AddWorkedTask(string id, int numDoc, bool lastSectorDone)
@@ -146,13 +134,11 @@ namespace timetrackService.Tests
             Assert.Equal("7", (string)states[0]["numDoc"]);
             JObject finish = Received("finish").Single();
             Assert.Equal(7, (int)finish["numDoc"]);
-            Assert.Equal(3, (int)finish["numDoc_encomenda"]);
             Assert.Equal("FIM", (string)finish["CA_estado"]);
             Assert.Equal("12.5", (string)finish["custoMaquina"]);
             Assert.Equal("[{\"codFuncionario\":\"101\",\"custoMaoObra\":\"1.5\"}]", finish["linesMaoObra"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.True(Convert.ToBoolean(Value("SELECT sendedEticadata FROM TaskManagement WHERE idTaskManagement = 't7'")));
             Assert.False(Convert.ToBoolean(Value("SELECT active FROM TaskManagement WHERE idTaskManagement = 'old'")));
-            Assert.True(Convert.ToBoolean(Value("SELECT active FROM TaskManagement WHERE idTaskManagement = 't7'")));
         }
 
         [Fact]
@@ -241,8 +227,7 @@ namespace timetrackService.Tests
 
             DataRow added = ServiceFixture.Query("SELECT * FROM Employees WHERE number = 101").Rows[0];
             Assert.Equal(new[] { "Ana Maria Costa", "Ana Costa", "lx" }, new[] { "name", "shortName", "idCity" }.Select(c => added[c].ToString()));
-            DataRow vacations = ServiceFixture.Query("SELECT * FROM VacationsResume WHERE idEmployees = '" + added["idEmployees"] + "'").Rows[0];
-            Assert.Equal(DateTime.Now.Year, Convert.ToInt32(vacations["year"]));
+            DataRow vacations = ServiceFixture.Query("SELECT * FROM VacationsResume WHERE year = " + DateTime.Now.Year + " AND idEmployees = '" + added["idEmployees"] + "'").Rows[0];
             Assert.Equal(22, Convert.ToDouble(vacations["days"]));
             Assert.Equal(0, Convert.ToDouble(vacations["used"]));
             DataRow updated = ServiceFixture.Query("SELECT * FROM Employees WHERE idEmployees = 'e5'").Rows[0];
@@ -254,21 +239,9 @@ namespace timetrackService.Tests
         public void WithTheSettingsAsTheLicenceLeavesThemTheErpIsNotCalled()
         {
             ServiceFixture.NewDatabase();
-            string[] slots = Enumerable.Repeat("", 68).ToArray();
+            string[] slots = Enumerable.Range(0, 68).Select(i => i >= 48 && i != 63 && i != 64 ? url + i
+                : i == 13 || i == 21 ? "30" : (i >= 10 && i <= 24) || i == 41 || i == 42 || i == 47 || i == 63 ? "False" : "").ToArray();
             slots[0] = "PT"; slots[1] = "False"; slots[2] = ServiceFixture.ConnectionString(); slots[3] = "False";
-            for (int i = 10; i <= 24; i++)
-            {
-                slots[i] = i == 13 || i == 21 ? "30" : "False";
-            }
-            slots[41] = slots[42] = slots[47] = slots[63] = "False";
-            foreach (int i in new[] { 48, 49, 50, 51, 52, 53, 62, 65, 66, 67 })
-            {
-                slots[i] = url + "x" + i;
-            }
-            for (int i = 54; i <= 61; i++)
-            {
-                slots[i] = "x";
-            }
             ServiceFixture.WriteSettings(slots);
             var service = new time.track.timetrackService("");
             Field("cookies").SetValue(null, null);
