@@ -183,3 +183,23 @@ CREATE TABLE AlertsSMS (
     confirmationDate DATETIME,
     id INT
 );
+
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME
+);

@@ -29,37 +29,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteAlertsSMS(string idAlertsSMS)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteManualSMS(string idManualSMS)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetAlertsSMSPendingConfirmation()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmailsToSend()
         {
             throw new NotImplementedException();
         }
@@ -74,31 +49,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetManualSMSByNumber(string number)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSPendingConfirmation()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public int GetTotalOfSMSSended()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
             throw new NotImplementedException();
@@ -109,22 +59,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateAlertsEmail(string idAlertsEmail, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsSMSConfirmation(string idAlertsSMS, DateTime confirmationDate)
         {
             throw new NotImplementedException();
         }
@@ -135,16 +70,6 @@ namespace time.track.logic
         }
 
         public void UpdateLastEmailSend(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMS(string idManualSMS, DateTime sendDate, int responseCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMSConfirmation(string idManualSMS, DateTime confirmationDate)
         {
             throw new NotImplementedException();
         }

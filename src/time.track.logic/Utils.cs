@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Net;
+using System.Net.Mail;
 using System.Net.Sockets;
+using time.track.utils;
 
 namespace time.track.logic
 {
@@ -26,6 +28,7 @@ namespace time.track.logic
         /// </summary>
         public class messageIn
         {
+            public int id { get; set; }
             public string number { get; set; }
             public string message { get; set; }
             public DateTime? createdAt { get; set; }
@@ -73,29 +76,91 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public static void SendEmail(Logic logic, string subject, string body, string emailsTo, string attachPath)
+        /// <summary>
+        /// Sends an HTML e-mail through the SMTP server of the Parameters table (SmtpHost, SmtpPort,
+        /// SmtpSsl, SmtpUser, SmtpPassword, SmtpFrom) to the ';'-separated addresses, with the file
+        /// attachPath attached when given. Whether it was sent; a failure is logged.
+        /// </summary>
+        public static bool SendEmail(Logic logic, string subject, string body, string emailsTo, string attachPath)
         {
-            throw new NotImplementedException();
+            try
+            {
+                Parameters parameters = logic.Parameters;
+                using (MailMessage mail = new MailMessage())
+                {
+                    mail.From = new MailAddress(parameters.SmtpFrom);
+                    foreach (string address in emailsTo.Split(';'))
+                    {
+                        if (address.Trim() != "")
+                        {
+                            mail.To.Add(address.Trim());
+                        }
+                    }
+                    if (mail.To.Count == 0)
+                    {
+                        Shared.Log.Error((logic.UseCloud ? logic.ClientId : "") + " SendEmail: no recipient for " + subject);
+                        return false;
+                    }
+                    mail.Subject = subject;
+                    mail.Body = body;
+                    mail.IsBodyHtml = true;
+                    if (!string.IsNullOrEmpty(attachPath))
+                    {
+                        mail.Attachments.Add(new Attachment(attachPath));
+                    }
+                    using (SmtpClient client = new SmtpClient(parameters.SmtpHost, parameters.SmtpPort))
+                    {
+                        client.EnableSsl = parameters.SmtpSsl;
+                        if (parameters.SmtpUser != "")
+                        {
+                            client.Credentials = new NetworkCredential(parameters.SmtpUser, parameters.SmtpPassword);
+                        }
+                        client.Send(mail);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Shared.Log.Error((logic.UseCloud ? logic.ClientId : "") + " SendEmail: " + ex.Message, ex);
+                return false;
+            }
         }
 
+        /// <summary>
+        /// Hands the SMS to the SMS gateway; responseCode is the gateway's id of the message.
+        /// Whether the gateway accepted it; a refusal is logged.
+        /// </summary>
         public static bool SendSMS(string number, string message, string client, ref int responseCode)
         {
-            throw new NotImplementedException();
+            try
+            {
+                responseCode = SmsGateway.Gateway.Send(number, message, client);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Shared.Log.Error(client + " SendSMS to " + number + ": " + ex.Message, ex);
+                return false;
+            }
         }
 
+        /// <summary>The gateway's SMS of that id (dateSend null until its delivery is reported).</summary>
         public static messageOut GetMessageOut(int id)
         {
-            throw new NotImplementedException();
+            return SmsGateway.Gateway.GetMessageOut(id);
         }
 
+        /// <summary>The SMS the gateway received that are not yet processed.</summary>
         public static List<messageIn> GetMessagesIn()
         {
-            throw new NotImplementedException();
+            return SmsGateway.Gateway.GetMessagesIn();
         }
 
+        /// <summary>Stores in the gateway the received SMS's dateProcessed and client.</summary>
         public static void UpdateMessageIn(messageIn message)
         {
-            throw new NotImplementedException();
+            SmsGateway.Gateway.UpdateMessageIn(message);
         }
 
         public static void ZipPack(string fileName, string zipFileName)
