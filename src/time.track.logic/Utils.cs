@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
@@ -163,9 +165,13 @@ namespace time.track.logic
             SmsGateway.Gateway.UpdateMessageIn(message);
         }
 
+        /// <summary>Writes zipFileName holding fileName (under its own name).</summary>
         public static void ZipPack(string fileName, string zipFileName)
         {
-            throw new NotImplementedException();
+            using (ZipArchive zip = ZipFile.Open(zipFileName, ZipArchiveMode.Create))
+            {
+                zip.CreateEntryFromFile(fileName, Path.GetFileName(fileName));
+            }
         }
 
         public static string replaceStringTemplates(DataTable dtEmployee, string template, DateTime occurrenceDate, string movimentFailure,
