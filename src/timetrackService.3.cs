@@ -1677,7 +1677,7 @@ namespace time.track
                                                             dt5.Rows[j]["numberToSend"].ToString(),
                                                             dt5.Rows[j]["messageToSend"].ToString(),
                                                             ClientSMS);
-                                        _logic.DbMethods.UpdateAlertsSMS(dt5.Rows[j]["idAlertsSMS"].ToString(), DateTime.Now);
+                                        _logic.DbMethods.UpdateAlertsSMS(dt5.Rows[j]["idAlertsSMS"].ToString(), DateTime.Now, responseCode);
                                     }
                                 }
                             }

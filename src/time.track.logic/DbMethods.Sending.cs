@@ -41,9 +41,9 @@ namespace time.track.logic
             Execute("DELETE FROM AlertsSMS WHERE idAlertsSMS = @idAlertsSMS", P("@idAlertsSMS", idAlertsSMS));
         }
 
-        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate)
+        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate, int id)
         {
-            Execute("UPDATE AlertsSMS SET sendDate = @sendDate WHERE idAlertsSMS = @idAlertsSMS", P("@sendDate", sendDate), P("@idAlertsSMS", idAlertsSMS));
+            Execute("UPDATE AlertsSMS SET sendDate = @sendDate, id = @id WHERE idAlertsSMS = @idAlertsSMS", P("@sendDate", sendDate), P("@id", id), P("@idAlertsSMS", idAlertsSMS));
         }
 
         /// <summary>The alert SMS sent with a gateway id (id) whose delivery is not yet confirmed.</summary>
