@@ -204,6 +204,25 @@ CREATE TABLE EmployeesDataChanged (
 );
 
 INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME
+);
 -- ---- scheduled services and their task queue ----
 
 CREATE TABLE CloudServiceType (
