@@ -184,6 +184,25 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME
+);
 -- ---- scheduled services and their task queue ----
 
 CREATE TABLE CloudServiceType (
