@@ -184,6 +184,47 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
+-- ---- SAP HR web service: employees' data changes, cities ----
+
+CREATE TABLE Cities (
+    idCity NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- One row per changed field of an employee (name: the Employees column changed, e.g. address,
+-- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
+CREATE TABLE EmployeesDataChanged (
+    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    value NVARCHAR,
+    oldValue NVARCHAR,
+    approved BIT DEFAULT 0,
+    createdAt DATETIME
+);
+
+INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
+
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME
+);
+
 -- ---- scheduled services and their task queue ----
 
 CREATE TABLE CloudServiceType (
@@ -469,27 +510,6 @@ INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, e
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
-
--- ---- SAP HR web service: employees' data changes, cities ----
-
-CREATE TABLE Cities (
-    idCity NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
--- One row per changed field of an employee (name: the Employees column changed, e.g. address,
--- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
-CREATE TABLE EmployeesDataChanged (
-    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    value NVARCHAR,
-    oldValue NVARCHAR,
-    approved BIT DEFAULT 0,
-    createdAt DATETIME
-);
-
-INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
 
 -- ---- ERP integration: task-management extras (sectors, units, zones, machines, task movements, ERP flags), cost centres, vacation summaries ----
 
