@@ -28,37 +28,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteAlertsSMS(string idAlertsSMS)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteManualSMS(string idManualSMS)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetAlertsSMSPendingConfirmation()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmailsToSend()
         {
             throw new NotImplementedException();
         }
@@ -73,31 +48,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetManualSMSByNumber(string number)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSPendingConfirmation()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public int GetTotalOfSMSSended()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
             throw new NotImplementedException();
@@ -108,22 +58,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateAlertsEmail(string idAlertsEmail, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsSMSConfirmation(string idAlertsSMS, DateTime confirmationDate)
         {
             throw new NotImplementedException();
         }
@@ -134,16 +69,6 @@ namespace time.track.logic
         }
 
         public void UpdateLastEmailSend(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMS(string idManualSMS, DateTime sendDate, int responseCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMSConfirmation(string idManualSMS, DateTime confirmationDate)
         {
             throw new NotImplementedException();
         }
@@ -188,191 +113,6 @@ namespace time.track.logic
 
         // ---- employees, visitors, cities, cost centers ----
 
-        public string AddOrUpdateEmployee(
-            int number,
-            string name,
-            int taxTableIRS,
-            int numberOfHolidays,
-            DateTime fiscalIncapacityBegin,
-            string idDepartment,
-            string cellNumber,
-            string nameEmergencyContact,
-            DateTime birthDate,
-            string idCityBirthPlace,
-            string districtOfBirth,
-            string idCountryBirthPlace,
-            DateTime admissionOnCompany,
-            string idNationality,
-            string residenceAddress,
-            string zipCode,
-            string closeTo,
-            string idCity,
-            string idCountry,
-            string phone,
-            string mobilePhone,
-            string email,
-            string nifOfSpouse,
-            string namesOfChilds,
-            string numberOfDependentes,
-            string photo,
-            string irsOccupation,
-            string irsEntityPayPoint,
-            string ssType,
-            string ssPalace,
-            string ssDelegation,
-            bool isActive,
-            string contactEmail,
-            string lastAlertSendDate,
-            bool confirm,
-            string idProfile,
-            string password,
-            string idAcademicDegree,
-            string description,
-            string shortName,
-            int passwordType,
-            string license,
-            string cardNumber,
-            string totalExtraHours,
-            int useTimeBank,
-            int postalCode,
-            string bankAccount,
-            string imagePath,
-            int vacationsTypeCalc,
-            int vacationsAlertDays,
-            int vacationsAlertPeriod,
-            string netBankAccount,
-            int grossSalary,
-            string socialSecurityContribPerc,
-            int vacationsAllowSubsDiscountDaysPerc,
-            string employeeFlexible,
-            string employeeOnLeft,
-            string reportSendEmail,
-            string idPortCityOnEmployeeEstabelecement,
-            bool ignoreUseLegalHolidaysTolerance,
-            DateTime nextAdmissionDate,
-            string navision,
-            string fototag,
-            bool ignoreAutomaticAssignExtraHours,
-            bool alternateSuperior,
-            int pisCredit,
-            int pisDebit,
-            int fiscalInscricao,
-            bool isIregular,
-            bool extraFlag1,
-            string biometricOid,
-            bool extraFlag2,
-            bool alertOldAdmission,
-            string personalEmail,
-            string costCenter,
-            string mobilePhone2,
-            string acessToken,
-            string accountNumber,
-            string accountNumberDigit,
-            string accessCardNumber,
-            DateTime accessDateFrom,
-            DateTime accessDateUntil,
-            DateTime accessAuxDateFrom,
-            DateTime accessAuxDateUntil,
-            bool pppAuthorization,
-            bool requireRegisterPPP,
-            string mesId)
-        {
-            return AddOrUpdateEmployee(number, name, taxTableIRS, numberOfHolidays, fiscalIncapacityBegin, idDepartment, cellNumber, nameEmergencyContact, birthDate, idCityBirthPlace, districtOfBirth, idCountryBirthPlace, admissionOnCompany, idNationality, residenceAddress, zipCode, closeTo, idCity, idCountry, phone, mobilePhone, email, string.Empty, nifOfSpouse, namesOfChilds, numberOfDependentes, photo, irsOccupation, irsEntityPayPoint, ssType, ssPalace, ssDelegation, isActive, contactEmail, lastAlertSendDate, confirm, idProfile, password, idAcademicDegree, description, shortName, passwordType, license, cardNumber, totalExtraHours, useTimeBank, postalCode, bankAccount, imagePath, vacationsTypeCalc, vacationsAlertDays, vacationsAlertPeriod, netBankAccount, grossSalary, socialSecurityContribPerc, vacationsAllowSubsDiscountDaysPerc, employeeFlexible, employeeOnLeft, reportSendEmail, idPortCityOnEmployeeEstabelecement, ignoreUseLegalHolidaysTolerance, nextAdmissionDate, navision, fototag, ignoreAutomaticAssignExtraHours, alternateSuperior, pisCredit, pisDebit, fiscalInscricao, isIregular, extraFlag1, biometricOid, extraFlag2, alertOldAdmission, personalEmail, costCenter, mobilePhone2, acessToken, accountNumber, accountNumberDigit, accessCardNumber, accessDateFrom, accessDateUntil, accessAuxDateFrom, accessAuxDateUntil, pppAuthorization, requireRegisterPPP, mesId);
-        }
-
-        public string AddOrUpdateEmployee(
-            int number,
-            string name,
-            int taxTableIRS,
-            int numberOfHolidays,
-            DateTime fiscalIncapacityBegin,
-            string idDepartment,
-            string cellNumber,
-            string nameEmergencyContact,
-            DateTime birthDate,
-            string idCityBirthPlace,
-            string districtOfBirth,
-            string idCountryBirthPlace,
-            DateTime admissionOnCompany,
-            string idNationality,
-            string residenceAddress,
-            string zipCode,
-            string closeTo,
-            string idCity,
-            string idCountry,
-            string phone,
-            string mobilePhone,
-            string email,
-            string email2,
-            string nifOfSpouse,
-            string namesOfChilds,
-            string numberOfDependentes,
-            string photo,
-            string irsOccupation,
-            string irsEntityPayPoint,
-            string ssType,
-            string ssPalace,
-            string ssDelegation,
-            bool isActive,
-            string contactEmail,
-            string lastAlertSendDate,
-            bool confirm,
-            string idProfile,
-            string password,
-            string idAcademicDegree,
-            string description,
-            string shortName,
-            int passwordType,
-            string license,
-            string cardNumber,
-            string totalExtraHours,
-            int useTimeBank,
-            int postalCode,
-            string bankAccount,
-            string imagePath,
-            int vacationsTypeCalc,
-            int vacationsAlertDays,
-            int vacationsAlertPeriod,
-            string netBankAccount,
-            int grossSalary,
-            string socialSecurityContribPerc,
-            int vacationsAllowSubsDiscountDaysPerc,
-            string employeeFlexible,
-            string employeeOnLeft,
-            string reportSendEmail,
-            string idPortCityOnEmployeeEstabelecement,
-            bool ignoreUseLegalHolidaysTolerance,
-            DateTime nextAdmissionDate,
-            string navision,
-            string fototag,
-            bool ignoreAutomaticAssignExtraHours,
-            bool alternateSuperior,
-            int pisCredit,
-            int pisDebit,
-            int fiscalInscricao,
-            bool isIregular,
-            bool extraFlag1,
-            string biometricOid,
-            bool extraFlag2,
-            bool alertOldAdmission,
-            string personalEmail,
-            string costCenter,
-            string mobilePhone2,
-            string acessToken,
-            string accountNumber,
-            string accountNumberDigit,
-            string accessCardNumber,
-            DateTime accessDateFrom,
-            DateTime accessDateUntil,
-            DateTime accessAuxDateFrom,
-            DateTime accessAuxDateUntil,
-            bool pppAuthorization,
-            bool requireRegisterPPP,
-            string mesId)
-        {
-            throw new NotImplementedException();
-        }
-
         public string AddCentrosCusto(string idCostCenter, string name, string description, string notes, string code)
         {
             throw new NotImplementedException();
@@ -383,17 +123,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void deleteEmployeesDataChanged(string idEmployeesDataChanged)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAllAptitudeExamsEmployee(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
         }
@@ -428,22 +158,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeeOperationalSkills(string idEmployee)
         {
             throw new NotImplementedException();
         }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
         }
@@ -469,11 +189,6 @@ namespace time.track.logic
         }
 
         public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateEmployeeRensanex(int number, string name, DateTime cardValidUntil, DateTime validFrom, string idEmployees)
         {
             throw new NotImplementedException();
         }
