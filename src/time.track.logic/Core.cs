@@ -110,8 +110,8 @@ namespace time.track.logic
         public bool NewMoviment(string idDevice, int verifyType, DateTime date, int employeeNumber, int inoutMode, bool showMsgError,
                                 string workCode, bool deleteFile, int tnaEvent, string sourcePosID, string sourcePosName)
         {
-            string idEmployee = _logic.DbMethods.GetEmployeeIdFromNumber(employeeNumber);
-            if (idEmployee == "")
+            DataTable dtEmployee = _logic.DbMethods.GetEmployeeFromNumber(employeeNumber, false, false);
+            if (dtEmployee.Rows.Count == 0)
             {
                 if (showMsgError)
                 {
@@ -120,6 +120,7 @@ namespace time.track.logic
                 return false;
             }
 
+            string idEmployee = dtEmployee.Rows[0]["idEmployees"].ToString();
             bool isTask = workCode != "" && workCode != "0";
             bool stored = false;
             if (!IsDuplicatedMoviment(date, idEmployee, showMsgError))

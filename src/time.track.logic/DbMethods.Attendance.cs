@@ -105,13 +105,6 @@ namespace time.track.logic
                 WHERE e.idEmployees = @idEmployees AND d.dwDate = @date", P("@idEmployees", idEmployees), P("@date", date));
         }
 
-        /// <summary>The id of the active employee with that number, "" when none.</summary>
-        public string GetEmployeeIdFromNumber(int number)
-        {
-            DataTable dt = Query("SELECT idEmployees FROM Employees WHERE number = @number AND deleted = 0 ORDER BY active DESC", P("@number", number));
-            return dt.Rows.Count > 0 ? dt.Rows[0]["idEmployees"].ToString() : "";
-        }
-
         /// <summary>The employees that get automatic ins and outs (column idEmployee).</summary>
         public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
         {
