@@ -13,7 +13,7 @@ namespace time.track.logic
     public partial class DbMethods
     {
         /// <summary>Durations are stored as 2001-01-01 plus the duration.</summary>
-        public static readonly DateTime DurationBase = new DateTime(2001, 1, 1);
+        static readonly DateTime DurationBase = new DateTime(2001, 1, 1);
 
         // ---- movements ----
 
