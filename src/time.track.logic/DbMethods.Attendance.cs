@@ -13,7 +13,7 @@ namespace time.track.logic
     public partial class DbMethods
     {
         /// <summary>Durations are stored as 2001-01-01 plus the duration.</summary>
-        public static readonly DateTime DurationBase = new DateTime(2001, 1, 1);
+        static readonly DateTime DurationBase = new DateTime(2001, 1, 1);
 
         // ---- movements ----
 
@@ -103,13 +103,6 @@ namespace time.track.logic
         {
             return Query(@"SELECT d.* FROM MovimentsFromDevice d INNER JOIN Employees e ON e.number = d.dwEnrollNumber
                 WHERE e.idEmployees = @idEmployees AND d.dwDate = @date", P("@idEmployees", idEmployees), P("@date", date));
-        }
-
-        /// <summary>The id of the active employee with that number, "" when none.</summary>
-        public string GetEmployeeIdFromNumber(int number)
-        {
-            DataTable dt = Query("SELECT idEmployees FROM Employees WHERE number = @number AND deleted = 0 ORDER BY active DESC", P("@number", number));
-            return dt.Rows.Count > 0 ? dt.Rows[0]["idEmployees"].ToString() : "";
         }
 
         /// <summary>The employees that get automatic ins and outs (column idEmployee).</summary>
