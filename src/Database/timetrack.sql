@@ -183,3 +183,164 @@ CREATE TABLE AlertsSMS (
     confirmationDate DATETIME,
     id INT
 );
+
+-- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
+
+CREATE TABLE AlertTypes (
+    idAlertType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- An alert: its type, limit (properties), recipients and templates. General alerts are stamped here
+-- (lastProcess); employee alerts are stamped on EmployeesAlerts.
+CREATE TABLE Alerts (
+    idAlerts NVARCHAR PRIMARY KEY,
+    idAlertType NVARCHAR,
+    name NVARCHAR,
+    properties NVARCHAR DEFAULT '',
+    sendToEmployees BIT DEFAULT 0,
+    sendToEmployeesSMS BIT DEFAULT 0,
+    sendToSuperior BIT DEFAULT 0,
+    sendToSuperiorSMS BIT DEFAULT 0,
+    sendToSpecificEmail NVARCHAR DEFAULT '',
+    sendToSpecificSMS NVARCHAR DEFAULT '',
+    employeesSubjectTemplate NVARCHAR DEFAULT '',
+    employeesBodyTemplate NVARCHAR DEFAULT '',
+    superiorSubjectTemplate NVARCHAR DEFAULT '',
+    superiorBodyTemplate NVARCHAR DEFAULT '',
+    active BIT DEFAULT 1,
+    lastProcess DATETIME
+);
+
+-- An alert given to an employee: when it is next processed (lastProcess) and, for the scheduled types,
+-- when it is due (monthly on dayOfMonth, or on the weekdays of daysToRepeat 1=Sunday..7=Saturday, or on
+-- date; at time H:M).
+CREATE TABLE EmployeesAlerts (
+    idEmployeesAlerts NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idEmployees NVARCHAR,
+    lastProcess DATETIME,
+    oneTimePerMonth BIT DEFAULT 0,
+    dayOfMonth INT DEFAULT 1,
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    date DATETIME,
+    time NVARCHAR DEFAULT ''
+);
+
+-- Superiors of an employee besides Employees.idSuperior.
+CREATE TABLE EmployeesSuperiors (
+    idEmployees NVARCHAR,
+    idEmployeesSuperior NVARCHAR
+);
+
+CREATE TABLE EmployeesContracts (
+    idEmployeesContracts NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE EmployeesSkills (
+    idEmployeesSkills NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    dateBegin DATETIME,
+    dateEnd DATETIME
+);
+
+CREATE TABLE EmployeesCareerFunction (
+    idEmployeesCareerFunction NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE AptitudeExams (
+    idAptitudeExams NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    examDate DATETIME,
+    expirationDate DATETIME
+);
+
+CREATE TABLE EmployeesOperationalSkills (
+    idEmployeesOperationalSkills NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    dateBegin DATETIME,
+    dateEnd DATETIME
+);
+
+CREATE TABLE EmployeesDocuments (
+    idEmployeesDocuments NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    expirationDate DATETIME
+);
+
+-- Access time zones: a device open on the weekdays of daysOfWeek (1=Sunday..7=Saturday) between
+-- startHour and endHour; EmployeesTimeZones gives them to employees for a period (endDate empty: open).
+CREATE TABLE TimeZones (
+    idTimeZones NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    idDevices NVARCHAR,
+    daysOfWeek NVARCHAR DEFAULT '1234567',
+    startHour NVARCHAR DEFAULT '00:00',
+    endHour NVARCHAR DEFAULT '23:59'
+);
+
+CREATE TABLE EmployeesTimeZones (
+    idEmployeesTimeZones NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idTimeZones NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+INSERT INTO AlertTypes (idAlertType, name) VALUES
+    ('alert-access-unauthorized-doors', 'AccessOnUnauthorizedDoors'),
+    ('alert-annuity', 'Annuity'),
+    ('alert-approve-absences', 'ApproveAbences'),
+    ('alert-approve-moviments', 'ApproveMoviments'),
+    ('alert-approve-vacations', 'ApproveVacations'),
+    ('alert-approved-rejected-info', 'ApprovedRejectedInfo'),
+    ('alert-birthday', 'Birthday'),
+    ('alert-consecutive-faults', 'ConsecutiveFaults'),
+    ('alert-consecutive-lates', 'ConsecutivesLates'),
+    ('alert-day-extra-hours', 'DayExtraHours'),
+    ('alert-documents-ending', 'DocumentsEnding'),
+    ('alert-documents-not-filled', 'DocumentsNotFilled'),
+    ('alert-vacations-faults', 'EmployeesVacationsFaults'),
+    ('alert-fixed-schedule-failure', 'FixedScheduleFailure'),
+    ('alert-home-years', 'HomeYears'),
+    ('alert-immediate-late', 'ImmediateLate'),
+    ('alert-immediate-missing-movements', 'ImmediateWhenMissingMovementsOnSchedule'),
+    ('alert-immediate-outside-schedule', 'ImmediateWhenMovementsOutsideSchedule'),
+    ('alert-info-of-schedule', 'InfoOfSchedule'),
+    ('alert-late', 'Late'),
+    ('alert-late-limit', 'LateLimite'),
+    ('alert-mark-absences', 'MarkAbsences'),
+    ('alert-mark-moviments', 'MarkMoviments'),
+    ('alert-mark-vacations', 'MarkVacations'),
+    ('alert-month-extra-hours', 'MonthExtraHours'),
+    ('alert-month-faults', 'MonthFaults'),
+    ('alert-month-late', 'MonthLate'),
+    ('alert-monthly-payment', 'MonthlyPayment'),
+    ('alert-task-movements-to-approve', 'MovementsTasksToBeApproved'),
+    ('alert-movements-with-reasons', 'MovementsWithReasons'),
+    ('alert-moviment-failure', 'MovimentFailure'),
+    ('alert-moviment-missing', 'MovimentMissing'),
+    ('alert-network-failure', 'NetworkFailure'),
+    ('alert-package-hours-available', 'PackageHoursAvailable'),
+    ('alert-reactivation', 'Reactivation'),
+    ('alert-reports-available', 'ReportsAvailaible'),
+    ('alert-schedule-failure', 'ScheduleFailure'),
+    ('alert-temperature', 'Temperature'),
+    ('alert-untrained-days', 'UntrainedDays'),
+    ('alert-visitor-register', 'VisitorRegister'),
+    ('alert-week-schedule-failure', 'WeekScheduleFailure'),
+    ('alert-year-extra-hours', 'YearExtraHours'),
+    ('alert-year-faults', 'YearFaults');
