@@ -19,15 +19,7 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-        public void AddAlertsEmail(string idAlerts, string emailTo, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void AddAlertsSMS(string idAlerts, string number, string body, bool checkSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
         {
@@ -69,10 +61,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployeesAlertsByLastProcess(DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetManualSMSByNumber(string number)
         {
@@ -129,10 +117,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployeesAlertsLastProcess(string idEmployeesAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -420,10 +404,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAptitudeExamsEmployee(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
 
         public DataTable getCitiesById(string idCity)
@@ -441,35 +421,15 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployee(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeCareerFunction(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeContracts(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeDocuments(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeOperationalSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
         {
@@ -481,15 +441,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeSuperior(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -568,10 +520,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetTimeZonesOfEmployeeForDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
         {

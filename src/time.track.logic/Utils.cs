@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 
 namespace time.track.logic
 {
@@ -108,7 +109,43 @@ namespace time.track.logic
                                                     DataRow drVisitor, string extraField1, string extraField2, string deviceName, string extraField3,
                                                     string portalUrl)
         {
-            throw new NotImplementedException();
+            Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            {
+                { "occurrenceDate", occurrenceDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) },
+                { "occurrenceHour", occurrenceDate.ToString("HH:mm", CultureInfo.InvariantCulture) },
+                { "movimentFailure", movimentFailure },
+                { "alertLimit", alertLimit },
+                { "hoursTotal", hoursTotal },
+                { "daysTotal", daysTotal },
+                { "documentType", documentType },
+                { "deviceName", deviceName },
+                { "extraField1", extraField1 },
+                { "extraField2", extraField2 },
+                { "extraField3", extraField3 },
+                { "portalUrl", portalUrl }
+            };
+            DataRow dr = dtEmployee != null && dtEmployee.Rows.Count > 0 ? dtEmployee.Rows[0] : drVisitor;
+            // {{name}}: one of the values above, else a column of the employee's (or visitor's) row;
+            // an unknown name stays as written.
+            return Regex.Replace(template ?? "", @"\{\{\s*(\w+)\s*\}\}", m =>
+            {
+                string name = m.Groups[1].Value;
+                if (values.ContainsKey(name))
+                {
+                    return values[name] ?? "";
+                }
+                if (dr != null && dr.Table.Columns.Contains(name))
+                {
+                    object value = dr[name];
+                    if (value is DateTime)
+                    {
+                        DateTime date = (DateTime)value;
+                        return date.ToString(date.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                    }
+                    return value.ToString();
+                }
+                return m.Value;
+            });
         }
     }
 }
