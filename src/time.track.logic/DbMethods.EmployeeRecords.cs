@@ -35,7 +35,7 @@ namespace time.track.logic
         public DataTable GetEmployeeSuperior(string idEmployee)
         {
             return Query(@"SELECT idEmployeesSuperior FROM EmployeesSuperiors WHERE idEmployees = @idEmployees
-                UNION SELECT idSuperior FROM Employees WHERE idEmployees = @idEmployees AND idSuperior IS NOT NULL AND idSuperior <> ''",
+                UNION SELECT idSuperior FROM Employees WHERE idEmployees = @idEmployees AND idSuperior IS NOT NULL AND idSuperior <> '' ORDER BY 1",
                 P("@idEmployees", idEmployee));
         }
 
