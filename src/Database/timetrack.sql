@@ -184,6 +184,233 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
+-- ---- scheduled services and their task queue ----
+
+CREATE TABLE CloudServiceType (
+    idCloudServiceType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE CloudService (
+    idCloudService NVARCHAR PRIMARY KEY,
+    idCloudServiceType NVARCHAR,
+    name NVARCHAR,
+    active BIT DEFAULT 1,
+    time NVARCHAR DEFAULT '00:00:00',
+    date DATETIME DEFAULT '1900-01-01 00:00:00',
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    repeatTime BIT DEFAULT 0,
+    timeToRepeat NVARCHAR DEFAULT '00:00:00',
+    repeatDuration NVARCHAR DEFAULT '00:00:00',
+    allEmployees BIT DEFAULT 1,
+    numberDaysBack INT DEFAULT 1,
+    companyCode NVARCHAR DEFAULT '',
+    onlyFromLastExport BIT DEFAULT 0,
+    fileName NVARCHAR DEFAULT '',
+    apiUrl NVARCHAR DEFAULT '',
+    sqlInstance NVARCHAR DEFAULT '',
+    sqlDatabase NVARCHAR DEFAULT '',
+    sqlLogin NVARCHAR DEFAULT '',
+    sqlPass NVARCHAR DEFAULT '',
+    lastRun DATETIME,
+    lastRunSuccess BIT
+);
+
+CREATE TABLE CloudServiceEmployees (
+    idCloudService NVARCHAR,
+    idEmployees NVARCHAR
+);
+
+CREATE TABLE CloudServiceTask (
+    idCloudServiceTask NVARCHAR PRIMARY KEY,
+    idCloudService NVARCHAR,
+    createdAt DATETIME
+);
+
+INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
+    ('service-alerts', 'Alerts'),
+    ('service-backup-database', 'Backup database'),
+    ('service-export-files', 'Export files'),
+    ('service-export-tasks-sgm', 'Export tasks SGM'),
+    ('service-import-moviments', 'Import movements'),
+    ('service-import-phc-tasks', 'Import PHC tasks'),
+    ('service-recalc-data', 'Recalculate data'),
+    ('service-recalc-moviments', 'Recalculate movements'),
+    ('service-recalc-statistics', 'Recalculate statistics'),
+    ('service-send-tasks-devices', 'Send tasks to devices'),
+    ('service-sync-time', 'Sync time');
+
+-- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
+-- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
+-- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
+-- '2001-01-01' plus the duration.
+
+CREATE TABLE MovimentsType (
+    idMovimentsType NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    isEntry BIT DEFAULT 0
+);
+
+CREATE TABLE Moviments (
+    idMoviments NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    date DATETIME,
+    idMovimentsType NVARCHAR,
+    idDevices NVARCHAR,
+    idReasons NVARCHAR DEFAULT '',
+    idUsers NVARCHAR DEFAULT '',
+    description NVARCHAR DEFAULT '',
+    workCode NVARCHAR DEFAULT '',
+    latitude NVARCHAR DEFAULT '',
+    longitude NVARCHAR DEFAULT '',
+    verifyMode INT DEFAULT 0,
+    inOutMode INT DEFAULT 0,
+    tnaEvent INT DEFAULT -1,
+    manualyClassified BIT DEFAULT 0,
+    approved BIT DEFAULT 1,
+    isTask BIT DEFAULT 0,
+    isAutomatic BIT DEFAULT 0,
+    treated BIT DEFAULT 0,
+    notes NVARCHAR DEFAULT '',
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE Schedules (
+    idSchedules NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    weekSchedule BIT DEFAULT 0,
+    minWeekWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+-- One line per worked weekday (weekDay 1 = Sunday ... 7 = Saturday); a weekday without a line is a day off.
+CREATE TABLE SchedulesLines (
+    idSchedulesLines NVARCHAR PRIMARY KEY,
+    idSchedules NVARCHAR,
+    weekDay INT,
+    entryHour DATETIME,
+    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    exitHour DATETIME,
+    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    hourToChangeDay DATETIME DEFAULT '2001-01-01 00:00:00',
+    startPreviousDay BIT DEFAULT 0,
+    isento BIT DEFAULT 0,
+    minWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+CREATE TABLE SchedulesBreaks (
+    idSchedulesBreaks NVARCHAR PRIMARY KEY,
+    idSchedules NVARCHAR,
+    exitHour DATETIME,
+    entryHour DATETIME,
+    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+-- An employee without a row here follows the default schedule (Oids.oidSchedules).
+CREATE TABLE EmployeesSchedules (
+    idEmployeesSchedules NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idSchedules NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE Holidays (
+    idHolidays NVARCHAR PRIMARY KEY,
+    date DATETIME,
+    description NVARCHAR,
+    isTolerance BIT DEFAULT 0
+);
+
+CREATE TABLE Reasons (
+    idReasons NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR,
+    alertsWhenMovements BIT DEFAULT 0
+);
+
+CREATE TABLE Absences (
+    idAbsences NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idReason NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    description NVARCHAR DEFAULT '',
+    approved BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+CREATE TABLE Vacations (
+    idVacations NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    numberDays FLOAT,
+    approved BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+-- One row per employee and day, written by Core.recalcData.
+CREATE TABLE WorkResume (
+    idWorkResume NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    date DATETIME,
+    idSchedule NVARCHAR,
+    minWorkHours DATETIME,
+    efectiveWorkHours DATETIME,
+    extraHours DATETIME,
+    late BIT DEFAULT 0,
+    lateTime DATETIME,
+    fault BIT DEFAULT 0,
+    isOnAbsences BIT DEFAULT 0,
+    isOnVacancies BIT DEFAULT 0,
+    isHoliday BIT DEFAULT 0,
+    weekSchedule BIT DEFAULT 0,
+    monthIsento BIT DEFAULT 0,
+    moviments INT DEFAULT 0,
+    updatedAt DATETIME
+);
+
+-- One row per day, written by Core.calcStatistics.
+CREATE TABLE Statistics (
+    idStatistics NVARCHAR PRIMARY KEY,
+    date DATETIME,
+    employees INT,
+    present INT,
+    late INT,
+    faults INT,
+    onVacations INT,
+    onAbsences INT,
+    createdAt DATETIME
+);
+
+ALTER TABLE Employees ADD COLUMN automaticInsOuts BIT DEFAULT 0;
+
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-work', 'Entrada', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-break', 'Saída para intervalo', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-after-break', 'Entrada após intervalo', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-work', 'Saída', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-extra-hours', 'Entrada horas extra', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-extra-hours', 'Saída horas extra', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-start', 'Início de tarefa', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-stop', 'Fim de tarefa', 0);
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault', 'F', 'Falta');
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault-fixed-schedule', 'FH', 'Falta de horário fixo');
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-late', 'A', 'Atraso');
+INSERT INTO Schedules (idSchedules, name) VALUES ('schedule-default', 'Default');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-2', 'schedule-default', 2, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-3', 'schedule-default', 3, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-4', 'schedule-default', 4, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
+
 -- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
 
 CREATE TABLE AlertTypes (
@@ -296,82 +523,6 @@ CREATE TABLE EmployeesTimeZones (
     idEmployeesTimeZones NVARCHAR PRIMARY KEY,
     idEmployees NVARCHAR,
     idTimeZones NVARCHAR,
--- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
--- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
--- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
--- '2001-01-01' plus the duration.
-
-CREATE TABLE MovimentsType (
-    idMovimentsType NVARCHAR PRIMARY KEY,
-    name NVARCHAR,
-    isEntry BIT DEFAULT 0
-);
-
-CREATE TABLE Moviments (
-    idMoviments NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    date DATETIME,
-    idMovimentsType NVARCHAR,
-    idDevices NVARCHAR,
-    idReasons NVARCHAR DEFAULT '',
-    idUsers NVARCHAR DEFAULT '',
-    description NVARCHAR DEFAULT '',
-    workCode NVARCHAR DEFAULT '',
-    latitude NVARCHAR DEFAULT '',
-    longitude NVARCHAR DEFAULT '',
-    verifyMode INT DEFAULT 0,
-    inOutMode INT DEFAULT 0,
-    tnaEvent INT DEFAULT -1,
-    manualyClassified BIT DEFAULT 0,
-    approved BIT DEFAULT 1,
-    isTask BIT DEFAULT 0,
-    isAutomatic BIT DEFAULT 0,
-    treated BIT DEFAULT 0,
-    notes NVARCHAR DEFAULT '',
-    createdAt DATETIME,
-    updatedAt DATETIME
-);
-
-CREATE TABLE Schedules (
-    idSchedules NVARCHAR PRIMARY KEY,
-    name NVARCHAR,
-    weekSchedule BIT DEFAULT 0,
-    minWeekWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
-);
-
--- One line per worked weekday (weekDay 1 = Sunday ... 7 = Saturday); a weekday without a line is a day off.
-CREATE TABLE SchedulesLines (
-    idSchedulesLines NVARCHAR PRIMARY KEY,
-    idSchedules NVARCHAR,
-    weekDay INT,
-    entryHour DATETIME,
-    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    exitHour DATETIME,
-    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    hourToChangeDay DATETIME DEFAULT '2001-01-01 00:00:00',
-    startPreviousDay BIT DEFAULT 0,
-    isento BIT DEFAULT 0,
-    minWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
-);
-
-CREATE TABLE SchedulesBreaks (
-    idSchedulesBreaks NVARCHAR PRIMARY KEY,
-    idSchedules NVARCHAR,
-    exitHour DATETIME,
-    entryHour DATETIME,
-    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
-    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00'
-);
-
--- An employee without a row here follows the default schedule (Oids.oidSchedules).
-CREATE TABLE EmployeesSchedules (
-    idEmployeesSchedules NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    idSchedules NVARCHAR,
     startDate DATETIME,
     endDate DATETIME
 );
@@ -420,148 +571,3 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
--- ---- scheduled services and their task queue ----
-
-CREATE TABLE CloudServiceType (
-    idCloudServiceType NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
-CREATE TABLE CloudService (
-    idCloudService NVARCHAR PRIMARY KEY,
-    idCloudServiceType NVARCHAR,
-    name NVARCHAR,
-    active BIT DEFAULT 1,
-    time NVARCHAR DEFAULT '00:00:00',
-    date DATETIME DEFAULT '1900-01-01 00:00:00',
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    repeatTime BIT DEFAULT 0,
-    timeToRepeat NVARCHAR DEFAULT '00:00:00',
-    repeatDuration NVARCHAR DEFAULT '00:00:00',
-    allEmployees BIT DEFAULT 1,
-    numberDaysBack INT DEFAULT 1,
-    companyCode NVARCHAR DEFAULT '',
-    onlyFromLastExport BIT DEFAULT 0,
-    fileName NVARCHAR DEFAULT '',
-    apiUrl NVARCHAR DEFAULT '',
-    sqlInstance NVARCHAR DEFAULT '',
-    sqlDatabase NVARCHAR DEFAULT '',
-    sqlLogin NVARCHAR DEFAULT '',
-    sqlPass NVARCHAR DEFAULT '',
-    lastRun DATETIME,
-    lastRunSuccess BIT
-);
-
-CREATE TABLE CloudServiceEmployees (
-    idCloudService NVARCHAR,
-    idEmployees NVARCHAR
-);
-
-CREATE TABLE CloudServiceTask (
-    idCloudServiceTask NVARCHAR PRIMARY KEY,
-    idCloudService NVARCHAR,
-    createdAt DATETIME
-);
-
-INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
-    ('service-alerts', 'Alerts'),
-    ('service-backup-database', 'Backup database'),
-    ('service-export-files', 'Export files'),
-    ('service-export-tasks-sgm', 'Export tasks SGM'),
-    ('service-import-moviments', 'Import movements'),
-    ('service-import-phc-tasks', 'Import PHC tasks'),
-    ('service-recalc-data', 'Recalculate data'),
-    ('service-recalc-moviments', 'Recalculate movements'),
-    ('service-recalc-statistics', 'Recalculate statistics'),
-    ('service-send-tasks-devices', 'Send tasks to devices'),
-    ('service-sync-time', 'Sync time');
-CREATE TABLE Holidays (
-    idHolidays NVARCHAR PRIMARY KEY,
-    date DATETIME,
-    description NVARCHAR,
-    isTolerance BIT DEFAULT 0
-);
-
-CREATE TABLE Reasons (
-    idReasons NVARCHAR PRIMARY KEY,
-    code NVARCHAR,
-    name NVARCHAR,
-    alertsWhenMovements BIT DEFAULT 0
-);
-
-CREATE TABLE Absences (
-    idAbsences NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    idReason NVARCHAR,
-    startDate DATETIME,
-    endDate DATETIME,
-    description NVARCHAR DEFAULT '',
-    approved BIT DEFAULT 1,
-    createdAt DATETIME
-);
-
-CREATE TABLE Vacations (
-    idVacations NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    startDate DATETIME,
-    endDate DATETIME,
-    numberDays FLOAT,
-    approved BIT DEFAULT 1,
-    createdAt DATETIME
-);
-
--- One row per employee and day, written by Core.recalcData.
-CREATE TABLE WorkResume (
-    idWorkResume NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    date DATETIME,
-    idSchedule NVARCHAR,
-    minWorkHours DATETIME,
-    efectiveWorkHours DATETIME,
-    extraHours DATETIME,
-    late BIT DEFAULT 0,
-    lateTime DATETIME,
-    fault BIT DEFAULT 0,
-    isOnAbsences BIT DEFAULT 0,
-    isOnVacancies BIT DEFAULT 0,
-    isHoliday BIT DEFAULT 0,
-    weekSchedule BIT DEFAULT 0,
-    monthIsento BIT DEFAULT 0,
-    moviments INT DEFAULT 0,
-    updatedAt DATETIME
-);
-
--- One row per day, written by Core.calcStatistics.
-CREATE TABLE Statistics (
-    idStatistics NVARCHAR PRIMARY KEY,
-    date DATETIME,
-    employees INT,
-    present INT,
-    late INT,
-    faults INT,
-    onVacations INT,
-    onAbsences INT,
-    createdAt DATETIME
-);
-
-ALTER TABLE Employees ADD COLUMN automaticInsOuts BIT DEFAULT 0;
-
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-work', 'Entrada', 1);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-break', 'Saída para intervalo', 0);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-after-break', 'Entrada após intervalo', 1);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-work', 'Saída', 0);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-extra-hours', 'Entrada horas extra', 1);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-extra-hours', 'Saída horas extra', 0);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-start', 'Início de tarefa', 1);
-INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-stop', 'Fim de tarefa', 0);
-INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault', 'F', 'Falta');
-INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault-fixed-schedule', 'FH', 'Falta de horário fixo');
-INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-late', 'A', 'Atraso');
-INSERT INTO Schedules (idSchedules, name) VALUES ('schedule-default', 'Default');
-INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-2', 'schedule-default', 2, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
-INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-3', 'schedule-default', 3, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
-INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-4', 'schedule-default', 4, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
-INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
-INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
-INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');

@@ -93,5 +93,67 @@ namespace time.track.logic
                 UNION ALL SELECT idAlertType FROM Alerts WHERE idAlerts = @id", P("@id", idAlerts));
             return dt.Rows.Count > 0 ? dt.Rows[0]["idAlertType"].ToString() : "";
         }
+
+        // ---- what the alerts count in a period ----
+
+        /// <summary>
+        /// The employee's days with extra hours in the period (work resume): date, code, quantity in
+        /// hours, with the employee's number and rhEmployeeNumber.
+        /// </summary>
+        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            DateTime zero = new DateTime(2001, 1, 1);
+            DataTable dt = Query(@"SELECT w.idEmployees, w.date, w.extraHours, '' AS code, e.number, e.rhEmployeeNumber
+                FROM WorkResume w INNER JOIN Employees e ON e.idEmployees = w.idEmployees
+                WHERE w.idEmployees = @idEmployees AND w.date >= @startDate AND w.date <= @endDate AND w.extraHours > @zero
+                ORDER BY w.date", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@zero", zero)).Copy();
+            dt.Columns.Add("quantity", typeof(double));
+            foreach (DataRow dr in dt.Rows)
+            {
+                dr["quantity"] = Math.Round((Convert.ToDateTime(dr["extraHours"]) - zero).TotalHours, 2);
+            }
+            DataSet ds = new DataSet();
+            ds.Tables.Add(dt);
+            return ds;
+        }
+
+        /// <summary>The employee's absences that overlap the period, with their reason (code, name, alertsWhenMovements).</summary>
+        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            return GetEmployeeDatePeriodAbsencesByReason(idEmployee, startDate, endDate, "");
+        }
+
+        /// <summary>As GetEmployeeDatePeriodAbsences, only those of the reason (all when idReasons is "").</summary>
+        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
+        {
+            return Query(@"SELECT a.*, r.code, r.name AS reasonName, r.alertsWhenMovements
+                FROM Absences a LEFT JOIN Reasons r ON r.idReasons = a.idReason
+                WHERE a.idEmployees = @idEmployees AND a.startDate <= @endDate AND a.endDate >= @startDate AND (@idReasons = '' OR a.idReason = @idReasons)
+                ORDER BY a.startDate", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@idReasons", idReasons));
+        }
+
+        /// <summary>The employee's approved vacations that overlap the period.</summary>
+        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
+        {
+            return Query(@"SELECT * FROM Vacations
+                WHERE idEmployees = @idEmployees AND approved = 1 AND startDate <= @endDate AND endDate >= @startDate
+                ORDER BY startDate", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate));
+        }
+
+        /// <summary>The employee's movements in the interval, the latest first; without withWorkCode, only those without a work code.</summary>
+        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
+        {
+            return Query(@"SELECT * FROM Moviments
+                WHERE idEmployees = @idEmployees AND date >= @startDate AND date <= @endDate AND (@withWorkCode = 1 OR workCode IS NULL OR workCode = '')
+                ORDER BY date DESC", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@withWorkCode", withWorkCode));
+        }
+
+        /// <summary>The task movements still waiting for approval dated before until, of the employee (all when idEmployee is "").</summary>
+        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
+        {
+            return Query(@"SELECT * FROM Moviments
+                WHERE isTask = 1 AND approved = 0 AND date < @until AND (@idEmployees = '' OR idEmployees = @idEmployees)
+                ORDER BY date", P("@idEmployees", idEmployee), P("@until", until));
+        }
     }
 }

@@ -451,35 +451,19 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
         {
@@ -539,10 +523,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentInDB(string idEmployees, DateTime date)
         {
@@ -651,10 +631,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetTaskManagementSectors(string idTaskManagement)
         {

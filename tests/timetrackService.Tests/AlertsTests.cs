@@ -42,7 +42,7 @@ namespace timetrackService.Tests
         {
             Sql(@"INSERT INTO Alerts (idAlerts, idAlertType, properties, sendToEmployees, sendToEmployeesSMS, sendToSuperior, sendToSuperiorSMS, sendToSpecificEmail, sendToSpecificSMS,
                 employeesSubjectTemplate, employeesBodyTemplate, superiorSubjectTemplate, superiorBodyTemplate)
-                VALUES ('{0}', '{1}', '{2}', {3}, 'Alert {{{{name}}}}', 'Hi {{{{name}}}}: {{{{occurrenceDate}}}} {{{{alertLimit}}}}/{{{{daysTotal}}}}/{{{{documentType}}}}{{{{deviceName}}}}',
+                VALUES ('{0}', '{1}', '{2}', {3}, 'Alert {{{{name}}}}', 'Hi {{{{name}}}}: {{{{occurrenceDate}}}} {{{{alertLimit}}}}/{{{{daysTotal}}}}/{{{{hoursTotal}}}}{{{{documentType}}}}{{{{deviceName}}}}',
                 'Sup {{{{name}}}}', 'Employee {{{{number}}}} {{{{name}}}}')", idAlerts, type, properties, flags);
             Sql(@"INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees, oneTimePerMonth, dayOfMonth, [repeat], daysToRepeat, [date], [time])
                 VALUES ('ea-{0}', '{0}', '{1}', {2})", idAlerts, idEmployees, schedule);
@@ -241,6 +241,58 @@ namespace timetrackService.Tests
             RunAlerts();
 
             Assert.EndsWith("//Door", Emails("bodyToSend").Single());
+        }
+
+        [Fact]
+        public void PeriodCountsAreComparedWithTheAlertsLimit()
+        {
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            Sql("INSERT INTO WorkResume (idWorkResume, idEmployees, date, extraHours) VALUES ('w1', 'emp1', '{0}', '2001-01-01 02:30:00'), ('w2', 'emp1', '{1}', '2001-01-01 01:00:00')", yesterday, yesterday.AddDays(-1));
+            Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f1', 'emp1', '{0}', '{2}', '{2}'), ('f2', 'emp1', '{1}', '{2}', '{2}'), ('f3', 'emp1', '{0}', '{3}', '{3}')",
+                Oids.oidReasonsFault, Oids.oidReasonsFaultFixedSchedule, yesterday, DateTime.Today);
+            Alert("day2", Oids.oidAlertsTypeDayExtraHours, "2");
+            Alert("day3", Oids.oidAlertsTypeDayExtraHours, "3");
+            Alert("monthFaults0", Oids.oidAlertsTypeMonthFaults, "0");
+            Alert("yearFaults1", Oids.oidAlertsTypeYearFaults, "1");
+            Alert("fixed", Oids.oidAlertsTypeFixedScheduleFailure, "");
+
+            RunAlerts();
+
+            Assert.Equal(new[] { "alert-day-extra-hours|2/1/2.5", "alert-fixed-schedule-failure|/1/", "alert-month-faults|0/1/" },
+                Emails("idAlertType, bodyToSend").Select(e => e.Split(' ')[0] + e.Split(' ').Last()).OrderBy(e => e).ToArray());
+            Assert.All(new[] { "day2", "day3", "monthFaults0", "yearFaults1", "fixed" }, id => Assert.Equal(Tomorrow4, Stamp(id)));
+        }
+
+        [Fact]
+        public void MovementsOnADayWhoseAbsenceAsksForAlertsAreReportedOtherwiseTheAlertKeepsWatching()
+        {
+            Sql("INSERT INTO Reasons (idReasons, name, alertsWhenMovements) VALUES ('sick', 'Sick', 1)");
+            Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('a1', 'emp1', 'sick', '{0}', '{0}'), ('a2', 'emp2', 'sick', '{0}', '{0}')", DateTime.Today);
+            Employee("emp2", 2, "Rui", "rui@acme.pt", "", "", "");
+            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('m1', 'emp1', '{0}', ''), ('m2', 'emp2', '{0}', 'T1')", DateTime.Today.AddMinutes(1));
+            Alert("watch1", Oids.oidAlertsTypeMovementsWithReasons, "");
+            Alert("watch2", Oids.oidAlertsTypeMovementsWithReasons, "", "emp2");
+            DateTime now = DateTime.Now;
+
+            RunAlerts();
+
+            Assert.Equal(new[] { "ana@acme.pt" }, Emails());
+            Assert.Equal(Tomorrow4, Stamp("watch1"));
+            Assert.InRange(Stamp("watch2"), now.AddSeconds(-1), DateTime.Now);
+        }
+
+        [Fact]
+        public void TasksToApproveWaitUntilEightOClock()
+        {
+            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, isTask, approved) VALUES ('t1', 'emp1', '{0}', 1, 0), ('t2', 'emp1', '{1}', 1, 1)", DateTime.Now.AddDays(-3), DateTime.Now.AddDays(-5));
+            Alert("tasks", Oids.oidAlertsTypeMovementsTasksToBeApproved, "2");
+            Alert("tasks4", Oids.oidAlertsTypeMovementsTasksToBeApproved, "4");
+
+            RunAlerts();
+
+            bool afterEight = DateTime.Now.Hour >= 8;
+            Assert.Equal(afterEight ? 1 : 0, Emails().Length);
+            Assert.Equal(afterEight ? 2 : 0, Rows("SELECT * FROM EmployeesAlerts WHERE lastProcess IS NOT NULL").Rows.Count);
         }
 
         [Fact]
