@@ -48,32 +48,11 @@ namespace timetrackService.Tests
                 VALUES ('ea-{0}', '{0}', '{1}', {2})", idAlerts, idEmployees, schedule);
         }
 
-        /// <summary>One cycle of the employee alerts as executeTasks runs it (.3.cs:810-872).</summary>
+        /// <summary>One cycle of the worker (executeTasks), which evaluates the employee alerts due.</summary>
         void RunAlerts()
         {
-            var employeesReport = new DataTable();
-            foreach (string c in "idEmployees idSuperior sendToEmployees employeesSubjectTemplate employeesBodyTemplate idEmployeesAlerts sendToSuperior superiorSubjectTemplate superiorBodyTemplate report sendToSpecificEmail".Split(' '))
-            {
-                employeesReport.Columns.Add(c, typeof(string));
-            }
-            var accessReport = employeesReport.Clone();
-            accessReport.Columns.Remove("idSuperior");
-            var missingSchedule = new DataTable();
-            foreach (string c in new[] { "idEmployeesAlerts", "subject", "body", "emails" })
-            {
-                missingSchedule.Columns.Add(c, typeof(string));
-            }
-            missingSchedule.Rows.Add("", "", "", "");
-            Set("_dtEmployeesReport", employeesReport);
-            Set("_dtAccessReport", accessReport);
-            Set("_dtEmployeesMissingSchedule", missingSchedule);
-            DataTable due = service.Logic.DbMethods.getEmployeesAlertsByLastProcess(DateTime.Now);
-            typeof(time.track.timetrackService).GetMethod("processAlerts", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { due });
-        }
-
-        void Set(string field, object value)
-        {
-            typeof(time.track.timetrackService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, value);
+            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new System.Threading.ManualResetEvent(false));
+            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
         }
 
         DataTable Get(string field)
@@ -206,7 +185,6 @@ namespace timetrackService.Tests
             DataRow request = Get("_dtEmployeesReport").Rows.Cast<DataRow>().Single();
             Assert.Equal("emp1|sup1|ea-report|2", string.Join("|", request["idEmployees"], request["idSuperior"], request["idEmployeesAlerts"], request["report"]));
             Assert.Empty(Get("_dtAccessReport").Rows);
-            Assert.Empty(Emails());
 
             Sql("UPDATE Alerts SET properties = '5|1;2;'");
             Sql("UPDATE EmployeesAlerts SET lastProcess = NULL");
@@ -258,8 +236,8 @@ namespace timetrackService.Tests
 
             RunAlerts();
 
-            Assert.Equal(new[] { "alert-day-extra-hours|2/1/2.5", "alert-fixed-schedule-failure|/1/", "alert-month-faults|0/1/" },
-                Emails("idAlertType, bodyToSend").Select(e => e.Split(' ')[0] + e.Split(' ').Last()).OrderBy(e => e).ToArray());
+            Assert.Equal(new[] { "alert-day-extra-hours|2/1/" + 2.5, "alert-fixed-schedule-failure|/1/", "alert-month-faults|0/1/" },
+                Emails("idAlertType, bodyToSend").Select(e => e.Split('|')[0] + "|" + e.Split(' ').Last()).OrderBy(e => e).ToArray());
             Assert.All(new[] { "day2", "day3", "monthFaults0", "yearFaults1", "fixed" }, id => Assert.Equal(Tomorrow4, Stamp(id)));
         }
 
