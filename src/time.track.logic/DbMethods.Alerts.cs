@@ -102,42 +102,37 @@ namespace time.track.logic
         /// </summary>
         public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
         {
-            DateTime zero = new DateTime(2001, 1, 1);
             DataTable dt = Query(@"SELECT w.idEmployees, w.date, w.extraHours, '' AS code, e.number, e.rhEmployeeNumber
                 FROM WorkResume w INNER JOIN Employees e ON e.idEmployees = w.idEmployees
                 WHERE w.idEmployees = @idEmployees AND w.date >= @startDate AND w.date <= @endDate AND w.extraHours > @zero
-                ORDER BY w.date", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@zero", zero)).Copy();
+                ORDER BY w.date", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@zero", DurationBase)).Copy();
             dt.Columns.Add("quantity", typeof(double));
             foreach (DataRow dr in dt.Rows)
             {
-                dr["quantity"] = Math.Round((Convert.ToDateTime(dr["extraHours"]) - zero).TotalHours, 2);
+                dr["quantity"] = Math.Round((Convert.ToDateTime(dr["extraHours"]) - DurationBase).TotalHours, 2);
             }
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);
             return ds;
         }
 
-        /// <summary>The employee's absences that overlap the period, with their reason (code, name, alertsWhenMovements).</summary>
+        /// <summary>The employee's absences that overlap the period, with their reason (alertsWhenMovements).</summary>
         public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
         {
-            return GetEmployeeDatePeriodAbsencesByReason(idEmployee, startDate, endDate, "");
+            return GetEmployeeAbsencesFromDate(idEmployee, startDate, endDate, startDate, false, false, false);
         }
 
-        /// <summary>As GetEmployeeDatePeriodAbsences, only those of the reason (all when idReasons is "").</summary>
+        /// <summary>As GetEmployeeDatePeriodAbsences, only those of the reason.</summary>
         public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
         {
-            return Query(@"SELECT a.*, r.code, r.name AS reasonName, r.alertsWhenMovements
-                FROM Absences a LEFT JOIN Reasons r ON r.idReasons = a.idReason
-                WHERE a.idEmployees = @idEmployees AND a.startDate <= @endDate AND a.endDate >= @startDate AND (@idReasons = '' OR a.idReason = @idReasons)
-                ORDER BY a.startDate", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@idReasons", idReasons));
+            DataTable dt = GetEmployeeDatePeriodAbsences(idEmployee, startDate, endDate);
+            return new DataView(dt, "idReason = '" + idReasons.Replace("'", "''") + "'", "", DataViewRowState.CurrentRows).ToTable();
         }
 
         /// <summary>The employee's approved vacations that overlap the period.</summary>
         public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
         {
-            return Query(@"SELECT * FROM Vacations
-                WHERE idEmployees = @idEmployees AND approved = 1 AND startDate <= @endDate AND endDate >= @startDate
-                ORDER BY startDate", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate));
+            return GetEmployeeVacationsFromDate(idEmployee, startDate, endDate);
         }
 
         /// <summary>The employee's movements in the interval, the latest first; without withWorkCode, only those without a work code.</summary>

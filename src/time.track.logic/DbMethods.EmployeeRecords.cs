@@ -42,38 +42,39 @@ namespace time.track.logic
         /// <summary>The employee's contracts with an end date, the latest last.</summary>
         public DataTable GetEmployeeContracts(string idEmployee)
         {
-            return Query("SELECT * FROM EmployeesContracts WHERE idEmployees = @idEmployees AND endDate IS NOT NULL ORDER BY startDate, endDate",
-                P("@idEmployees", idEmployee));
+            return EmployeeRecords("EmployeesContracts", idEmployee, "endDate", "startDate, endDate");
         }
 
         public DataTable GetEmployeeSkills(string idEmployee)
         {
-            return Query("SELECT * FROM EmployeesSkills WHERE idEmployees = @idEmployees AND dateEnd IS NOT NULL ORDER BY dateEnd",
-                P("@idEmployees", idEmployee));
+            return EmployeeRecords("EmployeesSkills", idEmployee, "dateEnd", "dateEnd");
         }
 
         /// <summary>The employee's career functions with an end date, the latest last.</summary>
         public DataTable GetEmployeeCareerFunction(string idEmployee)
         {
-            return Query("SELECT * FROM EmployeesCareerFunction WHERE idEmployees = @idEmployees AND endDate IS NOT NULL ORDER BY startDate, endDate",
-                P("@idEmployees", idEmployee));
+            return EmployeeRecords("EmployeesCareerFunction", idEmployee, "endDate", "startDate, endDate");
         }
 
         public DataTable getAllAptitudeExamsEmployee(string idEmployee)
         {
-            return Query("SELECT * FROM AptitudeExams WHERE idEmployees = @idEmployees AND expirationDate IS NOT NULL ORDER BY expirationDate",
-                P("@idEmployees", idEmployee));
+            return EmployeeRecords("AptitudeExams", idEmployee, "expirationDate", "expirationDate");
         }
 
         public DataTable GetEmployeeOperationalSkills(string idEmployee)
         {
-            return Query("SELECT * FROM EmployeesOperationalSkills WHERE idEmployees = @idEmployees AND dateEnd IS NOT NULL ORDER BY dateEnd",
-                P("@idEmployees", idEmployee));
+            return EmployeeRecords("EmployeesOperationalSkills", idEmployee, "dateEnd", "dateEnd");
         }
 
         public DataTable GetEmployeeDocuments(string idEmployee)
         {
-            return Query("SELECT * FROM EmployeesDocuments WHERE idEmployees = @idEmployees AND expirationDate IS NOT NULL ORDER BY expirationDate",
+            return EmployeeRecords("EmployeesDocuments", idEmployee, "expirationDate", "expirationDate");
+        }
+
+        /// <summary>The employee's rows of the table that have an end (dateColumn), in the given order.</summary>
+        DataTable EmployeeRecords(string table, string idEmployee, string dateColumn, string orderBy)
+        {
+            return Query("SELECT * FROM " + table + " WHERE idEmployees = @idEmployees AND " + dateColumn + " IS NOT NULL ORDER BY " + orderBy,
                 P("@idEmployees", idEmployee));
         }
 
