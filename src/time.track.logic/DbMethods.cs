@@ -18,15 +18,7 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-        public void AddAlertsEmail(string idAlerts, string emailTo, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void AddAlertsSMS(string idAlerts, string number, string body, bool checkSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
@@ -38,10 +30,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployeesAlertsByLastProcess(DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
@@ -58,10 +46,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployeesAlertsLastProcess(string idEmployeesAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -109,50 +93,18 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAptitudeExamsEmployee(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getEmployee(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeCareerFunction(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeContracts(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeDocuments(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeOperationalSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeSuperior(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -166,40 +118,20 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetTimeZonesOfEmployeeForDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
         // ---- movements ----
 
@@ -213,10 +145,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -240,9 +168,5 @@ namespace time.track.logic
 
         // ---- task management ----
 
-        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
-        {
-            throw new NotImplementedException();
-        }
     }
 }
