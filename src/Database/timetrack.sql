@@ -769,3 +769,8 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
+
+-- ---- task management jobs: task punches turned into task movements ----
+
+-- Set once processTaskMoviments has handled the task punch.
+ALTER TABLE Moviments ADD COLUMN taskTreated BIT DEFAULT 0;

@@ -198,9 +198,47 @@ namespace time.track.logic
             }
         }
 
+        /// <summary>
+        /// Turns the task punches not yet handled into task movements: a task start followed by
+        /// the employee's stop of the same work code becomes the time the employee worked on the
+        /// task of that code, from the start to the stop. The employee's last start waits for its
+        /// stop; every other punch is marked handled (a start followed by another start, or a
+        /// stop without its start, gives no time; nor does a work code of no task).
+        /// </summary>
         public void processTaskMoviments()
         {
-            throw new NotImplementedException();
+            DataTable dtTasks = _logic.DbMethods.getAllTaskManagement("", false, Oids.oidUsers, false, false, false);
+            DataTable dtMoviments = _logic.DbMethods.GetTaskMovimentsNotTreated();
+            for (int i = 0; i < dtMoviments.Rows.Count; i++)
+            {
+                DataRow row = dtMoviments.Rows[i];
+                DataRow next = i + 1 < dtMoviments.Rows.Count && dtMoviments.Rows[i + 1]["idEmployees"].ToString() == row["idEmployees"].ToString()
+                    ? dtMoviments.Rows[i + 1] : null;
+                if (row["idMovimentsType"].ToString() == Oids.oidMovimentsTypeTaskStart)
+                {
+                    if (next == null)
+                    {
+                        continue;
+                    }
+                    string workCode = row["workCode"].ToString();
+                    if (next["idMovimentsType"].ToString() == Oids.oidMovimentsTypeTaskStop && next["workCode"].ToString() == workCode)
+                    {
+                        DataRow[] drTask = dtTasks.Select("code = '" + workCode.Replace("'", "''") + "'");
+                        if (drTask.Length > 0)
+                        {
+                            _logic.DbMethods.AddTaskManagementMoviments(drTask[0]["idTaskManagement"].ToString(), row["idEmployees"].ToString(),
+                                                                        Convert.ToDateTime(row["date"]), Convert.ToDateTime(next["date"]));
+                        }
+                        else
+                        {
+                            Shared.Log.Warn(Prefix + " Task punches of an unknown work code " + workCode + " at " + Utils.DateTimeToString(Convert.ToDateTime(row["date"])));
+                        }
+                        _logic.DbMethods.updateMovimentTaskTreated(next["idMoviments"].ToString());
+                        i++;
+                    }
+                }
+                _logic.DbMethods.updateMovimentTaskTreated(row["idMoviments"].ToString());
+            }
         }
 
         /// <summary>

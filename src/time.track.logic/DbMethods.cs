@@ -161,11 +161,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void updateMovimentApproved(string idMoviments, bool approved)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- task management ----
 
     }

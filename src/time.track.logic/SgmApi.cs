@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using Newtonsoft.Json;
+using RestSharp;
+using time.track.utils;
 
 namespace time.track.logic
 {
@@ -17,14 +20,31 @@ namespace time.track.logic
             _url = url;
         }
 
+        /// <summary>
+        /// The tasks worked between startDate and endDate (only idTaskManagement's when given):
+        /// one row per time an employee or a machine worked on a task.
+        /// </summary>
         public DataTable GetTasksToExport(string idTaskManagement, DateTime startDate, DateTime endDate)
         {
-            throw new NotImplementedException();
+            return _logic.DbMethods.GetTaskManagementMovimentsFromInterval(idTaskManagement ?? "", startDate, endDate);
         }
 
+        /// <summary>POSTs the rows to the SGM API as a JSON array and logs its answer.</summary>
         public void ExportTasks(DataTable dtTasks)
         {
-            throw new NotImplementedException();
+            var client = new RestClient(_url);
+            var request = new RestRequest(Method.POST);
+            request.AddParameter("application/json; charset=UTF-8", JsonConvert.SerializeObject(dtTasks), ParameterType.RequestBody);
+            IRestResponse response = client.Execute(request);
+            if (response.IsSuccessful)
+            {
+                Shared.Log.Info((_logic.UseCloud ? _logic.ClientId : "") + " SGM export of " + dtTasks.Rows.Count + " task times: " + response.Content);
+            }
+            else
+            {
+                Shared.Log.Error((_logic.UseCloud ? _logic.ClientId : "") + " SGM export of " + dtTasks.Rows.Count + " task times failed: " + (int)response.StatusCode + " "
+                                 + response.Content + " " + response.ErrorMessage, response.ErrorException);
+            }
         }
     }
 }
