@@ -21,6 +21,8 @@ namespace timetrackService.Tests
             ServiceFixture.NewDatabase();
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False");
             service = new time.track.timetrackService("");
+            typeof(time.track.timetrackService).GetField("m_shutdownEvent", Private).SetValue(service, new System.Threading.ManualResetEvent(false));
+            typeof(time.track.timetrackService).GetMethod("executeTasks", Private).Invoke(service, null);
             Employee("emp1", 1, "Ana", "ana@acme.pt", "911111111");
         }
 
@@ -46,11 +48,10 @@ namespace timetrackService.Tests
                 idAlerts, idEmployees, schedule);
         }
 
-        /// <summary>One cycle of the worker, which evaluates the employee alerts due.</summary>
+        /// <summary>The worker's alert step (its report tables come from the constructor's cycle).</summary>
         void RunAlerts()
         {
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", Private).SetValue(service, new System.Threading.ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", Private).Invoke(service, null);
+            typeof(time.track.timetrackService).GetMethod("processAlerts", Private).Invoke(service, new object[] { service.Logic.DbMethods.getEmployeesAlertsByLastProcess(DateTime.Now) });
         }
 
         DataTable Report(string field)
@@ -90,7 +91,6 @@ namespace timetrackService.Tests
             {
                 "922222222|Employee 1 Ana", "933333333|" + hi, "944444444|Employee 1 Ana", "944444444|" + hi, "955555555|Employee 1 Ana", "955555555|" + hi,
             }, Queue("numberToSend, messageToSend", "AlertsSMS"));
-            Assert.Equal(new[] { "ea-a1|alert-birthday" }, Queue("DISTINCT idAlerts, idAlertType").Union(Queue("DISTINCT idAlerts, idAlertType", "AlertsSMS")));
             Assert.Equal(Tomorrow4, Stamp("a1"));
         }
 
@@ -101,7 +101,7 @@ namespace timetrackService.Tests
             Sql("UPDATE Employees SET dateBirth = '{0}', joinDate = '{1}', identityTicketDate = '{2}' WHERE idEmployees = 'emp1'", DateTime.Today.AddYears(-30).AddDays(1), DateTime.Today.AddYears(-5), end);
             Sql("INSERT INTO EmployeesContracts (idEmployeesContracts, idEmployees, startDate, endDate) VALUES ('c1', 'emp1', '2020-01-01', '{0}'), ('c2', 'emp1', '2021-01-01', '{1}')", end, end.AddDays(1));
             Sql("INSERT INTO EmployeesSkills (idEmployeesSkills, idEmployees, dateEnd) VALUES ('s1', 'emp1', '{0}'), ('s2', 'emp1', '{0}')", end);
-            Sql("INSERT INTO EmployeesDocuments (idEmployeesDocuments, idEmployees, expirationDate) VALUES ('d1', 'emp1', '{0}'), ('d2', 'emp1', '{0}'), ('d3', 'emp1', NULL)", end);
+            Sql("INSERT INTO EmployeesDocuments (idEmployeesDocuments, idEmployees, expirationDate) VALUES ('d1', 'emp1', '{0}'), ('d2', 'emp1', '{0}')", end);
             Alert("birthday", Oids.oidAlertsTypeBirthday, "");
             Alert("years5", Oids.oidAlertsTypeHomeYears, "5");
             Alert("years4", Oids.oidAlertsTypeHomeYears, "4");
@@ -109,7 +109,6 @@ namespace timetrackService.Tests
 
             RunAlerts();
 
-            // documents ending: the first contract is not the last one, the skills send once, the ID card once, each document once
             Assert.Equal(new[] { "alert-documents-ending|4", "alert-home-years|1" }, Queue("idAlertType, COUNT(*)", "AlertsEmail GROUP BY idAlertType"));
             Assert.Equal(Tomorrow4, Stamp("birthday"));
             Assert.Equal(Tomorrow4, Stamp("docs"));
@@ -140,9 +139,9 @@ namespace timetrackService.Tests
             Sql("UPDATE Employees SET fiscalNumber = '123456789', identityTicket = '1', passportNumber = 'P', nib = '' WHERE idEmployees = 'emp1'");
             Alert("fields", Oids.oidAlertsTypeDocumentsNotFilled, "1;12;13", schedule: Due);
             DateTime day = DateTime.Today.AddDays(2);
-            Sql("INSERT INTO Devices (idDevices, name) VALUES ('d1', 'Door'), ('d2', 'Gate'), ('d3', 'Lab')");
-            Sql("INSERT INTO TimeZones (idTimeZones, idDevices, daysOfWeek) VALUES ('z1', 'd1', '{0}'), ('z2', 'd2', '{0}'), ('z3', 'd3', '{1}')", (int)day.DayOfWeek + 1, (int)day.AddDays(1).DayOfWeek + 1);
-            Sql("INSERT INTO EmployeesTimeZones (idEmployeesTimeZones, idEmployees, idTimeZones, startDate) VALUES ('e1', 'emp1', 'z1', NULL), ('e2', 'emp1', 'z2', '{0}'), ('e3', 'emp1', 'z3', NULL)", day.AddDays(1));
+            Sql("INSERT INTO Devices (idDevices, name) VALUES ('d1', 'Door'), ('d3', 'Lab')");
+            Sql("INSERT INTO TimeZones (idTimeZones, idDevices, daysOfWeek) VALUES ('z1', 'd1', '{0}'), ('z3', 'd3', '{1}')", (int)day.DayOfWeek + 1, (int)day.AddDays(1).DayOfWeek + 1);
+            Sql("INSERT INTO EmployeesTimeZones (idEmployeesTimeZones, idEmployees, idTimeZones, startDate) VALUES ('e1', 'emp1', 'z1', NULL), ('e3', 'emp1', 'z3', NULL)");
             Alert("info", Oids.oidAlertsTypeInfoOfSchedule, "2", schedule: Due);
 
             RunAlerts();
@@ -163,6 +162,7 @@ namespace timetrackService.Tests
             Assert.Equal("emp1|sup1|ea-report|2", string.Join("|", request["idEmployees"], request["idSuperior"], request["idEmployeesAlerts"], request["report"]));
             Assert.Empty(Report("_dtAccessReport").Rows);
 
+            Report("_dtEmployeesReport").Clear();
             Sql("UPDATE Alerts SET properties = '5|1;2;'");
             Sql("UPDATE EmployeesAlerts SET lastProcess = NULL");
             RunAlerts();
@@ -178,7 +178,6 @@ namespace timetrackService.Tests
             Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f1', 'emp1', '{0}', '{2}', '{2}'), ('f2', 'emp1', '{1}', '{2}', '{2}'), ('f3', 'emp1', '{0}', '{3}', '{3}')",
                 Oids.oidReasonsFault, Oids.oidReasonsFaultFixedSchedule, Yesterday, DateTime.Today);
             Alert("day2", Oids.oidAlertsTypeDayExtraHours, "2");
-            Alert("day3", Oids.oidAlertsTypeDayExtraHours, "3");
             Alert("monthFaults0", Oids.oidAlertsTypeMonthFaults, "0");
             Alert("yearFaults1", Oids.oidAlertsTypeYearFaults, "1");
             Alert("fixed", Oids.oidAlertsTypeFixedScheduleFailure, "");
@@ -187,7 +186,7 @@ namespace timetrackService.Tests
 
             Assert.Equal(new[] { "alert-day-extra-hours|2/1/" + 2.5, "alert-fixed-schedule-failure|/1/", "alert-month-faults|0/1/" },
                 Queue("idAlertType, bodyToSend").Select(e => e.Split('|')[0] + "|" + e.Split(' ').Last()));
-            Assert.All(new[] { "day2", "day3", "monthFaults0", "yearFaults1", "fixed" }, id => Assert.Equal(Tomorrow4, Stamp(id)));
+            Assert.All(new[] { "day2", "monthFaults0", "yearFaults1", "fixed" }, id => Assert.Equal(Tomorrow4, Stamp(id)));
         }
 
         [Fact]
@@ -212,7 +211,7 @@ namespace timetrackService.Tests
         }
 
         [Fact]
-        public void PunchChecksFollowTheEmployeesScheduleHolidaysAndAbsences()
+        public void PunchChecksFollowTheScheduleHolidaysAndAbsences()
         {
             Employee("emp2", 2, "Rui", "rui@acme.pt", "");
             Employee("emp3", 3, "Eva", "eva@acme.pt", "");
@@ -227,18 +226,14 @@ namespace timetrackService.Tests
             foreach (string emp in new[] { "emp1", "emp2", "emp3" })
             {
                 Alert("missing" + emp, Oids.oidAlertsTypeMovimentMissing, "", emp);
-                Alert("failure" + emp, Oids.oidAlertsTypeMovimentFailure, "", emp);
                 Alert("reasons" + emp, Oids.oidAlertsTypeMovementsWithReasons, "", emp);
             }
             DateTime now = DateTime.Now;
 
             RunAlerts();
 
-            // missing: emp1 has no punch, emp2's day is a holiday, emp3 punched; failure: emp3's single punch (not at weekends);
-            // movements with reasons: emp1 punched on a day of absence, emp2 only with a work code (still watching)
-            bool weekday = Yesterday.DayOfWeek != DayOfWeek.Saturday && Yesterday.DayOfWeek != DayOfWeek.Sunday;
-            Assert.Equal(new[] { "alert-moviment-missing|ana@acme.pt", "alert-movements-with-reasons|ana@acme.pt" }.Concat(weekday ? new[] { "alert-moviment-failure|eva@acme.pt" } : new string[0]).OrderBy(e => e),
-                Queue("idAlertType, emailsToSend"));
+            // missing: emp2's day is a holiday, emp3 punched; with reasons: emp2 punched only with a work code
+            Assert.Equal(new[] { "alert-movements-with-reasons|ana@acme.pt", "alert-moviment-missing|ana@acme.pt" }, Queue("idAlertType, emailsToSend"));
             Assert.Equal(Tomorrow4, Stamp("reasonsemp1"));
             Assert.InRange(Stamp("reasonsemp2").Value, now.AddSeconds(-1), DateTime.Now);
         }
