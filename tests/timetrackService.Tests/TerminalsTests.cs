@@ -68,6 +68,28 @@ namespace timetrackService.Tests
         }
 
         [Fact]
+        public void ImportStoresEachPunchOnceMakesTheMovementsMarksThemImportedAndEmptiesTheLog()
+        {
+            NewSettings();
+            string[] punches = { Punch(7, DateTime.Now.AddHours(-2)), Punch(7, DateTime.Now.AddHours(-1)) };
+            ServiceFixture.Execute("INSERT INTO Employees (idEmployees, number, name) VALUES ('ana', 7, 'Ana')");
+            AddDevice("t1", "devtype-zk-workcode", ", deleteMovimentsAfterImport", ", 1", punches);
+            var service = new time.track.timetrackService("");
+
+            RunTask(service, "service-import-moviments");
+            Assert.Empty(Lines("t1", "log.csv"));
+            // The terminal hands the same punches again: nothing is stored or moved twice.
+            File.WriteAllLines(Path.Combine(Devices, "t1", "log.csv"), punches);
+            RunTask(service, "service-import-moviments");
+
+            DataTable stored = Stored("t1");
+            Assert.Equal(2, stored.Rows.Count);
+            Assert.All(stored.Rows.Cast<DataRow>(), r => Assert.True((bool)r["imported"]));
+            var movements = ServiceFixture.Query("SELECT date FROM Moviments WHERE idEmployees = 'ana' AND idDevices = 't1' ORDER BY date");
+            Assert.Equal(punches.Select(p => p.Split(';')[1]), movements.Rows.Cast<DataRow>().Select(r => ((DateTime)r[0]).ToString("yyyy-MM-dd HH:mm:ss")));
+        }
+
+        [Fact]
         public void ZkUniversalWithDaysBackReadsAndClearsOnlyThatWindow()
         {
             NewSettings();
