@@ -25,11 +25,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeesAlertsByAlerts(string idAlerts)
         {
             throw new NotImplementedException();
@@ -71,11 +66,6 @@ namespace time.track.logic
 
 
 
-
-        public DataTable GetAllSchedulingTasksByDate(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
 
 
@@ -145,11 +135,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateInactiveUsersInAccess()
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
 
@@ -184,11 +169,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             throw new NotImplementedException();
@@ -196,11 +176,6 @@ namespace time.track.logic
 
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -243,11 +218,6 @@ namespace time.track.logic
         }
 
         public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
         {
             throw new NotImplementedException();
         }
