@@ -18,8 +18,6 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-
-
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
             throw new NotImplementedException();
@@ -29,7 +27,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
@@ -45,7 +42,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -64,12 +60,6 @@ namespace time.track.logic
 
         // ---- application, users, parameters, services ----
 
-
-
-
-
-
-
         public DataTable GetCloudServiceTaskByName(string name)
         {
             throw new NotImplementedException();
@@ -87,38 +77,15 @@ namespace time.track.logic
 
         // ---- employees, visitors, cities, cost centers ----
 
-        public string AddCentrosCusto(string idCostCenter, string name, string description, string notes, string code)
-        {
-            throw new NotImplementedException();
-        }
-
         public bool delEmployee(string idEmployee, bool deleteFromDevices)
         {
             throw new NotImplementedException();
         }
 
-
-        public DataTable getCitiesByName(string name)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetCostCenterByCode(string code)
-        {
-            throw new NotImplementedException();
-        }
-
-
-
-
-
-
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
         {
             throw new NotImplementedException();
         }
-
-
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -130,34 +97,14 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
-
 
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-
-
-
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
             throw new NotImplementedException();
         }
@@ -173,7 +120,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -195,82 +141,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateMovimentsSentToEticadata(string idsMoviments)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- task management ----
 
-        public string AddOrUpdateTaskManagement(string idTaskManagement, string code, string name, string idTaskManagementProfile, int level, string externalCode, string idTaskManagementParent, string idEmployees, string idTaskManagementUnits, int estimatedHours, int estimatedQuantity, int executedQuantity, double price, string idCostCenter, string description, string notes, DateTime startDate, string idClient, string idMachine, byte[] image, string immobileCode, string idEticadataEmployee, string sectionCode, string exerciseCode, string extra1, string extra2, string extra3, string extra4, string extra5, string extra6, bool sendedEticadata)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void addTaskManagementUnits(string name)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string AddZones(string name, string coordinates, string radius, string externalCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAllTaskManagementUnits()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetLastTaskManagementEmployeesOrMachinesMovements(string idTaskManagement, DateTime since)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskEmployeesHours(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskMachinesCost(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable GetTaskManagementSectors(string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskManagementUpdatedInLastSector(DateTime since)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTaskMovementsNotSentToEticadata()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementActiveByCreatedAt(bool active, DateTime createdBefore)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementName(string idTaskManagement, string name, string externalCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTaskManagementSendedEticadata(string idTaskManagement, bool sended)
-        {
-            throw new NotImplementedException();
-        }
     }
 }
