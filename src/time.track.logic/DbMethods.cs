@@ -18,8 +18,6 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-
-
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
             throw new NotImplementedException();
@@ -29,7 +27,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
@@ -45,7 +42,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -63,13 +59,6 @@ namespace time.track.logic
         }
 
         // ---- application, users, parameters, services ----
-
-
-
-
-
-
-
 
         public DataTable GetCloudServiceTaskByName(string name)
         {
@@ -93,18 +82,10 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
-
-
-
-
-
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
         {
             throw new NotImplementedException();
         }
-
-
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -118,20 +99,15 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-
-
-
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
-
 
         // ---- movements ----
 
@@ -144,7 +120,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -160,6 +135,7 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
+
 
         // ---- task management ----
 
