@@ -184,25 +184,6 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
--- ---- sending: manual SMS and the replies to them ----
-
-CREATE TABLE ManualSMS (
-    idManualSMS NVARCHAR PRIMARY KEY,
-    number NVARCHAR,
-    message NVARCHAR,
-    createdAt DATETIME,
-    sendDate DATETIME,
-    confirmationDate DATETIME,
-    id INT
-);
-
-CREATE TABLE ManualSMSResponses (
-    idManualSMSResponses NVARCHAR PRIMARY KEY,
-    idManualSMS NVARCHAR,
-    number NVARCHAR,
-    message NVARCHAR,
-    createdAt DATETIME
-);
 -- ---- scheduled services and their task queue ----
 
 CREATE TABLE CloudServiceType (
@@ -259,6 +240,27 @@ INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
     ('service-recalc-statistics', 'Recalculate statistics'),
     ('service-send-tasks-devices', 'Send tasks to devices'),
     ('service-sync-time', 'Sync time');
+
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME
+);
+
 -- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
 -- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
 -- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
@@ -335,60 +337,6 @@ CREATE TABLE EmployeesSchedules (
     idEmployeesSchedules NVARCHAR PRIMARY KEY,
     idEmployees NVARCHAR,
     idSchedules NVARCHAR,
--- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
-
-CREATE TABLE AlertTypes (
-    idAlertType NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
--- An alert: its type, limit (properties), recipients and templates. General alerts are stamped here
--- (lastProcess); employee alerts are stamped on EmployeesAlerts.
-CREATE TABLE Alerts (
-    idAlerts NVARCHAR PRIMARY KEY,
-    idAlertType NVARCHAR,
-    name NVARCHAR,
-    properties NVARCHAR DEFAULT '',
-    sendToEmployees BIT DEFAULT 0,
-    sendToEmployeesSMS BIT DEFAULT 0,
-    sendToSuperior BIT DEFAULT 0,
-    sendToSuperiorSMS BIT DEFAULT 0,
-    sendToSpecificEmail NVARCHAR DEFAULT '',
-    sendToSpecificSMS NVARCHAR DEFAULT '',
-    employeesSubjectTemplate NVARCHAR DEFAULT '',
-    employeesBodyTemplate NVARCHAR DEFAULT '',
-    superiorSubjectTemplate NVARCHAR DEFAULT '',
-    superiorBodyTemplate NVARCHAR DEFAULT '',
-    active BIT DEFAULT 1,
-    lastProcess DATETIME
-);
-
--- An alert given to an employee: when it is next processed (lastProcess) and, for the scheduled types,
--- when it is due (monthly on dayOfMonth, or on the weekdays of daysToRepeat 1=Sunday..7=Saturday, or on
--- date; at time H:M).
-CREATE TABLE EmployeesAlerts (
-    idEmployeesAlerts NVARCHAR PRIMARY KEY,
-    idAlerts NVARCHAR,
-    idEmployees NVARCHAR,
-    lastProcess DATETIME,
-    oneTimePerMonth BIT DEFAULT 0,
-    dayOfMonth INT DEFAULT 1,
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    date DATETIME,
-    time NVARCHAR DEFAULT ''
-);
-
--- Superiors of an employee besides Employees.idSuperior.
-CREATE TABLE EmployeesSuperiors (
-    idEmployees NVARCHAR,
-    idEmployeesSuperior NVARCHAR
-);
-
-CREATE TABLE EmployeesContracts (
-    idEmployeesContracts NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
     startDate DATETIME,
     endDate DATETIME
 );
@@ -482,6 +430,65 @@ INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, e
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
+
+-- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
+
+CREATE TABLE AlertTypes (
+    idAlertType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- An alert: its type, limit (properties), recipients and templates. General alerts are stamped here
+-- (lastProcess); employee alerts are stamped on EmployeesAlerts.
+CREATE TABLE Alerts (
+    idAlerts NVARCHAR PRIMARY KEY,
+    idAlertType NVARCHAR,
+    name NVARCHAR,
+    properties NVARCHAR DEFAULT '',
+    sendToEmployees BIT DEFAULT 0,
+    sendToEmployeesSMS BIT DEFAULT 0,
+    sendToSuperior BIT DEFAULT 0,
+    sendToSuperiorSMS BIT DEFAULT 0,
+    sendToSpecificEmail NVARCHAR DEFAULT '',
+    sendToSpecificSMS NVARCHAR DEFAULT '',
+    employeesSubjectTemplate NVARCHAR DEFAULT '',
+    employeesBodyTemplate NVARCHAR DEFAULT '',
+    superiorSubjectTemplate NVARCHAR DEFAULT '',
+    superiorBodyTemplate NVARCHAR DEFAULT '',
+    active BIT DEFAULT 1,
+    lastProcess DATETIME
+);
+
+-- An alert given to an employee: when it is next processed (lastProcess) and, for the scheduled types,
+-- when it is due (monthly on dayOfMonth, or on the weekdays of daysToRepeat 1=Sunday..7=Saturday, or on
+-- date; at time H:M).
+CREATE TABLE EmployeesAlerts (
+    idEmployeesAlerts NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idEmployees NVARCHAR,
+    lastProcess DATETIME,
+    oneTimePerMonth BIT DEFAULT 0,
+    dayOfMonth INT DEFAULT 1,
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    date DATETIME,
+    time NVARCHAR DEFAULT ''
+);
+
+-- Superiors of an employee besides Employees.idSuperior.
+CREATE TABLE EmployeesSuperiors (
+    idEmployees NVARCHAR,
+    idEmployeesSuperior NVARCHAR
+);
+
+CREATE TABLE EmployeesContracts (
+    idEmployeesContracts NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
 CREATE TABLE EmployeesSkills (
     idEmployeesSkills NVARCHAR PRIMARY KEY,
     idEmployees NVARCHAR,
