@@ -591,3 +591,56 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
+-- ---- SAP file interface: scales and their rules, employees' departments and scales, organisational data and structure ----
+-- Employees are matched by their SAP number (Employees.rhEmployeeNumber), departments, schedules and scales by code.
+
+ALTER TABLE Departments ADD COLUMN idDepartmentsParent NVARCHAR;
+ALTER TABLE Schedules ADD COLUMN code NVARCHAR;
+
+-- A scale: which schedule is worked on each weekday (ScalesRules, weekDay 1 = Sunday ... 7 = Saturday; no schedule: day off).
+CREATE TABLE Scales (
+    idScales NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR
+);
+
+CREATE TABLE ScalesRules (
+    idScalesRules NVARCHAR PRIMARY KEY,
+    idScales NVARCHAR,
+    weekDay INT,
+    idSchedules NVARCHAR
+);
+
+CREATE TABLE EmployeesScales (
+    idEmployeesScales NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idScales NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+-- The employee's departments by start date (the current one is also Employees.idDepartments).
+CREATE TABLE EmployeesDepartments (
+    idEmployeesDepartments NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idDepartments NVARCHAR,
+    startDate DATETIME
+);
+
+CREATE TABLE OrganizationalData (
+    idOrganizationalData NVARCHAR PRIMARY KEY,
+    rhEmployeeNumber NVARCHAR,
+    company NVARCHAR,
+    personnelArea NVARCHAR,
+    personnelSubarea NVARCHAR,
+    costCenter NVARCHAR,
+    position NVARCHAR
+);
+
+CREATE TABLE OrganizationalStructure (
+    idOrganizationalStructure NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR,
+    parentCode NVARCHAR,
+    managerRhEmployeeNumber NVARCHAR
+);
