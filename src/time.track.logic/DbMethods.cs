@@ -16,7 +16,6 @@ namespace time.track.logic
             _logic = logic;
         }
 
-
         // ---- alerts, e-mail and SMS ----
 
 
@@ -73,10 +72,6 @@ namespace time.track.logic
 
 
 
-
-
-
-
         public DataTable GetAllSchedulingTasksByDate(DateTime date)
         {
             throw new NotImplementedException();
@@ -99,9 +94,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
-
-
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -306,7 +298,6 @@ namespace time.track.logic
         }
 
 
-
         public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
@@ -371,23 +362,11 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
-        {
-            throw new NotImplementedException();
-        }
-
-
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-
-
-        public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
 
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
@@ -400,17 +379,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getSchedulesBreaks(string idSchedules)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
             throw new NotImplementedException();
@@ -418,17 +386,7 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public void addMoviment(DateTime date, string idEmployees, string idMovimentsType, string idDevices, string idReasons, string idUser, string description, string workCode, string latitude, string longitude, bool manualyClassified, bool approved, bool isTask, bool isAutomatic, int verifyMode, bool recalc, string notes)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetAllLastEmployeeMovimentsFrominterval(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -438,31 +396,11 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             throw new NotImplementedException();
         }
 
-
-        public DataTable GetMovimentInDB(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentLog(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int getMovimentsCount()
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -479,27 +417,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsNotTrated()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void updateMovimentsNotTrated(string idMoviments)
         {
             throw new NotImplementedException();
         }
