@@ -155,20 +155,28 @@ namespace time.track.logic
 
         /// <summary>
         /// Adds or updates the schedule of the code, worked on the weekdays given as digits (1 Sunday
-        /// ... 7 Saturday) from entryHour to exitHour; its lines are replaced.
+        /// ... 7 Saturday) from entryHour to exitHour, with the break from breakExit to breakEntry
+        /// when given; its lines and break are replaced. The time to work is the time between entry
+        /// and exit less the break.
         /// </summary>
-        public string AddOrUpdateSAPSchedule(string code, string name, string weekDays, DateTime entryHour, DateTime exitHour)
+        public string AddOrUpdateSAPSchedule(string code, string name, string weekDays, TimeSpan entryHour, TimeSpan exitHour, TimeSpan? breakExit, TimeSpan? breakEntry)
         {
+            DateTime zero = new DateTime(2001, 1, 1);
             string idSchedules = SaveSAPRow("Schedules", "idSchedules", 1, P("@code", code), P("@name", name));
-            Execute("DELETE FROM SchedulesLines WHERE idSchedules = @idSchedules", P("@idSchedules", idSchedules));
-            DateTime minWorkHours = new DateTime(2001, 1, 1).Add(exitHour > entryHour ? exitHour - entryHour : exitHour.AddDays(1) - entryHour);
+            Execute("DELETE FROM SchedulesLines WHERE idSchedules = @idSchedules; DELETE FROM SchedulesBreaks WHERE idSchedules = @idSchedules", P("@idSchedules", idSchedules));
+            TimeSpan minWorkHours = exitHour - entryHour + (exitHour > entryHour ? TimeSpan.Zero : TimeSpan.FromDays(1));
+            if (breakExit.HasValue && breakEntry.HasValue)
+            {
+                minWorkHours -= breakEntry.Value - breakExit.Value;
+                Execute("INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES (@idSchedulesBreaks, @idSchedules, @exitHour, @entryHour)",
+                    P("@idSchedulesBreaks", Guid.NewGuid().ToString()), P("@idSchedules", idSchedules), P("@exitHour", zero + breakExit.Value), P("@entryHour", zero + breakEntry.Value));
+            }
             foreach (char weekDay in weekDays.Where(char.IsDigit).Distinct())
             {
                 Execute(@"INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours)
                     VALUES (@idSchedulesLines, @idSchedules, @weekDay, @entryHour, @exitHour, @minWorkHours)",
                     P("@idSchedulesLines", Guid.NewGuid().ToString()), P("@idSchedules", idSchedules), P("@weekDay", weekDay - '0'),
-                    P("@entryHour", new DateTime(2001, 1, 1).Add(entryHour.TimeOfDay)), P("@exitHour", new DateTime(2001, 1, 1).Add(exitHour.TimeOfDay)),
-                    P("@minWorkHours", minWorkHours));
+                    P("@entryHour", zero + entryHour), P("@exitHour", zero + exitHour), P("@minWorkHours", zero + minWorkHours));
             }
             return idSchedules;
         }

@@ -295,10 +295,13 @@ namespace time.track.logic
             return dtDepartments.Rows.Count;
         }
 
-        /// <summary>planhortrabdiario.txt: code, name, weekdays worked (digits 1 Sunday ... 7 Saturday), entry hour, exit hour (HH:mm).</summary>
+        /// <summary>
+        /// planhortrabdiario.txt: code, name, weekdays worked (digits 1 Sunday ... 7 Saturday), entry
+        /// hour, exit hour, and optionally the break's exit and entry hours (HH:mm).
+        /// </summary>
         public DataTable importFileSchedules(string fileName)
         {
-            return ReadFile(fileName, "code", "name", "weekDays", "entryHour", "exitHour");
+            return ReadFile(fileName, "code", "name", "weekDays", "entryHour", "exitHour", "breakExit", "breakEntry");
         }
 
         public int importDataTableSchedules(DataTable dtSchedules)
@@ -306,8 +309,7 @@ namespace time.track.logic
             foreach (DataRow dr in dtSchedules.Rows)
             {
                 _logic.DbMethods.AddOrUpdateSAPSchedule(dr["code"].ToString(), dr["name"].ToString(), dr["weekDays"].ToString(),
-                    DateTime.ParseExact(dr["entryHour"].ToString(), "HH:mm", CultureInfo.InvariantCulture),
-                    DateTime.ParseExact(dr["exitHour"].ToString(), "HH:mm", CultureInfo.InvariantCulture));
+                    Time(dr["entryHour"]).Value, Time(dr["exitHour"]).Value, Time(dr["breakExit"]), Time(dr["breakEntry"]));
             }
             return dtSchedules.Rows.Count;
         }
@@ -471,6 +473,13 @@ namespace time.track.logic
                 return null;
             }
             return DateTime.ParseExact(text, new[] { "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+        }
+
+        /// <summary>A file's field as a time of day (HH:mm); null when empty.</summary>
+        static TimeSpan? Time(object value)
+        {
+            string text = value.ToString();
+            return text == "" ? (TimeSpan?)null : TimeSpan.ParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture);
         }
 
         static List<string> Keys(DataTable dt, string column)

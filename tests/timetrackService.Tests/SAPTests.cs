@@ -119,6 +119,7 @@ namespace timetrackService.Tests
         {
             var service = NewService("INSERT INTO Employees (idEmployees, number, name, rhEmployeeNumber) VALUES ('old', 8, 'Old Name', 'R8');");
             File.WriteAllLines(Path.Combine(In, "departamentos.txt"), new[] { "D1;Vendas;", "D2;Loja Norte;D1", "" });
+            File.WriteAllLines(Path.Combine(In, "PlanHorTrabDiario.txt"), new[] { "S7;Todos os dias;1234567;09:00;18:00;13:00;14:00", "S5;Semana;23456;08:00;12:00" });
             File.WriteAllText(Path.Combine(In, "other.txt"), "R9;9;Nobody;D1;;;");
             File.WriteAllText(Path.Combine(In, string.Format("Funcionarios{0:MMdd}.txt", Y)), "R9;Nobody;D1;;;");
 
@@ -136,6 +137,9 @@ namespace timetrackService.Tests
             Assert.Equal("New Name", updated.Rows[0]["name"]);
             Assert.Equal(eva.Rows[0]["idEmployees"], updated.Rows[0]["idSuperior"]);
             Assert.Equal(0, ServiceFixture.Query("SELECT * FROM Employees WHERE rhEmployeeNumber = 'R9'").Rows.Count);
+            DataTable lines = ServiceFixture.Query("SELECT s.code, COUNT(*), MIN(l.minWorkHours), (SELECT COUNT(*) FROM SchedulesBreaks b WHERE b.idSchedules = s.idSchedules) " +
+                "FROM Schedules s JOIN SchedulesLines l ON l.idSchedules = s.idSchedules WHERE s.code IS NOT NULL GROUP BY s.code ORDER BY s.code");
+            Assert.Equal(new object[] { "S5", 5L, "2001-01-01 04:00:00", 0L, "S7", 7L, "2001-01-01 08:00:00", 1L }, lines.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
         }
 
         [Fact]
