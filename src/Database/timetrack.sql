@@ -447,6 +447,7 @@ INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
     ('service-recalc-statistics', 'Recalculate statistics'),
     ('service-send-tasks-devices', 'Send tasks to devices'),
     ('service-sync-time', 'Sync time');
+
 -- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
 
 CREATE TABLE AlertTypes (
