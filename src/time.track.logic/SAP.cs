@@ -27,12 +27,9 @@ namespace time.track.logic
         {
             object[] employee = Employee(idEmployee);
             DataTable dt = NewTable("startDate", "endDate", "reasonName", "codereason");
-            foreach (DataRow dr in _logic.DbMethods.GetEmployeeDatePeriodAbsences(idEmployee, start, stop).Rows)
+            foreach (DataRow dr in _logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, start, stop, start, false, true, false).Rows)
             {
-                if (Convert.ToBoolean(dr["approved"]))
-                {
-                    dt.Rows.Add(employee[0], employee[1], Text(dr["startDate"]), Text(dr["endDate"]), dr["reasonName"].ToString(), dr["code"].ToString());
-                }
+                dt.Rows.Add(employee[0], employee[1], Text(dr["startDate"]), Text(dr["endDate"]), dr["reasonName"].ToString(), dr["reasonCode"].ToString());
             }
             return dt;
         }
