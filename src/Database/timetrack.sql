@@ -259,3 +259,332 @@ INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
     ('service-recalc-statistics', 'Recalculate statistics'),
     ('service-send-tasks-devices', 'Send tasks to devices'),
     ('service-sync-time', 'Sync time');
+
+-- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
+-- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
+-- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
+-- '2001-01-01' plus the duration.
+
+CREATE TABLE MovimentsType (
+    idMovimentsType NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    isEntry BIT DEFAULT 0
+);
+
+CREATE TABLE Moviments (
+    idMoviments NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    date DATETIME,
+    idMovimentsType NVARCHAR,
+    idDevices NVARCHAR,
+    idReasons NVARCHAR DEFAULT '',
+    idUsers NVARCHAR DEFAULT '',
+    description NVARCHAR DEFAULT '',
+    workCode NVARCHAR DEFAULT '',
+    latitude NVARCHAR DEFAULT '',
+    longitude NVARCHAR DEFAULT '',
+    verifyMode INT DEFAULT 0,
+    manualyClassified BIT DEFAULT 0,
+    approved BIT DEFAULT 1,
+    isTask BIT DEFAULT 0,
+    isAutomatic BIT DEFAULT 0,
+    treated BIT DEFAULT 0,
+    notes NVARCHAR DEFAULT '',
+    createdAt DATETIME,
+    updatedAt DATETIME
+);
+
+CREATE TABLE Schedules (
+    idSchedules NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    weekSchedule BIT DEFAULT 0,
+    minWeekWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+-- One line per worked weekday (weekDay 1 = Sunday ... 7 = Saturday); a weekday without a line is a day off.
+CREATE TABLE SchedulesLines (
+    idSchedulesLines NVARCHAR PRIMARY KEY,
+    idSchedules NVARCHAR,
+    weekDay INT,
+    entryHour DATETIME,
+    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    exitHour DATETIME,
+    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    hourToChangeDay DATETIME DEFAULT '2001-01-01 00:00:00',
+    startPreviousDay BIT DEFAULT 0,
+    isento BIT DEFAULT 0,
+    minWorkHours DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+CREATE TABLE SchedulesBreaks (
+    idSchedulesBreaks NVARCHAR PRIMARY KEY,
+    idSchedules NVARCHAR,
+    exitHour DATETIME,
+    entryHour DATETIME,
+    startExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopExitHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    startEntryHour DATETIME DEFAULT '2001-01-01 00:00:00',
+    stopEntryHour DATETIME DEFAULT '2001-01-01 00:00:00'
+);
+
+-- An employee without a row here follows the default schedule (Oids.oidSchedules).
+CREATE TABLE EmployeesSchedules (
+    idEmployeesSchedules NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idSchedules NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE Holidays (
+    idHolidays NVARCHAR PRIMARY KEY,
+    date DATETIME,
+    description NVARCHAR,
+    isTolerance BIT DEFAULT 0
+);
+
+CREATE TABLE Reasons (
+    idReasons NVARCHAR PRIMARY KEY,
+    code NVARCHAR,
+    name NVARCHAR,
+    alertsWhenMovements BIT DEFAULT 0
+);
+
+CREATE TABLE Absences (
+    idAbsences NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idReason NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    description NVARCHAR DEFAULT '',
+    approved BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+CREATE TABLE Vacations (
+    idVacations NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME,
+    numberDays FLOAT,
+    approved BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+-- One row per employee and day, written by Core.recalcData.
+CREATE TABLE WorkResume (
+    idWorkResume NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    date DATETIME,
+    idSchedule NVARCHAR,
+    minWorkHours DATETIME,
+    efectiveWorkHours DATETIME,
+    extraHours DATETIME,
+    late BIT DEFAULT 0,
+    lateTime DATETIME,
+    fault BIT DEFAULT 0,
+    isOnAbsences BIT DEFAULT 0,
+    isOnVacancies BIT DEFAULT 0,
+    isHoliday BIT DEFAULT 0,
+    weekSchedule BIT DEFAULT 0,
+    monthIsento BIT DEFAULT 0,
+    moviments INT DEFAULT 0,
+    updatedAt DATETIME
+);
+
+-- One row per day, written by Core.calcStatistics.
+CREATE TABLE Statistics (
+    idStatistics NVARCHAR PRIMARY KEY,
+    date DATETIME,
+    employees INT,
+    present INT,
+    late INT,
+    faults INT,
+    onVacations INT,
+    onAbsences INT,
+    createdAt DATETIME
+);
+
+ALTER TABLE Employees ADD COLUMN automaticInsOuts BIT DEFAULT 0;
+
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-work', 'Entrada', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-break', 'Saída para intervalo', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-after-break', 'Entrada após intervalo', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-work', 'Saída', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-entry-extra-hours', 'Entrada horas extra', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-exit-extra-hours', 'Saída horas extra', 0);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-start', 'Início de tarefa', 1);
+INSERT INTO MovimentsType (idMovimentsType, name, isEntry) VALUES ('movtype-task-stop', 'Fim de tarefa', 0);
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault', 'F', 'Falta');
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-fault-fixed-schedule', 'FH', 'Falta de horário fixo');
+INSERT INTO Reasons (idReasons, code, name) VALUES ('reason-late', 'A', 'Atraso');
+INSERT INTO Schedules (idSchedules, name) VALUES ('schedule-default', 'Default');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-2', 'schedule-default', 2, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-3', 'schedule-default', 3, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-4', 'schedule-default', 4, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
+INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
+
+-- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
+
+CREATE TABLE AlertTypes (
+    idAlertType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- An alert: its type, limit (properties), recipients and templates. General alerts are stamped here
+-- (lastProcess); employee alerts are stamped on EmployeesAlerts.
+CREATE TABLE Alerts (
+    idAlerts NVARCHAR PRIMARY KEY,
+    idAlertType NVARCHAR,
+    name NVARCHAR,
+    properties NVARCHAR DEFAULT '',
+    sendToEmployees BIT DEFAULT 0,
+    sendToEmployeesSMS BIT DEFAULT 0,
+    sendToSuperior BIT DEFAULT 0,
+    sendToSuperiorSMS BIT DEFAULT 0,
+    sendToSpecificEmail NVARCHAR DEFAULT '',
+    sendToSpecificSMS NVARCHAR DEFAULT '',
+    employeesSubjectTemplate NVARCHAR DEFAULT '',
+    employeesBodyTemplate NVARCHAR DEFAULT '',
+    superiorSubjectTemplate NVARCHAR DEFAULT '',
+    superiorBodyTemplate NVARCHAR DEFAULT '',
+    active BIT DEFAULT 1,
+    lastProcess DATETIME
+);
+
+-- An alert given to an employee: when it is next processed (lastProcess) and, for the scheduled types,
+-- when it is due (monthly on dayOfMonth, or on the weekdays of daysToRepeat 1=Sunday..7=Saturday, or on
+-- date; at time H:M).
+CREATE TABLE EmployeesAlerts (
+    idEmployeesAlerts NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idEmployees NVARCHAR,
+    lastProcess DATETIME,
+    oneTimePerMonth BIT DEFAULT 0,
+    dayOfMonth INT DEFAULT 1,
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    date DATETIME,
+    time NVARCHAR DEFAULT ''
+);
+
+-- Superiors of an employee besides Employees.idSuperior.
+CREATE TABLE EmployeesSuperiors (
+    idEmployees NVARCHAR,
+    idEmployeesSuperior NVARCHAR
+);
+
+CREATE TABLE EmployeesContracts (
+    idEmployeesContracts NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE EmployeesSkills (
+    idEmployeesSkills NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    dateBegin DATETIME,
+    dateEnd DATETIME
+);
+
+CREATE TABLE EmployeesCareerFunction (
+    idEmployeesCareerFunction NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+CREATE TABLE AptitudeExams (
+    idAptitudeExams NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    examDate DATETIME,
+    expirationDate DATETIME
+);
+
+CREATE TABLE EmployeesOperationalSkills (
+    idEmployeesOperationalSkills NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    dateBegin DATETIME,
+    dateEnd DATETIME
+);
+
+CREATE TABLE EmployeesDocuments (
+    idEmployeesDocuments NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    expirationDate DATETIME
+);
+
+-- Access time zones: a device open on the weekdays of daysOfWeek (1=Sunday..7=Saturday) between
+-- startHour and endHour; EmployeesTimeZones gives them to employees for a period (endDate empty: open).
+CREATE TABLE TimeZones (
+    idTimeZones NVARCHAR PRIMARY KEY,
+    name NVARCHAR,
+    idDevices NVARCHAR,
+    daysOfWeek NVARCHAR DEFAULT '1234567',
+    startHour NVARCHAR DEFAULT '00:00',
+    endHour NVARCHAR DEFAULT '23:59'
+);
+
+CREATE TABLE EmployeesTimeZones (
+    idEmployeesTimeZones NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idTimeZones NVARCHAR,
+    startDate DATETIME,
+    endDate DATETIME
+);
+
+INSERT INTO AlertTypes (idAlertType, name) VALUES
+    ('alert-access-unauthorized-doors', 'AccessOnUnauthorizedDoors'),
+    ('alert-annuity', 'Annuity'),
+    ('alert-approve-absences', 'ApproveAbences'),
+    ('alert-approve-moviments', 'ApproveMoviments'),
+    ('alert-approve-vacations', 'ApproveVacations'),
+    ('alert-approved-rejected-info', 'ApprovedRejectedInfo'),
+    ('alert-birthday', 'Birthday'),
+    ('alert-consecutive-faults', 'ConsecutiveFaults'),
+    ('alert-consecutive-lates', 'ConsecutivesLates'),
+    ('alert-day-extra-hours', 'DayExtraHours'),
+    ('alert-documents-ending', 'DocumentsEnding'),
+    ('alert-documents-not-filled', 'DocumentsNotFilled'),
+    ('alert-vacations-faults', 'EmployeesVacationsFaults'),
+    ('alert-fixed-schedule-failure', 'FixedScheduleFailure'),
+    ('alert-home-years', 'HomeYears'),
+    ('alert-immediate-late', 'ImmediateLate'),
+    ('alert-immediate-missing-movements', 'ImmediateWhenMissingMovementsOnSchedule'),
+    ('alert-immediate-outside-schedule', 'ImmediateWhenMovementsOutsideSchedule'),
+    ('alert-info-of-schedule', 'InfoOfSchedule'),
+    ('alert-late', 'Late'),
+    ('alert-late-limit', 'LateLimite'),
+    ('alert-mark-absences', 'MarkAbsences'),
+    ('alert-mark-moviments', 'MarkMoviments'),
+    ('alert-mark-vacations', 'MarkVacations'),
+    ('alert-month-extra-hours', 'MonthExtraHours'),
+    ('alert-month-faults', 'MonthFaults'),
+    ('alert-month-late', 'MonthLate'),
+    ('alert-monthly-payment', 'MonthlyPayment'),
+    ('alert-task-movements-to-approve', 'MovementsTasksToBeApproved'),
+    ('alert-movements-with-reasons', 'MovementsWithReasons'),
+    ('alert-moviment-failure', 'MovimentFailure'),
+    ('alert-moviment-missing', 'MovimentMissing'),
+    ('alert-network-failure', 'NetworkFailure'),
+    ('alert-package-hours-available', 'PackageHoursAvailable'),
+    ('alert-reactivation', 'Reactivation'),
+    ('alert-reports-available', 'ReportsAvailaible'),
+    ('alert-schedule-failure', 'ScheduleFailure'),
+    ('alert-temperature', 'Temperature'),
+    ('alert-untrained-days', 'UntrainedDays'),
+    ('alert-visitor-register', 'VisitorRegister'),
+    ('alert-week-schedule-failure', 'WeekScheduleFailure'),
+    ('alert-year-extra-hours', 'YearExtraHours'),
+    ('alert-year-faults', 'YearFaults');

@@ -16,18 +16,9 @@ namespace time.track.logic
             _logic = logic;
         }
 
-
         // ---- alerts, e-mail and SMS ----
 
-        public void AddAlertsEmail(string idAlerts, string emailTo, string subject, string body, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void AddAlertsSMS(string idAlerts, string number, string body, bool checkSendOnDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
         {
@@ -44,10 +35,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployeesAlertsByLastProcess(DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
         {
@@ -64,10 +51,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployeesAlertsLastProcess(string idEmployeesAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -85,10 +68,6 @@ namespace time.track.logic
         }
 
         // ---- application, users, parameters, services ----
-
-
-
-
 
 
 
@@ -115,9 +94,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
-
-
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -321,11 +297,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAptitudeExamsEmployee(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
-
 
         public DataTable getCitiesById(string idCity)
         {
@@ -342,35 +313,15 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployee(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeCareerFunction(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeContracts(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeDocuments(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeOperationalSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
         {
@@ -382,15 +333,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeSkills(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeSuperior(string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -419,40 +362,14 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
         {
@@ -464,20 +381,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getSchedulesBreaks(string idSchedules)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTimeZonesOfEmployeeForDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
-        {
-            throw new NotImplementedException();
-        }
 
         public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
@@ -486,17 +389,7 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public void addMoviment(DateTime date, string idEmployees, string idMovimentsType, string idDevices, string idReasons, string idUser, string description, string workCode, string latitude, string longitude, bool manualyClassified, bool approved, bool isTask, bool isAutomatic, int verifyMode, bool recalc, string notes)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetAllLastEmployeeMovimentsFrominterval(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -506,35 +399,11 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentInDB(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentLog(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int getMovimentsCount()
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -551,27 +420,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsNotTrated()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void updateMovimentsNotTrated(string idMoviments)
         {
             throw new NotImplementedException();
         }
@@ -628,10 +482,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetTaskManagementSectors(string idTaskManagement)
         {
