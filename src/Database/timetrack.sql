@@ -588,3 +588,79 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
+
+-- ---- general alerts and visitors: denied accesses, door names, temperature records, visitors ----
+
+-- An access refused by a door controller, to an employee (idEmployees) or to a visitor (idVisitors);
+-- doorID 1, 2... names the door through InbioDoors (0: the device as a whole).
+CREATE TABLE MovimentsDenied (
+    idMovimentsDenied NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    idVisitors NVARCHAR,
+    idDevices NVARCHAR,
+    doorID INT DEFAULT 0,
+    date DATETIME
+);
+
+CREATE TABLE InbioDoors (
+    idDevices NVARCHAR,
+    doorID INT,
+    doorName NVARCHAR
+);
+
+-- A temperature reading; type 1: above the limit (what the temperature alert reports), 0: normal.
+CREATE TABLE TemperatureRecords (
+    idTemperatureRecords NVARCHAR PRIMARY KEY,
+    idDevices NVARCHAR,
+    idEmployees NVARCHAR,
+    temperature FLOAT,
+    type INT DEFAULT 0,
+    date DATETIME
+);
+
+CREATE TABLE Visitors (
+    idVisitors NVARCHAR PRIMARY KEY,
+    number INT,
+    name NVARCHAR,
+    company NVARCHAR DEFAULT '',
+    email NVARCHAR DEFAULT '',
+    mobile NVARCHAR DEFAULT '',
+    dateBirth DATETIME,
+    annuity DATETIME,
+    monthlyPayment DATETIME,
+    lastPayment DATETIME,
+    active BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+-- A visit registered for the visited employee (idEmployees), who is told once (notifiedAt).
+CREATE TABLE VisitorsNotification (
+    idVisitorsNotification NVARCHAR PRIMARY KEY,
+    idVisitors NVARCHAR,
+    idEmployees NVARCHAR,
+    createdAt DATETIME,
+    notifiedAt DATETIME
+);
+
+-- A visitor's accepted entry.
+CREATE TABLE VisitorsMoviments (
+    idVisitorsMoviments NVARCHAR PRIMARY KEY,
+    idVisitors NVARCHAR,
+    idDevices NVARCHAR,
+    doorID INT DEFAULT 0,
+    date DATETIME
+);
+
+-- An alert given to a visitor, with the schedule columns of EmployeesAlerts.
+CREATE TABLE VisitorsAlerts (
+    idVisitorsAlerts NVARCHAR PRIMARY KEY,
+    idAlerts NVARCHAR,
+    idVisitors NVARCHAR,
+    lastProcess DATETIME,
+    oneTimePerMonth BIT DEFAULT 0,
+    dayOfMonth INT DEFAULT 1,
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    date DATETIME,
+    time NVARCHAR DEFAULT ''
+);

@@ -20,52 +20,20 @@ namespace time.track.logic
 
 
 
-        public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable getAllAlarms(bool onlyActive)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable getEmployeesAlertsByAlerts(string idAlerts)
-        {
-            throw new NotImplementedException();
-        }
 
 
-        public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetVisitorsToNotify()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
 
-        public void UpdateLastEmailSend(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void UpdateVisitorsAlertsLastProcess(string idVisitorsAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
 
-        public void UpdateVisitorsNotification(string idVisitorsNotification)
-        {
-            throw new NotImplementedException();
-        }
+
+
 
         // ---- application, users, parameters, services ----
 
@@ -85,15 +53,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetInbioDoorName(string idDevices, int doorID)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetTemperatureRecord(int type, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -335,15 +295,7 @@ namespace time.track.logic
 
 
 
-        public DataTable getVisitor(string idVisitor)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getVisitorMoviments(string idVisitor, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public void UpdateEmployee(string idEmployees, int number, string name, string address, string zipCode, string idCity, string phone, string mobilePhone, string email, bool isActive)
         {
@@ -399,16 +351,8 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
 
 
-        public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
         {
@@ -420,10 +364,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
         {
