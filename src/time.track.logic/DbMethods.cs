@@ -18,59 +18,9 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-        public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeesAlertsByAlerts(string idAlerts)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getVisitorsAlertsByLastProcess(DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetVisitorsToNotify()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateLastEmailSend(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateVisitorsAlertsLastProcess(string idVisitorsAlerts, DateTime lastProcess)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateVisitorsNotification(string idVisitorsNotification)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- application, users, parameters, services ----
 
         public DataTable GetCloudServiceTaskByName(string name)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetInbioDoorName(string idDevices, int doorID)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetTemperatureRecord(int type, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -83,16 +33,6 @@ namespace time.track.logic
         }
 
         public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getVisitor(string idVisitor)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getVisitorMoviments(string idVisitor, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -116,22 +56,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
