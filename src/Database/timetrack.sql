@@ -565,3 +565,18 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
+
+-- ---- payroll exports: Renova, Primavera, InfosMULTI ----
+-- RFID cards of the employees; Renova writes the newest active one ('-1' counts as no card).
+CREATE TABLE EmployeesRfidCards (
+    idEmployeesRfidCards NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    number NVARCHAR,
+    active BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
+-- The entry/exit code Renova writes for each movement type (E entries, S exits). Renova writes the
+-- device's code (Devices.code), InfosMULTI its number (Devices.number).
+ALTER TABLE MovimentsType ADD COLUMN codeRenova NVARCHAR DEFAULT '';
+UPDATE MovimentsType SET codeRenova = CASE WHEN isEntry = 1 THEN 'E' ELSE 'S' END;

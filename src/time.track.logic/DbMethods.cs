@@ -160,11 +160,6 @@ namespace time.track.logic
 
 
 
-        public DataTable GetCloudServiceTaskByName(string name)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetInbioDoorName(string idDevices, int doorID)
         {
             throw new NotImplementedException();
@@ -407,11 +402,6 @@ namespace time.track.logic
         }
 
 
-        public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
@@ -456,11 +446,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
         {
             throw new NotImplementedException();
@@ -477,11 +462,6 @@ namespace time.track.logic
         }
 
         public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -565,11 +545,6 @@ namespace time.track.logic
         }
 
         public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }

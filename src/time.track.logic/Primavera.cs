@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Text;
 
 namespace time.track.logic
 {
@@ -15,9 +17,22 @@ namespace time.track.logic
             _logic = logic;
         }
 
+        /// <summary>
+        /// Writes folderLocation\fileName (Primavera.txt when no name is set): one line per row, its
+        /// columns in order joined by separator (";" when empty). An existing file is replaced.
+        /// </summary>
         public void generateFile(DataTable dtData, string fileName, string folderLocation, string separator)
         {
-            throw new NotImplementedException();
+            if (separator == "")
+                separator = ";";
+            if (fileName == "")
+                fileName = "Primavera.txt";
+            StringBuilder sb = new StringBuilder();
+            foreach (DataRow row in dtData.Rows)
+            {
+                sb.AppendLine(string.Join(separator, row.ItemArray));
+            }
+            File.WriteAllText(folderLocation + "\\" + fileName, sb.ToString());
         }
     }
 }
