@@ -184,62 +184,6 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
--- ---- scheduled services and their task queue ----
-
-CREATE TABLE CloudServiceType (
-    idCloudServiceType NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
-CREATE TABLE CloudService (
-    idCloudService NVARCHAR PRIMARY KEY,
-    idCloudServiceType NVARCHAR,
-    name NVARCHAR,
-    active BIT DEFAULT 1,
-    time NVARCHAR DEFAULT '00:00:00',
-    date DATETIME DEFAULT '1900-01-01 00:00:00',
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    repeatTime BIT DEFAULT 0,
-    timeToRepeat NVARCHAR DEFAULT '00:00:00',
-    repeatDuration NVARCHAR DEFAULT '00:00:00',
-    allEmployees BIT DEFAULT 1,
-    numberDaysBack INT DEFAULT 1,
-    companyCode NVARCHAR DEFAULT '',
-    onlyFromLastExport BIT DEFAULT 0,
-    fileName NVARCHAR DEFAULT '',
-    apiUrl NVARCHAR DEFAULT '',
-    sqlInstance NVARCHAR DEFAULT '',
-    sqlDatabase NVARCHAR DEFAULT '',
-    sqlLogin NVARCHAR DEFAULT '',
-    sqlPass NVARCHAR DEFAULT '',
-    lastRun DATETIME,
-    lastRunSuccess BIT
-);
-
-CREATE TABLE CloudServiceEmployees (
-    idCloudService NVARCHAR,
-    idEmployees NVARCHAR
-);
-
-CREATE TABLE CloudServiceTask (
-    idCloudServiceTask NVARCHAR PRIMARY KEY,
-    idCloudService NVARCHAR,
-    createdAt DATETIME
-);
-
-INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
-    ('service-alerts', 'Alerts'),
-    ('service-backup-database', 'Backup database'),
-    ('service-export-files', 'Export files'),
-    ('service-export-tasks-sgm', 'Export tasks SGM'),
-    ('service-import-moviments', 'Import movements'),
-    ('service-import-phc-tasks', 'Import PHC tasks'),
-    ('service-recalc-data', 'Recalculate data'),
-    ('service-recalc-moviments', 'Recalculate movements'),
-    ('service-recalc-statistics', 'Recalculate statistics'),
-    ('service-send-tasks-devices', 'Send tasks to devices'),
-    ('service-sync-time', 'Sync time');
 -- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
 -- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
 -- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
@@ -264,8 +208,6 @@ CREATE TABLE Moviments (
     latitude NVARCHAR DEFAULT '',
     longitude NVARCHAR DEFAULT '',
     verifyMode INT DEFAULT 0,
-    inOutMode INT DEFAULT 0,
-    tnaEvent INT DEFAULT -1,
     manualyClassified BIT DEFAULT 0,
     approved BIT DEFAULT 1,
     isTask BIT DEFAULT 0,
@@ -316,60 +258,6 @@ CREATE TABLE EmployeesSchedules (
     idEmployeesSchedules NVARCHAR PRIMARY KEY,
     idEmployees NVARCHAR,
     idSchedules NVARCHAR,
--- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
-
-CREATE TABLE AlertTypes (
-    idAlertType NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
--- An alert: its type, limit (properties), recipients and templates. General alerts are stamped here
--- (lastProcess); employee alerts are stamped on EmployeesAlerts.
-CREATE TABLE Alerts (
-    idAlerts NVARCHAR PRIMARY KEY,
-    idAlertType NVARCHAR,
-    name NVARCHAR,
-    properties NVARCHAR DEFAULT '',
-    sendToEmployees BIT DEFAULT 0,
-    sendToEmployeesSMS BIT DEFAULT 0,
-    sendToSuperior BIT DEFAULT 0,
-    sendToSuperiorSMS BIT DEFAULT 0,
-    sendToSpecificEmail NVARCHAR DEFAULT '',
-    sendToSpecificSMS NVARCHAR DEFAULT '',
-    employeesSubjectTemplate NVARCHAR DEFAULT '',
-    employeesBodyTemplate NVARCHAR DEFAULT '',
-    superiorSubjectTemplate NVARCHAR DEFAULT '',
-    superiorBodyTemplate NVARCHAR DEFAULT '',
-    active BIT DEFAULT 1,
-    lastProcess DATETIME
-);
-
--- An alert given to an employee: when it is next processed (lastProcess) and, for the scheduled types,
--- when it is due (monthly on dayOfMonth, or on the weekdays of daysToRepeat 1=Sunday..7=Saturday, or on
--- date; at time H:M).
-CREATE TABLE EmployeesAlerts (
-    idEmployeesAlerts NVARCHAR PRIMARY KEY,
-    idAlerts NVARCHAR,
-    idEmployees NVARCHAR,
-    lastProcess DATETIME,
-    oneTimePerMonth BIT DEFAULT 0,
-    dayOfMonth INT DEFAULT 1,
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    date DATETIME,
-    time NVARCHAR DEFAULT ''
-);
-
--- Superiors of an employee besides Employees.idSuperior.
-CREATE TABLE EmployeesSuperiors (
-    idEmployees NVARCHAR,
-    idEmployeesSuperior NVARCHAR
-);
-
-CREATE TABLE EmployeesContracts (
-    idEmployeesContracts NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
     startDate DATETIME,
     endDate DATETIME
 );
@@ -463,109 +351,62 @@ INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, e
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-5', 'schedule-default', 5, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
-CREATE TABLE EmployeesSkills (
-    idEmployeesSkills NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
+-- ---- scheduled services and their task queue ----
+
+CREATE TABLE CloudServiceType (
+    idCloudServiceType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE CloudService (
+    idCloudService NVARCHAR PRIMARY KEY,
+    idCloudServiceType NVARCHAR,
     name NVARCHAR,
-    dateBegin DATETIME,
-    dateEnd DATETIME
+    active BIT DEFAULT 1,
+    time NVARCHAR DEFAULT '00:00:00',
+    date DATETIME DEFAULT '1900-01-01 00:00:00',
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    repeatTime BIT DEFAULT 0,
+    timeToRepeat NVARCHAR DEFAULT '00:00:00',
+    repeatDuration NVARCHAR DEFAULT '00:00:00',
+    allEmployees BIT DEFAULT 1,
+    numberDaysBack INT DEFAULT 1,
+    companyCode NVARCHAR DEFAULT '',
+    onlyFromLastExport BIT DEFAULT 0,
+    fileName NVARCHAR DEFAULT '',
+    apiUrl NVARCHAR DEFAULT '',
+    sqlInstance NVARCHAR DEFAULT '',
+    sqlDatabase NVARCHAR DEFAULT '',
+    sqlLogin NVARCHAR DEFAULT '',
+    sqlPass NVARCHAR DEFAULT '',
+    lastRun DATETIME,
+    lastRunSuccess BIT
 );
 
-CREATE TABLE EmployeesCareerFunction (
-    idEmployeesCareerFunction NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    startDate DATETIME,
-    endDate DATETIME
+CREATE TABLE CloudServiceEmployees (
+    idCloudService NVARCHAR,
+    idEmployees NVARCHAR
 );
 
-CREATE TABLE AptitudeExams (
-    idAptitudeExams NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    examDate DATETIME,
-    expirationDate DATETIME
+CREATE TABLE CloudServiceTask (
+    idCloudServiceTask NVARCHAR PRIMARY KEY,
+    idCloudService NVARCHAR,
+    createdAt DATETIME
 );
 
-CREATE TABLE EmployeesOperationalSkills (
-    idEmployeesOperationalSkills NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    dateBegin DATETIME,
-    dateEnd DATETIME
-);
-
-CREATE TABLE EmployeesDocuments (
-    idEmployeesDocuments NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    expirationDate DATETIME
-);
-
--- Access time zones: a device open on the weekdays of daysOfWeek (1=Sunday..7=Saturday) between
--- startHour and endHour; EmployeesTimeZones gives them to employees for a period (endDate empty: open).
-CREATE TABLE TimeZones (
-    idTimeZones NVARCHAR PRIMARY KEY,
-    name NVARCHAR,
-    idDevices NVARCHAR,
-    daysOfWeek NVARCHAR DEFAULT '1234567',
-    startHour NVARCHAR DEFAULT '00:00',
-    endHour NVARCHAR DEFAULT '23:59'
-);
-
-CREATE TABLE EmployeesTimeZones (
-    idEmployeesTimeZones NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    idTimeZones NVARCHAR,
-    startDate DATETIME,
-    endDate DATETIME
-);
-
-INSERT INTO AlertTypes (idAlertType, name) VALUES
-    ('alert-access-unauthorized-doors', 'AccessOnUnauthorizedDoors'),
-    ('alert-annuity', 'Annuity'),
-    ('alert-approve-absences', 'ApproveAbences'),
-    ('alert-approve-moviments', 'ApproveMoviments'),
-    ('alert-approve-vacations', 'ApproveVacations'),
-    ('alert-approved-rejected-info', 'ApprovedRejectedInfo'),
-    ('alert-birthday', 'Birthday'),
-    ('alert-consecutive-faults', 'ConsecutiveFaults'),
-    ('alert-consecutive-lates', 'ConsecutivesLates'),
-    ('alert-day-extra-hours', 'DayExtraHours'),
-    ('alert-documents-ending', 'DocumentsEnding'),
-    ('alert-documents-not-filled', 'DocumentsNotFilled'),
-    ('alert-vacations-faults', 'EmployeesVacationsFaults'),
-    ('alert-fixed-schedule-failure', 'FixedScheduleFailure'),
-    ('alert-home-years', 'HomeYears'),
-    ('alert-immediate-late', 'ImmediateLate'),
-    ('alert-immediate-missing-movements', 'ImmediateWhenMissingMovementsOnSchedule'),
-    ('alert-immediate-outside-schedule', 'ImmediateWhenMovementsOutsideSchedule'),
-    ('alert-info-of-schedule', 'InfoOfSchedule'),
-    ('alert-late', 'Late'),
-    ('alert-late-limit', 'LateLimite'),
-    ('alert-mark-absences', 'MarkAbsences'),
-    ('alert-mark-moviments', 'MarkMoviments'),
-    ('alert-mark-vacations', 'MarkVacations'),
-    ('alert-month-extra-hours', 'MonthExtraHours'),
-    ('alert-month-faults', 'MonthFaults'),
-    ('alert-month-late', 'MonthLate'),
-    ('alert-monthly-payment', 'MonthlyPayment'),
-    ('alert-task-movements-to-approve', 'MovementsTasksToBeApproved'),
-    ('alert-movements-with-reasons', 'MovementsWithReasons'),
-    ('alert-moviment-failure', 'MovimentFailure'),
-    ('alert-moviment-missing', 'MovimentMissing'),
-    ('alert-network-failure', 'NetworkFailure'),
-    ('alert-package-hours-available', 'PackageHoursAvailable'),
-    ('alert-reactivation', 'Reactivation'),
-    ('alert-reports-available', 'ReportsAvailaible'),
-    ('alert-schedule-failure', 'ScheduleFailure'),
-    ('alert-temperature', 'Temperature'),
-    ('alert-untrained-days', 'UntrainedDays'),
-    ('alert-visitor-register', 'VisitorRegister'),
-    ('alert-week-schedule-failure', 'WeekScheduleFailure'),
-    ('alert-year-extra-hours', 'YearExtraHours'),
-    ('alert-year-faults', 'YearFaults');
-
+INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
+    ('service-alerts', 'Alerts'),
+    ('service-backup-database', 'Backup database'),
+    ('service-export-files', 'Export files'),
+    ('service-export-tasks-sgm', 'Export tasks SGM'),
+    ('service-import-moviments', 'Import movements'),
+    ('service-import-phc-tasks', 'Import PHC tasks'),
+    ('service-recalc-data', 'Recalculate data'),
+    ('service-recalc-moviments', 'Recalculate movements'),
+    ('service-recalc-statistics', 'Recalculate statistics'),
+    ('service-send-tasks-devices', 'Send tasks to devices'),
+    ('service-sync-time', 'Sync time');
 -- ---- payroll exports: Renova, Primavera, InfosMULTI ----
 -- RFID cards of the employees; Renova writes the newest active one ('-1' counts as no card).
 CREATE TABLE EmployeesRfidCards (

@@ -16,10 +16,7 @@ namespace time.track.logic
             _logic = logic;
         }
 
-
         // ---- alerts, e-mail and SMS ----
-
-
 
         public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
         {
@@ -60,7 +57,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable GetManualSMSByNumber(string number)
         {
@@ -117,7 +113,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
         public void UpdateLastEmailSend(string idDevices)
         {
             throw new NotImplementedException();
@@ -148,10 +143,6 @@ namespace time.track.logic
 
 
 
-
-
-
-
         public DataTable GetAllSchedulingTasksByDate(DateTime date)
         {
             throw new NotImplementedException();
@@ -169,9 +160,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
-
-
 
         // ---- employees, visitors, cities, cost centers ----
 
@@ -375,8 +363,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
-
         public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
@@ -392,22 +378,15 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-
-
-
-
         public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
         {
             throw new NotImplementedException();
         }
 
-
         public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
         }
-
-
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -436,11 +415,6 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeAbsencesFromDate(string idEmployee, DateTime startDate, DateTime endDate, DateTime date, bool isExempt, bool onlyApproved, bool includeFullDay)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
@@ -456,28 +430,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeScheduleFromDate(string idEmployee, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
         public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getSchedulesBreaks(string idSchedules)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idDepartment, bool groupByDepartment, bool onlyWithAbsences, bool onlyWithExtraHours, bool onlyWithDelays, bool onlyWithMovements)
         {
             throw new NotImplementedException();
         }
@@ -489,27 +447,12 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public void addMoviment(DateTime date, string idEmployees, string idMovimentsType, string idDevices, string idReasons, string idUser, string description, string workCode, string latitude, string longitude, bool manualyClassified, bool approved, bool isTask, bool isAutomatic, int verifyMode, bool recalc, string notes)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
-        public DataTable GetAllLastEmployeeMovimentsFrominterval(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetEmployeesAutomaticInsOutsGroupWithDate()
         {
             throw new NotImplementedException();
         }
@@ -524,21 +467,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentInDB(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentLog(string idEmployees, DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
-        public int getMovimentsCount()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
@@ -549,27 +477,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsNotTrated()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetMovimentsVisitorsDenied(DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void updateMovimentsNotTrated(string idMoviments)
         {
             throw new NotImplementedException();
         }
