@@ -18,6 +18,8 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
+
+
         public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
         {
             throw new NotImplementedException();
@@ -57,6 +59,7 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
+
 
         public DataTable GetManualSMSByNumber(string number)
         {
@@ -112,6 +115,7 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
+
 
         public void UpdateLastEmailSend(string idDevices)
         {
@@ -363,6 +367,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
+
         public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
@@ -378,15 +383,22 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
+
+
+
+
         public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
         {
             throw new NotImplementedException();
         }
 
+
         public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
         {
             throw new NotImplementedException();
         }
+
+
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -415,30 +427,15 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-        public DataTable GetEmployeeDatePeriodAbsences(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable GetEmployeeDatePeriodAbsencesByReason(string idEmployee, DateTime startDate, DateTime endDate, string idReasons)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataSet GetEmployeeDatePeriodExtraHours(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
-        public DataTable getEmployeeVacationsByPeriod(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
         {
             throw new NotImplementedException();
         }
+
 
         public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
@@ -462,10 +459,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -539,10 +532,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetTaskManagementMovementsToApprove(string idEmployee, DateTime until)
-        {
-            throw new NotImplementedException();
-        }
 
         public DataTable GetTaskManagementSectors(string idTaskManagement)
         {
