@@ -18,29 +18,7 @@ namespace time.track.logic
 
         // ---- alerts, e-mail and SMS ----
 
-
-
-        public void AddManualSMSResponses(string idManualSMS, string number, string message, DateTime createdAt)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteAlertsSMS(string idAlertsSMS)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void DeleteManualSMS(string idManualSMS)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getAlertsByLastProcess(DateTime lastProcess, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetAlertsSMSPendingConfirmation()
         {
             throw new NotImplementedException();
         }
@@ -50,38 +28,7 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getEmailsToSend()
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeesAlertsByAlerts(string idAlerts)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable GetManualSMSByNumber(string number)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSPendingConfirmation()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetManualSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetSMSToSend()
-        {
-            throw new NotImplementedException();
-        }
-
-        public int GetTotalOfSMSSended()
         {
             throw new NotImplementedException();
         }
@@ -96,38 +43,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateAlertsEmail(string idAlertsEmail, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateAlertsLastProcess(string idAlerts, DateTime lastProcess)
         {
             throw new NotImplementedException();
         }
 
-        public void UpdateAlertsSMS(string idAlertsSMS, DateTime sendDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateAlertsSMSConfirmation(string idAlertsSMS, DateTime confirmationDate)
-        {
-            throw new NotImplementedException();
-        }
-
-
         public void UpdateLastEmailSend(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMS(string idManualSMS, DateTime sendDate, int responseCode)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateManualSMSConfirmation(string idManualSMS, DateTime confirmationDate)
         {
             throw new NotImplementedException();
         }
@@ -167,208 +88,12 @@ namespace time.track.logic
 
         // ---- employees, visitors, cities, cost centers ----
 
-        public string AddOrUpdateEmployee(
-            int number,
-            string name,
-            int taxTableIRS,
-            int numberOfHolidays,
-            DateTime fiscalIncapacityBegin,
-            string idDepartment,
-            string cellNumber,
-            string nameEmergencyContact,
-            DateTime birthDate,
-            string idCityBirthPlace,
-            string districtOfBirth,
-            string idCountryBirthPlace,
-            DateTime admissionOnCompany,
-            string idNationality,
-            string residenceAddress,
-            string zipCode,
-            string closeTo,
-            string idCity,
-            string idCountry,
-            string phone,
-            string mobilePhone,
-            string email,
-            string nifOfSpouse,
-            string namesOfChilds,
-            string numberOfDependentes,
-            string photo,
-            string irsOccupation,
-            string irsEntityPayPoint,
-            string ssType,
-            string ssPalace,
-            string ssDelegation,
-            bool isActive,
-            string contactEmail,
-            string lastAlertSendDate,
-            bool confirm,
-            string idProfile,
-            string password,
-            string idAcademicDegree,
-            string description,
-            string shortName,
-            int passwordType,
-            string license,
-            string cardNumber,
-            string totalExtraHours,
-            int useTimeBank,
-            int postalCode,
-            string bankAccount,
-            string imagePath,
-            int vacationsTypeCalc,
-            int vacationsAlertDays,
-            int vacationsAlertPeriod,
-            string netBankAccount,
-            int grossSalary,
-            string socialSecurityContribPerc,
-            int vacationsAllowSubsDiscountDaysPerc,
-            string employeeFlexible,
-            string employeeOnLeft,
-            string reportSendEmail,
-            string idPortCityOnEmployeeEstabelecement,
-            bool ignoreUseLegalHolidaysTolerance,
-            DateTime nextAdmissionDate,
-            string navision,
-            string fototag,
-            bool ignoreAutomaticAssignExtraHours,
-            bool alternateSuperior,
-            int pisCredit,
-            int pisDebit,
-            int fiscalInscricao,
-            bool isIregular,
-            bool extraFlag1,
-            string biometricOid,
-            bool extraFlag2,
-            bool alertOldAdmission,
-            string personalEmail,
-            string costCenter,
-            string mobilePhone2,
-            string acessToken,
-            string accountNumber,
-            string accountNumberDigit,
-            string accessCardNumber,
-            DateTime accessDateFrom,
-            DateTime accessDateUntil,
-            DateTime accessAuxDateFrom,
-            DateTime accessAuxDateUntil,
-            bool pppAuthorization,
-            bool requireRegisterPPP,
-            string mesId)
-        {
-            return AddOrUpdateEmployee(number, name, taxTableIRS, numberOfHolidays, fiscalIncapacityBegin, idDepartment, cellNumber, nameEmergencyContact, birthDate, idCityBirthPlace, districtOfBirth, idCountryBirthPlace, admissionOnCompany, idNationality, residenceAddress, zipCode, closeTo, idCity, idCountry, phone, mobilePhone, email, string.Empty, nifOfSpouse, namesOfChilds, numberOfDependentes, photo, irsOccupation, irsEntityPayPoint, ssType, ssPalace, ssDelegation, isActive, contactEmail, lastAlertSendDate, confirm, idProfile, password, idAcademicDegree, description, shortName, passwordType, license, cardNumber, totalExtraHours, useTimeBank, postalCode, bankAccount, imagePath, vacationsTypeCalc, vacationsAlertDays, vacationsAlertPeriod, netBankAccount, grossSalary, socialSecurityContribPerc, vacationsAllowSubsDiscountDaysPerc, employeeFlexible, employeeOnLeft, reportSendEmail, idPortCityOnEmployeeEstabelecement, ignoreUseLegalHolidaysTolerance, nextAdmissionDate, navision, fototag, ignoreAutomaticAssignExtraHours, alternateSuperior, pisCredit, pisDebit, fiscalInscricao, isIregular, extraFlag1, biometricOid, extraFlag2, alertOldAdmission, personalEmail, costCenter, mobilePhone2, acessToken, accountNumber, accountNumberDigit, accessCardNumber, accessDateFrom, accessDateUntil, accessAuxDateFrom, accessAuxDateUntil, pppAuthorization, requireRegisterPPP, mesId);
-        }
-
-        public string AddOrUpdateEmployee(
-            int number,
-            string name,
-            int taxTableIRS,
-            int numberOfHolidays,
-            DateTime fiscalIncapacityBegin,
-            string idDepartment,
-            string cellNumber,
-            string nameEmergencyContact,
-            DateTime birthDate,
-            string idCityBirthPlace,
-            string districtOfBirth,
-            string idCountryBirthPlace,
-            DateTime admissionOnCompany,
-            string idNationality,
-            string residenceAddress,
-            string zipCode,
-            string closeTo,
-            string idCity,
-            string idCountry,
-            string phone,
-            string mobilePhone,
-            string email,
-            string email2,
-            string nifOfSpouse,
-            string namesOfChilds,
-            string numberOfDependentes,
-            string photo,
-            string irsOccupation,
-            string irsEntityPayPoint,
-            string ssType,
-            string ssPalace,
-            string ssDelegation,
-            bool isActive,
-            string contactEmail,
-            string lastAlertSendDate,
-            bool confirm,
-            string idProfile,
-            string password,
-            string idAcademicDegree,
-            string description,
-            string shortName,
-            int passwordType,
-            string license,
-            string cardNumber,
-            string totalExtraHours,
-            int useTimeBank,
-            int postalCode,
-            string bankAccount,
-            string imagePath,
-            int vacationsTypeCalc,
-            int vacationsAlertDays,
-            int vacationsAlertPeriod,
-            string netBankAccount,
-            int grossSalary,
-            string socialSecurityContribPerc,
-            int vacationsAllowSubsDiscountDaysPerc,
-            string employeeFlexible,
-            string employeeOnLeft,
-            string reportSendEmail,
-            string idPortCityOnEmployeeEstabelecement,
-            bool ignoreUseLegalHolidaysTolerance,
-            DateTime nextAdmissionDate,
-            string navision,
-            string fototag,
-            bool ignoreAutomaticAssignExtraHours,
-            bool alternateSuperior,
-            int pisCredit,
-            int pisDebit,
-            int fiscalInscricao,
-            bool isIregular,
-            bool extraFlag1,
-            string biometricOid,
-            bool extraFlag2,
-            bool alertOldAdmission,
-            string personalEmail,
-            string costCenter,
-            string mobilePhone2,
-            string acessToken,
-            string accountNumber,
-            string accountNumberDigit,
-            string accessCardNumber,
-            DateTime accessDateFrom,
-            DateTime accessDateUntil,
-            DateTime accessAuxDateFrom,
-            DateTime accessAuxDateUntil,
-            bool pppAuthorization,
-            bool requireRegisterPPP,
-            string mesId)
-        {
-            throw new NotImplementedException();
-        }
-
         public string AddCentrosCusto(string idCostCenter, string name, string description, string notes, string code)
         {
             throw new NotImplementedException();
         }
 
         public bool delEmployee(string idEmployee, bool deleteFromDevices)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void deleteEmployeesDataChanged(string idEmployeesDataChanged)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable getCitiesById(string idCity)
         {
             throw new NotImplementedException();
         }
@@ -382,23 +107,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
-
-
-
-
-        public DataTable GetEmployeeFromNumber(int number, bool onlyActive, bool includeInactive)
-        {
-            throw new NotImplementedException();
-        }
-
-
-        public DataTable getEmployeesDataChanged(bool onlyPending, bool onlyApproved, string idEmployee)
-        {
-            throw new NotImplementedException();
-        }
-
-
 
         public DataTable getVisitor(string idVisitor)
         {
@@ -415,11 +123,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateEmployeeRensanex(int number, string name, DateTime cardValidUntil, DateTime validFrom, string idEmployees)
-        {
-            throw new NotImplementedException();
-        }
-
         public void UpdateInactiveUsersInAccess()
         {
             throw new NotImplementedException();
@@ -427,15 +130,10 @@ namespace time.track.logic
 
         // ---- schedules, absences, vacations, work resume ----
 
-
-
-
-
         public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
         {
             throw new NotImplementedException();
         }
-
 
         public void UpdateVacationsResume(string idVacationsResume, string idEmployees, int year, int days, double used, double older, string code, string notes)
         {
@@ -458,7 +156,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
         {
@@ -531,7 +228,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
         public DataTable GetTaskManagementSectors(string idTaskManagement)
         {
