@@ -429,6 +429,7 @@ CREATE TABLE EmployeesDataChanged (
 );
 
 INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
+
 -- ---- sending: manual SMS and the replies to them ----
 
 CREATE TABLE ManualSMS (
@@ -448,7 +449,6 @@ CREATE TABLE ManualSMSResponses (
     message NVARCHAR,
     createdAt DATETIME
 );
--- ---- scheduled services and their task queue ----
 
 -- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
 
