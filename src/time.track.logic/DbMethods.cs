@@ -23,11 +23,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeesAlertsByAlerts(string idAlerts)
         {
             throw new NotImplementedException();
@@ -67,11 +62,6 @@ namespace time.track.logic
 
 
 
-
-        public DataTable GetAllSchedulingTasksByDate(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
 
 
 
@@ -123,11 +113,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateInactiveUsersInAccess()
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
         public DataTable GetEmployeeYearVacationsResume(string idEmployees, int year)
@@ -147,22 +132,12 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             throw new NotImplementedException();
         }
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -200,11 +175,6 @@ namespace time.track.logic
         }
 
         public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
         {
             throw new NotImplementedException();
         }
