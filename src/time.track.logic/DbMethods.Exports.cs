@@ -39,7 +39,7 @@ namespace time.track.logic
         }
 
         /// <summary>
-        /// The movements created in [startDate, endDate) of the given employees (idEmployees), with the
+        /// The movements created from startDate to endDate of the given employees (idEmployees), with the
         /// employee's number, the device's number (0 without a device) and the movement type.
         /// </summary>
         public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
@@ -48,7 +48,7 @@ namespace time.track.logic
                 FROM Moviments m
                 INNER JOIN Employees e ON e.idEmployees = m.idEmployees
                 LEFT JOIN Devices d ON d.idDevices = m.idDevices
-                WHERE m.createdAt >= @startDate AND m.createdAt < @endDate ORDER BY m.date, e.number",
+                WHERE m.createdAt >= @startDate AND m.createdAt <= @endDate ORDER BY m.date, e.number",
                 P("@startDate", startDate), P("@endDate", endDate));
             HashSet<string> employees = new HashSet<string>(employeesNumbers);
             for (int i = dt.Rows.Count - 1; i >= 0; i--)
