@@ -66,8 +66,11 @@ namespace timetrackService.Tests
             AddMoviment("out", yesterday.AddHours(17).AddSeconds(5), "movtype-exit-work", Now);
             AddMoviment("before", yesterday.AddHours(2), "movtype-entry-work", Now);
 
-            RunExportTask(service, 1);
+            // The worker's method itself: a failing export would be retried for 20 minutes.
+            object written = service.GetType().GetMethod("ProcessOutRenovaFiles", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(service, new object[] { service.FolderRenovaExport, 1, service.Logic.DbMethods.getAllEmployeesDetails("user-admin", false, false) });
 
+            Assert.True((bool)written);
             // 305419896 is 0x12345678; its bytes reversed, 0x78563412, are 2018915346.
             string d = yesterday.ToString("yyMMdd");
             Assert.Equal(new[] { "007002018915346E" + d + "080000", "007002018915346S" + d + "170005" },
@@ -94,7 +97,7 @@ namespace timetrackService.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(service.PrimaveraFolderLocation, "faltas.txt"));
             Assert.Equal(3, lines.Length);
-            Assert.StartsWith("H;RH42;", lines[0]);
+            Assert.Equal("H;RH42;" + day + ";;2;1;0;0;0;0", lines[0]);
             Assert.Equal("F;RH42;" + day.AddHours(16.5) + ";F;7,5;1;0;0;0;0", lines[1]);
             // Of the vacation from Sunday to Wednesday, only the Wednesday lies in the window.
             Assert.Equal("F;RH42;" + day + ";F50;8;1;0;0;0;0", lines[2]);
