@@ -372,6 +372,7 @@ CREATE TABLE EmployeesDataChanged (
 );
 
 INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
+
 -- ---- sending: manual SMS and the replies to them ----
 
 CREATE TABLE ManualSMS (
@@ -861,6 +862,13 @@ CREATE TABLE Visitors (
     annuity DATETIME,
     monthlyPayment DATETIME,
     lastPayment DATETIME,
+
+-- ---- payroll exports: Renova, Primavera, InfosMULTI ----
+-- RFID cards of the employees; Renova writes the newest active one ('-1' counts as no card).
+CREATE TABLE EmployeesRfidCards (
+    idEmployeesRfidCards NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    number NVARCHAR,
     active BIT DEFAULT 1,
     createdAt DATETIME
 );
@@ -896,3 +904,7 @@ CREATE TABLE VisitorsAlerts (
     date DATETIME,
     time NVARCHAR DEFAULT ''
 );
+-- The entry/exit code Renova writes for each movement type (E entries, S exits). Renova writes the
+-- device's code (Devices.code), InfosMULTI its number (Devices.number).
+ALTER TABLE MovimentsType ADD COLUMN codeRenova NVARCHAR DEFAULT '';
+UPDATE MovimentsType SET codeRenova = CASE WHEN isEntry = 1 THEN 'E' ELSE 'S' END;

@@ -20,11 +20,6 @@ namespace time.track.logic
 
         // ---- application, users, parameters, services ----
 
-        public DataTable GetCloudServiceTaskByName(string name)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- employees, visitors, cities, cost centers ----
 
         public bool delEmployee(string idEmployee, bool deleteFromDevices)
@@ -32,31 +27,11 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable GetEmployeeRfidCards(string idEmployee, bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
-
-        public DataTable GetEmployeeDatePeriodAbsencesAll(string idEmployee, DateTime startDate, DateTime endDate, bool includeAll)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getEmployeeVacationsByPeriodToPrimavera(string idEmployee, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         // ---- movements ----
 
         public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
