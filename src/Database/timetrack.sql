@@ -184,6 +184,63 @@ CREATE TABLE AlertsSMS (
     id INT
 );
 
+-- ---- scheduled services and their task queue ----
+
+CREATE TABLE CloudServiceType (
+    idCloudServiceType NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+CREATE TABLE CloudService (
+    idCloudService NVARCHAR PRIMARY KEY,
+    idCloudServiceType NVARCHAR,
+    name NVARCHAR,
+    active BIT DEFAULT 1,
+    time NVARCHAR DEFAULT '00:00:00',
+    date DATETIME DEFAULT '1900-01-01 00:00:00',
+    repeat BIT DEFAULT 0,
+    daysToRepeat NVARCHAR DEFAULT '',
+    repeatTime BIT DEFAULT 0,
+    timeToRepeat NVARCHAR DEFAULT '00:00:00',
+    repeatDuration NVARCHAR DEFAULT '00:00:00',
+    allEmployees BIT DEFAULT 1,
+    numberDaysBack INT DEFAULT 1,
+    companyCode NVARCHAR DEFAULT '',
+    onlyFromLastExport BIT DEFAULT 0,
+    fileName NVARCHAR DEFAULT '',
+    apiUrl NVARCHAR DEFAULT '',
+    sqlInstance NVARCHAR DEFAULT '',
+    sqlDatabase NVARCHAR DEFAULT '',
+    sqlLogin NVARCHAR DEFAULT '',
+    sqlPass NVARCHAR DEFAULT '',
+    lastRun DATETIME,
+    lastRunSuccess BIT
+);
+
+CREATE TABLE CloudServiceEmployees (
+    idCloudService NVARCHAR,
+    idEmployees NVARCHAR
+);
+
+CREATE TABLE CloudServiceTask (
+    idCloudServiceTask NVARCHAR PRIMARY KEY,
+    idCloudService NVARCHAR,
+    createdAt DATETIME
+);
+
+INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
+    ('service-alerts', 'Alerts'),
+    ('service-backup-database', 'Backup database'),
+    ('service-export-files', 'Export files'),
+    ('service-export-tasks-sgm', 'Export tasks SGM'),
+    ('service-import-moviments', 'Import movements'),
+    ('service-import-phc-tasks', 'Import PHC tasks'),
+    ('service-recalc-data', 'Recalculate data'),
+    ('service-recalc-moviments', 'Recalculate movements'),
+    ('service-recalc-statistics', 'Recalculate statistics'),
+    ('service-send-tasks-devices', 'Send tasks to devices'),
+    ('service-sync-time', 'Sync time');
+
 -- ---- attendance: movements, schedules, holidays, absences, vacations, work resume, statistics ----
 -- Times of day (entryHour, exitHour, tolerances, hourToChangeDay) are DATETIME whose time part counts;
 -- durations (minWorkHours, minWeekWorkHours, efectiveWorkHours, extraHours, lateTime) are
@@ -352,103 +409,6 @@ INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, e
 INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) VALUES ('schedule-default-6', 'schedule-default', 6, '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00');
 INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES ('schedule-default-break', 'schedule-default', '2001-01-01 13:00:00', '2001-01-01 14:00:00');
 
--- ---- SAP HR web service: employees' data changes, cities ----
-
-CREATE TABLE Cities (
-    idCity NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
--- One row per changed field of an employee (name: the Employees column changed, e.g. address,
--- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
-CREATE TABLE EmployeesDataChanged (
-    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    name NVARCHAR,
-    value NVARCHAR,
-    oldValue NVARCHAR,
-    approved BIT DEFAULT 0,
-    createdAt DATETIME
-);
-
-INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
-
--- ---- sending: manual SMS and the replies to them ----
-
-CREATE TABLE ManualSMS (
-    idManualSMS NVARCHAR PRIMARY KEY,
-    number NVARCHAR,
-    message NVARCHAR,
-    createdAt DATETIME,
-    sendDate DATETIME,
-    confirmationDate DATETIME,
-    id INT
-);
-
-CREATE TABLE ManualSMSResponses (
-    idManualSMSResponses NVARCHAR PRIMARY KEY,
-    idManualSMS NVARCHAR,
-    number NVARCHAR,
-    message NVARCHAR,
-    createdAt DATETIME
-);
--- ---- scheduled services and their task queue ----
-
-CREATE TABLE CloudServiceType (
-    idCloudServiceType NVARCHAR PRIMARY KEY,
-    name NVARCHAR
-);
-
-CREATE TABLE CloudService (
-    idCloudService NVARCHAR PRIMARY KEY,
-    idCloudServiceType NVARCHAR,
-    name NVARCHAR,
-    active BIT DEFAULT 1,
-    time NVARCHAR DEFAULT '00:00:00',
-    date DATETIME DEFAULT '1900-01-01 00:00:00',
-    repeat BIT DEFAULT 0,
-    daysToRepeat NVARCHAR DEFAULT '',
-    repeatTime BIT DEFAULT 0,
-    timeToRepeat NVARCHAR DEFAULT '00:00:00',
-    repeatDuration NVARCHAR DEFAULT '00:00:00',
-    allEmployees BIT DEFAULT 1,
-    numberDaysBack INT DEFAULT 1,
-    companyCode NVARCHAR DEFAULT '',
-    onlyFromLastExport BIT DEFAULT 0,
-    fileName NVARCHAR DEFAULT '',
-    apiUrl NVARCHAR DEFAULT '',
-    sqlInstance NVARCHAR DEFAULT '',
-    sqlDatabase NVARCHAR DEFAULT '',
-    sqlLogin NVARCHAR DEFAULT '',
-    sqlPass NVARCHAR DEFAULT '',
-    lastRun DATETIME,
-    lastRunSuccess BIT
-);
-
-CREATE TABLE CloudServiceEmployees (
-    idCloudService NVARCHAR,
-    idEmployees NVARCHAR
-);
-
-CREATE TABLE CloudServiceTask (
-    idCloudServiceTask NVARCHAR PRIMARY KEY,
-    idCloudService NVARCHAR,
-    createdAt DATETIME
-);
-
-INSERT INTO CloudServiceType (idCloudServiceType, name) VALUES
-    ('service-alerts', 'Alerts'),
-    ('service-backup-database', 'Backup database'),
-    ('service-export-files', 'Export files'),
-    ('service-export-tasks-sgm', 'Export tasks SGM'),
-    ('service-import-moviments', 'Import movements'),
-    ('service-import-phc-tasks', 'Import PHC tasks'),
-    ('service-recalc-data', 'Recalculate data'),
-    ('service-recalc-moviments', 'Recalculate movements'),
-    ('service-recalc-statistics', 'Recalculate statistics'),
-    ('service-send-tasks-devices', 'Send tasks to devices'),
-    ('service-sync-time', 'Sync time');
-
 -- ---- alerts: alert types, alerts, employees' alerts, superiors and the employee records the alerts read ----
 
 CREATE TABLE AlertTypes (
@@ -609,6 +569,7 @@ INSERT INTO AlertTypes (idAlertType, name) VALUES
     ('alert-week-schedule-failure', 'WeekScheduleFailure'),
     ('alert-year-extra-hours', 'YearExtraHours'),
     ('alert-year-faults', 'YearFaults');
+
 -- ---- terminals: punches read from the terminals, alarms on relays, tasks scheduled onto terminals, tasks ----
 
 CREATE TABLE MovimentsFromDevice (
@@ -667,6 +628,47 @@ CREATE TABLE SchedulingTasks (
     fridayTasks NVARCHAR DEFAULT '',
     saturdayTasks NVARCHAR DEFAULT '',
     sundayTasks NVARCHAR DEFAULT '',
+    createdAt DATETIME
+);
+
+-- ---- SAP HR web service: employees' data changes, cities ----
+
+CREATE TABLE Cities (
+    idCity NVARCHAR PRIMARY KEY,
+    name NVARCHAR
+);
+
+-- One row per changed field of an employee (name: the Employees column changed, e.g. address,
+-- postalCode, city, nib, personalEmail); the SAP web-service job sends and then deletes them.
+CREATE TABLE EmployeesDataChanged (
+    idEmployeesDataChanged NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    name NVARCHAR,
+    value NVARCHAR,
+    oldValue NVARCHAR,
+    approved BIT DEFAULT 0,
+    createdAt DATETIME
+);
+
+INSERT INTO Cities (idCity, name) VALUES ('city-default', 'Default');
+
+-- ---- sending: manual SMS and the replies to them ----
+
+CREATE TABLE ManualSMS (
+    idManualSMS NVARCHAR PRIMARY KEY,
+    number NVARCHAR,
+    message NVARCHAR,
+    createdAt DATETIME,
+    sendDate DATETIME,
+    confirmationDate DATETIME,
+    id INT
+);
+
+CREATE TABLE ManualSMSResponses (
+    idManualSMSResponses NVARCHAR PRIMARY KEY,
+    idManualSMS NVARCHAR,
+    number NVARCHAR,
+    message NVARCHAR,
     createdAt DATETIME
 );
 
@@ -769,6 +771,7 @@ ALTER TABLE CostCenters ADD COLUMN notes NVARCHAR DEFAULT '';
 ALTER TABLE Moviments ADD COLUMN sentToEticadata BIT DEFAULT 0;
 
 INSERT INTO TaskManagementUnits (idTaskManagementUnits, name) VALUES ('taskunit-default', 'Padrão');
+
 -- ---- SAP file interface: scales and their rules, employees' departments and scales, organisational data and structure ----
 -- Employees are matched by their SAP number (Employees.rhEmployeeNumber), departments, schedules and scales by code.
 
@@ -821,6 +824,7 @@ CREATE TABLE OrganizationalStructure (
     name NVARCHAR,
     parentCode NVARCHAR,
     managerRhEmployeeNumber NVARCHAR
+);
 
 -- ---- general alerts and visitors: denied accesses, door names, temperature records, visitors ----
 
@@ -862,13 +866,6 @@ CREATE TABLE Visitors (
     annuity DATETIME,
     monthlyPayment DATETIME,
     lastPayment DATETIME,
-
--- ---- payroll exports: Renova, Primavera, InfosMULTI ----
--- RFID cards of the employees; Renova writes the newest active one ('-1' counts as no card).
-CREATE TABLE EmployeesRfidCards (
-    idEmployeesRfidCards NVARCHAR PRIMARY KEY,
-    idEmployees NVARCHAR,
-    number NVARCHAR,
     active BIT DEFAULT 1,
     createdAt DATETIME
 );
@@ -904,6 +901,17 @@ CREATE TABLE VisitorsAlerts (
     date DATETIME,
     time NVARCHAR DEFAULT ''
 );
+
+-- ---- payroll exports: Renova, Primavera, InfosMULTI ----
+-- RFID cards of the employees; Renova writes the newest active one ('-1' counts as no card).
+CREATE TABLE EmployeesRfidCards (
+    idEmployeesRfidCards NVARCHAR PRIMARY KEY,
+    idEmployees NVARCHAR,
+    number NVARCHAR,
+    active BIT DEFAULT 1,
+    createdAt DATETIME
+);
+
 -- The entry/exit code Renova writes for each movement type (E entries, S exits). Renova writes the
 -- device's code (Devices.code), InfosMULTI its number (Devices.number).
 ALTER TABLE MovimentsType ADD COLUMN codeRenova NVARCHAR DEFAULT '';
