@@ -1256,6 +1256,7 @@ namespace time.track
                                             // newLast. newLast is also what is written back as the
                                             // alert's last process time.
                                             DataTable dtMoviments = _logic.DbMethods.GetEmployeesMovimentsWithoutWorkCodeFrominterval(details, lastImmediateWhenMovementsOutsideSchedule, newLast, false);
+                                            lastImmediateWhenMovementsOutsideSchedule = newLast;
                                             if ((dtMoviments != null) && (dtMoviments.Rows.Count > 0))
                                             {
                                                 foreach (DataRow drMov in dtMoviments.Rows)

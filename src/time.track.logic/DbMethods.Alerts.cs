@@ -86,10 +86,11 @@ namespace time.track.logic
                 P("@number", number), P("@body", body), P("@createdAt", DateTime.Now));
         }
 
-        /// <summary>The alert type of an employee alert's or an alert's id ("" when unknown).</summary>
+        /// <summary>The alert type of an employee alert's, a visitor alert's or an alert's id ("" when unknown).</summary>
         string GetAlertType(string idAlerts)
         {
             DataTable dt = Query(@"SELECT a.idAlertType FROM EmployeesAlerts ea INNER JOIN Alerts a ON a.idAlerts = ea.idAlerts WHERE ea.idEmployeesAlerts = @id
+                UNION ALL SELECT a.idAlertType FROM VisitorsAlerts va INNER JOIN Alerts a ON a.idAlerts = va.idAlerts WHERE va.idVisitorsAlerts = @id
                 UNION ALL SELECT idAlertType FROM Alerts WHERE idAlerts = @id", P("@id", idAlerts));
             return dt.Rows.Count > 0 ? dt.Rows[0]["idAlertType"].ToString() : "";
         }

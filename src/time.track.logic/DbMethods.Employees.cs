@@ -267,5 +267,12 @@ namespace time.track.logic
                 return "-1";
             }
         }
+
+        /// <summary>Marks the employee deleted (the caller removes them from the terminals); whether a row changed.</summary>
+        public bool delEmployee(string idEmployee, bool deleteFromDevices)
+        {
+            return Execute("UPDATE Employees SET deleted = 1, active = 0, updatedAt = @updatedAt WHERE idEmployees = @idEmployees",
+                P("@updatedAt", DateTime.Now), P("@idEmployees", idEmployee)) > 0;
+        }
     }
 }

@@ -22,11 +22,6 @@ namespace time.track.logic
 
         // ---- employees, visitors, cities, cost centers ----
 
-        public bool delEmployee(string idEmployee, bool deleteFromDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
         // ---- movements ----
