@@ -89,7 +89,7 @@ namespace time.track.logic
         }
 
         /// <summary>
-        /// The movements without a work code of the employees in [startDate, endDate] (all of them
+        /// The movements without a work code of the employees in (startDate, endDate] (all of them
         /// with withWorkCode). idEmployees is a list of quoted ids: 'a', 'b'.
         /// </summary>
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
@@ -102,7 +102,7 @@ namespace time.track.logic
                 parameters.Add(P(names[names.Count - 1], id.Trim().Trim('\'')));
             }
             return Query(@"SELECT * FROM Moviments
-                WHERE idEmployees IN (" + string.Join(", ", names) + @") AND date >= @startDate AND date <= @endDate
+                WHERE idEmployees IN (" + string.Join(", ", names) + @") AND date > @startDate AND date <= @endDate
                 AND (@withWorkCode = 1 OR workCode IS NULL OR workCode = '')
                 ORDER BY idEmployees, date", parameters.ToArray());
         }

@@ -126,7 +126,7 @@ namespace timetrackService.Tests
         }
 
         [Fact]
-        public void AMovementOutsideTheEntryExitAndBreakWindowsIsReported()
+        public void AMovementOutsideTheEntryExitAndBreakWindowsIsReportedOnce()
         {
             if (NearMidnight)
             {
@@ -140,6 +140,8 @@ namespace timetrackService.Tests
             Schedule("after", now.AddMinutes(-45), 0, 0, now.AddMinutes(-30), 0, 10);
             ServiceFixture.Execute("DELETE FROM SchedulesLines WHERE idSchedulesLines = 'l-none'");
             Alert("out", Oids.oidAlertsTypeImmediateWhenMovementsOutsideSchedule, "", "", "", "Out {{name}}");
+            // The punches fall after the service's start: each check reads those since the one before.
+            System.Threading.Thread.Sleep(1000);
             foreach (string id in new[] { "before", "entry", "break", "between", "after", "none" })
             {
                 ServiceFixture.Execute($@"INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees) VALUES ('ea-{id}', 'out', '{id}');
@@ -147,6 +149,7 @@ namespace timetrackService.Tests
             }
             ServiceFixture.Execute($"INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('task', 'entry', {D(DateTime.Now)}, 'T1')");
 
+            RunCycle();
             RunCycle();
 
             Assert.Equal(new[] { "Out Name after", "Out Name before", "Out Name between", "Out Name none" }, Rows("SELECT bodyToSend FROM AlertsEmail"));
