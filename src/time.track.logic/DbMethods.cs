@@ -180,11 +180,6 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetDeviceLastMoviment(string idDevices)
         {
             throw new NotImplementedException();
