@@ -199,10 +199,10 @@ namespace Reporting
             return dt;
         }
 
-        /// <summary>A stored duration (2001-01-01 plus the duration, DbMethods.DurationBase).</summary>
+        /// <summary>A day's stored duration (2001-01-01 plus the duration).</summary>
         private static TimeSpan Duration(object value)
         {
-            return value == DBNull.Value ? TimeSpan.Zero : Convert.ToDateTime(value) - DbMethods.DurationBase;
+            return value == DBNull.Value ? TimeSpan.Zero : Convert.ToDateTime(value).TimeOfDay;
         }
 
         /// <summary>The duration as hours and minutes (HH:mm, the hours may pass 24).</summary>

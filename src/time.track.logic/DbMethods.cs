@@ -25,11 +25,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public DataTable getAllAlarms(bool onlyActive)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable getEmployeesAlertsByAlerts(string idAlerts)
         {
             throw new NotImplementedException();
@@ -72,11 +67,6 @@ namespace time.track.logic
 
 
 
-        public DataTable GetAllSchedulingTasksByDate(DateTime date)
-        {
-            throw new NotImplementedException();
-        }
-
 
 
 
@@ -106,7 +96,6 @@ namespace time.track.logic
         {
             throw new NotImplementedException();
         }
-
 
 
         public DataTable getCitiesByName(string name)
@@ -146,11 +135,6 @@ namespace time.track.logic
             throw new NotImplementedException();
         }
 
-        public void UpdateInactiveUsersInAccess()
-        {
-            throw new NotImplementedException();
-        }
-
         // ---- schedules, absences, vacations, work resume ----
 
 
@@ -180,11 +164,6 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public DataTable GetDeviceLastMoviment(string idDevices)
-        {
-            throw new NotImplementedException();
-        }
-
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             throw new NotImplementedException();
@@ -192,11 +171,6 @@ namespace time.track.logic
 
 
         public DataTable GetMovimentsDenied(DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable GetMovimentsFromDevice(string idDevices, bool onlyNotImported, bool onlyImported, DateTime startDate, DateTime endDate)
         {
             throw new NotImplementedException();
         }
@@ -239,11 +213,6 @@ namespace time.track.logic
         }
 
         public void AddZonesTaskManagement(string idZones, string idTaskManagement)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DataTable getAllTaskManagement(string idTaskManagement, bool onlyActive, string idUser, bool onlyParents, bool onlyChildren, bool onlyFinished)
         {
             throw new NotImplementedException();
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Mail;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using time.track.utils;
@@ -74,9 +75,22 @@ namespace time.track.logic
             return "127.0.0.1";
         }
 
+        /// <summary>
+        /// Whether the host answers a ping within a second (false when it cannot be resolved).
+        /// </summary>
         public static bool PingHost(string ip)
         {
-            throw new NotImplementedException();
+            try
+            {
+                using (Ping ping = new Ping())
+                {
+                    return ping.Send(ip, 1000).Status == IPStatus.Success;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>
