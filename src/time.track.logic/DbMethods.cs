@@ -26,10 +26,6 @@ namespace time.track.logic
 
         // ---- movements ----
 
-        public DataTable GetAccessMovimentsFrominterval(string idEmployees, DateTime startDate, DateTime endDate)
-        {
-            throw new NotImplementedException();
-        }
 
         public void updateMovimentApproved(string idMoviments, bool approved)
         {
