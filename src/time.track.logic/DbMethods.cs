@@ -5,7 +5,7 @@ using System.Data;
 namespace time.track.logic
 {
     /// <summary>
-    /// Database access of the service. Later work adds partial files by area.
+    /// Database access of the service; its members are in the partial files DbMethods.&lt;area&gt;.cs.
     /// </summary>
     public partial class DbMethods
     {
@@ -15,20 +15,5 @@ namespace time.track.logic
         {
             _logic = logic;
         }
-
-        // ---- alerts, e-mail and SMS ----
-
-        // ---- application, users, parameters, services ----
-
-        // ---- employees, visitors, cities, cost centers ----
-
-        // ---- schedules, absences, vacations, work resume ----
-
-        // ---- movements ----
-
-
-
-        // ---- task management ----
-
     }
 }
