@@ -65,7 +65,7 @@ namespace Microsoft.ApplicationBlocks.Data
                     object value = p.Value ?? DBNull.Value;
                     if (value is DateTime)
                     {
-                        value = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+                        value = time.track.logic.Utils.DateTimeToString((DateTime)value);
                     }
                     command.Parameters.Add(new SqliteParameter(p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName, value));
                 }

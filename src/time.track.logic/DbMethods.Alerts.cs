@@ -140,7 +140,7 @@ namespace time.track.logic
         public DataTable GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(string idEmployee, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             return Query(@"SELECT * FROM Moviments
-                WHERE idEmployees = @idEmployees AND date >= @startDate AND date <= @endDate AND (@withWorkCode = 1 OR workCode IS NULL OR workCode = '')
+                WHERE idEmployees = @idEmployees AND date >= @startDate AND date <= @endDate AND (@withWorkCode = 1 OR isTask = 0)
                 ORDER BY date DESC", P("@idEmployees", idEmployee), P("@startDate", startDate), P("@endDate", endDate), P("@withWorkCode", withWorkCode));
         }
 

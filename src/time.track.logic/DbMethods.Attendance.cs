@@ -219,8 +219,8 @@ namespace time.track.logic
         /// <summary>Writes the statistics of that day, replacing the ones there were.</summary>
         public void saveStatistics(DateTime date, int employees, int present, int late, int faults, int onVacations, int onAbsences)
         {
-            Execute("DELETE FROM Statistics WHERE date = @date", P("@date", date.Date));
-            Execute(@"INSERT INTO Statistics (idStatistics, date, employees, present, late, faults, onVacations, onAbsences, createdAt)
+            Execute("DELETE FROM [Statistics] WHERE date = @date", P("@date", date.Date));
+            Execute(@"INSERT INTO [Statistics] (idStatistics, date, employees, present, late, faults, onVacations, onAbsences, createdAt)
                 VALUES (@idStatistics, @date, @employees, @present, @late, @faults, @onVacations, @onAbsences, @now)",
                 P("@idStatistics", Guid.NewGuid().ToString()), P("@date", date.Date), P("@employees", employees), P("@present", present), P("@late", late),
                 P("@faults", faults), P("@onVacations", onVacations), P("@onAbsences", onAbsences), P("@now", DateTime.Now));

@@ -103,7 +103,7 @@ namespace time.track.logic
             }
             return Query(@"SELECT * FROM Moviments
                 WHERE idEmployees IN (" + string.Join(", ", names) + @") AND date > @startDate AND date <= @endDate
-                AND (@withWorkCode = 1 OR workCode IS NULL OR workCode = '')
+                AND (@withWorkCode = 1 OR isTask = 0)
                 ORDER BY idEmployees, date", parameters.ToArray());
         }
 

@@ -220,7 +220,7 @@ namespace timetrackService.Tests
             Sql("INSERT INTO Schedules (idSchedules, name) VALUES ('all', 'All week')");
             Sql("INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour) " + string.Join(" UNION ALL ", Enumerable.Range(1, 7).Select(d => "SELECT 'l" + d + "', 'all', " + d + ", '2001-01-01 09:00:00', '2001-01-01 18:00:00'")));
             Sql("INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idSchedules, startDate) VALUES ('s1', 'emp1', 'all', '2020-01-01'), ('s2', 'emp2', 'all', '2020-01-01'), ('s3', 'emp3', 'all', '2020-01-01')");
-            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('m1', 'emp3', '{0}', ''), ('m2', 'emp1', '{1}', ''), ('m3', 'emp2', '{1}', 'T1')", Yesterday.AddHours(9), DateTime.Today.AddMinutes(1));
+            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, workCode, isTask) VALUES ('m1', 'emp3', '{0}', '', 0), ('m2', 'emp1', '{1}', '0', 0), ('m3', 'emp2', '{1}', 'T1', 1)", Yesterday.AddHours(9), DateTime.Today.AddMinutes(1));
             Sql("INSERT INTO Reasons (idReasons, name, alertsWhenMovements) VALUES ('sick', 'Sick', 1)");
             Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('a1', 'emp1', 'sick', '{0}', '{0}'), ('a2', 'emp2', 'sick', '{0}', '{0}')", DateTime.Today);
             foreach (string emp in new[] { "emp1", "emp2", "emp3" })

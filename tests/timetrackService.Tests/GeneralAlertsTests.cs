@@ -145,9 +145,9 @@ namespace timetrackService.Tests
             foreach (string id in new[] { "before", "entry", "break", "between", "after", "none" })
             {
                 ServiceFixture.Execute($@"INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees) VALUES ('ea-{id}', 'out', '{id}');
-                    INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('m-{id}', '{id}', {D(DateTime.Now)}, '')");
+                    INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('m-{id}', '{id}', {D(DateTime.Now)}, '0')");
             }
-            ServiceFixture.Execute($"INSERT INTO Moviments (idMoviments, idEmployees, date, workCode) VALUES ('task', 'entry', {D(DateTime.Now)}, 'T1')");
+            ServiceFixture.Execute($"INSERT INTO Moviments (idMoviments, idEmployees, date, workCode, isTask) VALUES ('task', 'after', {D(DateTime.Now)}, 'T1', 1)");
 
             RunCycle();
             RunCycle();
