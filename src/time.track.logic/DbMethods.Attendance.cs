@@ -53,18 +53,12 @@ namespace time.track.logic
         /// <summary>All movements of the employees in [startDate, endDate], by employee and date.</summary>
         public DataTable GetMovimentsFromIntervalByEmp(List<string> employeesIds, DateTime startDate, DateTime endDate)
         {
-            List<SqlParameter> parameters = new List<SqlParameter> { P("@startDate", startDate), P("@endDate", endDate) };
-            List<string> names = new List<string>();
-            for (int i = 0; i < employeesIds.Count; i++)
-            {
-                names.Add("@e" + i);
-                parameters.Add(P("@e" + i, employeesIds[i]));
-            }
-            if (names.Count == 0)
+            if (employeesIds.Count == 0)
             {
                 return new DataTable();
             }
-            return Query(MovimentsColumns + "WHERE m.idEmployees IN (" + string.Join(", ", names) + ") AND m.date >= @startDate AND m.date <= @endDate ORDER BY m.idEmployees, m.date",
+            List<SqlParameter> parameters = new List<SqlParameter> { P("@startDate", startDate), P("@endDate", endDate) };
+            return Query(MovimentsColumns + "WHERE m.idEmployees IN " + InList("e", employeesIds, parameters) + " AND m.date >= @startDate AND m.date <= @endDate ORDER BY m.idEmployees, m.date",
                 parameters.ToArray());
         }
 

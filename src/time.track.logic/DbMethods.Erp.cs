@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -167,9 +168,8 @@ namespace time.track.logic
         /// <summary>Marks the punches of the quoted list ("'id1', 'id2'") as sent to the ERP.</summary>
         public void UpdateMovimentsSentToEticadata(string idsMoviments)
         {
-            string[] ids = idsMoviments.Split(',').Select(id => id.Trim().Trim('\'')).ToArray();
-            SqlParameter[] parameters = ids.Select((id, i) => P("@id" + i, id)).ToArray();
-            Execute("UPDATE Moviments SET sentToEticadata = 1 WHERE idMoviments IN (" + string.Join(", ", parameters.Select(p => p.ParameterName)) + ")", parameters);
+            List<SqlParameter> parameters = new List<SqlParameter>();
+            Execute("UPDATE Moviments SET sentToEticadata = 1 WHERE idMoviments IN " + InList("id", QuotedIds(idsMoviments), parameters), parameters.ToArray());
         }
 
         // ---- employees from the ERP ----

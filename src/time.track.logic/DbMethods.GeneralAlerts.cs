@@ -95,14 +95,8 @@ namespace time.track.logic
         public DataTable GetEmployeesMovimentsWithoutWorkCodeFrominterval(string idEmployees, DateTime startDate, DateTime endDate, bool withWorkCode)
         {
             List<SqlParameter> parameters = new List<SqlParameter> { P("@startDate", startDate), P("@endDate", endDate), P("@withWorkCode", withWorkCode) };
-            List<string> names = new List<string>();
-            foreach (string id in idEmployees.Split(','))
-            {
-                names.Add("@e" + names.Count);
-                parameters.Add(P(names[names.Count - 1], id.Trim().Trim('\'')));
-            }
             return Query(@"SELECT * FROM Moviments
-                WHERE idEmployees IN (" + string.Join(", ", names) + @") AND date > @startDate AND date <= @endDate
+                WHERE idEmployees IN " + InList("e", QuotedIds(idEmployees), parameters) + @" AND date > @startDate AND date <= @endDate
                 AND (@withWorkCode = 1 OR isTask = 0)
                 ORDER BY idEmployees, date", parameters.ToArray());
         }

@@ -231,13 +231,7 @@ namespace time.track.logic
             {
                 return "";
             }
-            List<string> names = new List<string>();
-            for (int i = 0; i < keys.Count; i++)
-            {
-                names.Add("@k" + i);
-                values.Add(P("@k" + i, keys[i]));
-            }
-            return " AND " + column + " NOT IN (" + string.Join(", ", names) + ")";
+            return " AND " + column + " NOT IN " + InList("k", keys, values);
         }
 
         /// <summary>The id of the table's row whose keyColumn is value, "" when there is none or value is "".</summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 using time.track.utils;
@@ -34,6 +36,24 @@ namespace time.track.logic
         static SqlParameter P(string name, object value)
         {
             return new SqlParameter(name, value ?? DBNull.Value);
+        }
+
+        /// <summary>"(@prefix0, @prefix1, ...)" for the values, each added to parameters.</summary>
+        static string InList(string prefix, IEnumerable<string> values, List<SqlParameter> parameters)
+        {
+            List<string> names = new List<string>();
+            foreach (string value in values)
+            {
+                names.Add("@" + prefix + names.Count);
+                parameters.Add(P(names[names.Count - 1], value));
+            }
+            return "(" + string.Join(", ", names) + ")";
+        }
+
+        /// <summary>The ids of a quoted, comma-separated list: 'a', 'b'.</summary>
+        static IEnumerable<string> QuotedIds(string list)
+        {
+            return list.Split(',').Select(id => id.Trim().Trim('\''));
         }
 
         /// <summary>Runs a batch of statements; the rows changed (≥ 0), or -1 on error.</summary>
