@@ -17,22 +17,17 @@ namespace Reporting
         /// Fills the report tables from the work resume (Core.recalcData), the absences and the
         /// movements of each workday from startDate to endDate of the employees idEmployees:
         /// <list type="bullet">
-        /// <item>userDt: every employee found (idEmployees, number, name, department — the cost
-        /// center with byCostCenter); groupDt: those with at least one day listed.</item>
+        /// <item>groupDt: the employees found with at least one day listed (idEmployees, number,
+        /// name, department).</item>
         /// <item>dtReportDescriptions: one row per employee and day listed (number, name, day,
         /// movements, worked time, extra hours, late time, absences; highlight marks the days with
-        /// absences when showAbsencesColor); allMovsReport: their movements. Both stay empty with
-        /// sintetic.</item>
+        /// absences when showAbsencesColor).</item>
         /// <item>dtReportDescriptionsSintetic: the same days with only the first and last movement.</item>
-        /// <item>dtReportMainDescriptions / dtReportMainDescriptionsHour: each employee's totals,
-        /// as HH:mm text / as decimal hours; dtReportMainDescriptionsTotals: the totals of all.</item>
-        /// <item>dtReportMainDescriptionsSintetic: each employee's absences by reason;
-        /// generalDescriptionsDt: the reasons that occur (code, name).</item>
+        /// <item>dtReportMainDescriptionsHour: each employee's totals as decimal hours.</item>
         /// </list>
-        /// A day is listed when it has movements, a fault or a late; also, on request, when it has
-        /// an absence (showAbsences), is a holiday (showHolidays), a vacation day (showVacations)
-        /// or a day off (showRests). showOnlyErrors keeps only the days with a fault, a late or an
-        /// odd number of movements.
+        /// A day is listed when it has movements, a fault or a late. The other tables are not
+        /// filled, and showVacations, showAbsences, showHolidays, showRests, showOnlyErrors,
+        /// sintetic and byCostCenter are not used.
         /// </summary>
         public static void ConsultData(Logic logic, ArrayList idEmployees, DateTime startDate, DateTime endDate,
                                        bool showAbsencesColor, bool showVacations, bool showAbsences, bool showHolidays,
@@ -45,25 +40,13 @@ namespace Reporting
         {
             string[] employeeColumns = { "idEmployees", "number:Int32:Número", "name::Nome", "department::Departamento" };
             groupDt = Table(employeeColumns);
-            userDt = Table(employeeColumns);
-            generalDescriptionsDt = Table("code::Código", "name::Motivo");
             dtReportDescriptions = Table("idEmployees", "number:Int32:Número", "name::Nome", "day::Dia", "movements::Movimentos", "workedTime::Tempo trabalhado",
                                          "extraHours::Horas extra", "lateTime::Atraso", "absences::Ausências", "highlight:Boolean");
             dtReportDescriptionsSintetic = Table("idEmployees", "number:Int32:Número", "name::Nome", "day::Dia", "entry::Entrada", "exit::Saída",
                                                  "workedTime::Tempo trabalhado", "absences::Ausências", "highlight:Boolean");
-            allMovsReport = Table("idEmployees", "number:Int32", "name", "date:DateTime", "idMovimentsType", "idDevices");
-            string[] totalsColumns = { "days:Int32:Dias", "workedTime::Tempo trabalhado", "extraHours::Horas extra", "lateTime::Atraso", "faults:Int32:Faltas",
-                                       "absences:Int32:Ausências" };
-            string[] totalsHourColumns = { "days:Int32:Dias", "workedHours:Double:Horas trabalhadas", "extraHours:Double:Horas extra", "lateHours:Double:Horas de atraso",
-                                           "faults:Int32:Faltas", "absences:Int32:Ausências" };
-            dtReportMainDescriptions = Table(employeeColumns.Concat(totalsColumns).ToArray());
-            dtReportMainDescriptionsHour = Table(employeeColumns.Concat(totalsHourColumns).ToArray());
-            dtReportMainDescriptionsTotals = Table(new[] { "employees:Int32:Colaboradores" }.Concat(totalsColumns).ToArray());
-            dtReportMainDescriptionsSintetic = Table("idEmployees", "number:Int32:Número", "name::Nome", "code::Código", "reason::Motivo",
-                                                     "occurrences:Int32:Ocorrências", "time::Tempo");
+            dtReportMainDescriptionsHour = Table(employeeColumns.Concat(new[] { "days:Int32:Dias", "workedHours:Double:Horas trabalhadas", "extraHours:Double:Horas extra",
+                                                                                "lateHours:Double:Horas de atraso", "faults:Int32:Faltas", "absences:Int32:Ausências" }).ToArray());
 
-            int allDays = 0, allFaults = 0, allAbsences = 0;
-            TimeSpan allWorked = TimeSpan.Zero, allExtra = TimeSpan.Zero, allLate = TimeSpan.Zero;
             foreach (object id in idEmployees)
             {
                 string idEmployee = id.ToString();
@@ -74,8 +57,7 @@ namespace Reporting
                 }
                 int number = Convert.ToInt32(dtEmployee.Rows[0]["number"]);
                 string name = dtEmployee.Rows[0]["name"].ToString();
-                string department = dtEmployee.Rows[0][byCostCenter ? "costCenterName" : "departmentName"].ToString();
-                userDt.Rows.Add(idEmployee, number, name, department);
+                string department = dtEmployee.Rows[0]["departmentName"].ToString();
 
                 Dictionary<DateTime, DataRow> resumes = new Dictionary<DateTime, DataRow>();
                 foreach (DataRow dr in logic.DbMethods.GetWorkResume(startDate.Date, endDate, idEmployee, "", false, false, false, false, false).Rows)
@@ -85,13 +67,11 @@ namespace Reporting
 
                 int days = 0, faults = 0, absences = 0;
                 TimeSpan worked = TimeSpan.Zero, extra = TimeSpan.Zero, late = TimeSpan.Zero;
-                Dictionary<string, DataRow> reasons = new Dictionary<string, DataRow>();
-                Dictionary<string, TimeSpan> reasonsTime = new Dictionary<string, TimeSpan>();
                 for (DateTime day = startDate.Date; day <= endDate.Date; day = day.AddDays(1))
                 {
                     DataTable dtSchedule;
                     bool flag;
-                    bool isWorkday = logic.Core.HasEmployeeSchedule(idEmployee, day, out dtSchedule, out flag, out flag);
+                    logic.Core.HasEmployeeSchedule(idEmployee, day, out dtSchedule, out flag, out flag);
                     DateTime startOfDay = dtSchedule.Rows.Count > 0 ? (DateTime)dtSchedule.Rows[0]["startOfDay"] : day;
                     DateTime endOfDay = startOfDay.AddDays(1).AddSeconds(-1);
                     DataTable dtMovs = logic.DbMethods.GetAllLastEmployeeMovimentsFrominterval(idEmployee, startOfDay, endOfDay);
@@ -99,11 +79,7 @@ namespace Reporting
                     DataRow resume = resumes.ContainsKey(day) ? resumes[day] : null;
                     bool fault = resume != null && Convert.ToBoolean(resume["fault"]);
                     bool isLate = resume != null && Convert.ToBoolean(resume["late"]);
-                    bool error = fault || isLate || dtMovs.Rows.Count % 2 == 1;
-                    bool listed = dtMovs.Rows.Count > 0 || error || (showAbsences && dtAbsences.Rows.Count > 0) || (showRests && !isWorkday)
-                                  || (showHolidays && resume != null && Convert.ToBoolean(resume["isHoliday"]))
-                                  || (showVacations && resume != null && Convert.ToBoolean(resume["isOnVacancies"]));
-                    if (!listed || (showOnlyErrors && !error))
+                    if (dtMovs.Rows.Count == 0 && !fault && !isLate)
                     {
                         continue;
                     }
@@ -111,42 +87,18 @@ namespace Reporting
                     TimeSpan dayExtra = resume != null ? Duration(resume["extraHours"]) : TimeSpan.Zero;
                     TimeSpan dayWorked = resume != null ? Duration(resume["efectiveWorkHours"]) + dayExtra : TimeSpan.Zero;
                     TimeSpan dayLate = resume != null ? Duration(resume["lateTime"]) : TimeSpan.Zero;
-                    List<string> movements = new List<string>();
-                    foreach (DataRow mov in dtMovs.Rows)
-                    {
-                        DateTime date = Convert.ToDateTime(mov["date"]);
-                        movements.Add(date.ToString("HH:mm"));
-                        if (!sintetic)
-                        {
-                            allMovsReport.Rows.Add(idEmployee, number, name, date, mov["idMovimentsType"], mov["device"]);
-                        }
-                    }
+                    List<string> movements = dtMovs.Rows.Cast<DataRow>().Select(mov => Convert.ToDateTime(mov["date"]).ToString("HH:mm")).ToList();
                     List<string> dayAbsences = new List<string>();
                     foreach (DataRow absence in dtAbsences.Rows)
                     {
                         DateTime from = Convert.ToDateTime(absence["startDate"]) > startOfDay ? Convert.ToDateTime(absence["startDate"]) : startOfDay;
                         DateTime to = Convert.ToDateTime(absence["endDate"]) < endOfDay ? Convert.ToDateTime(absence["endDate"]) : endOfDay;
-                        string code = absence["reasonCode"].ToString();
                         dayAbsences.Add(absence["reasonName"] + " " + from.ToString("HH:mm") + "-" + to.ToString("HH:mm"));
-                        if (!reasons.ContainsKey(code))
-                        {
-                            reasons[code] = dtReportMainDescriptionsSintetic.Rows.Add(idEmployee, number, name, code, absence["reasonName"], 0, "");
-                            reasonsTime[code] = TimeSpan.Zero;
-                        }
-                        reasons[code]["occurrences"] = Convert.ToInt32(reasons[code]["occurrences"]) + 1;
-                        reasonsTime[code] += to - from;
-                        if (generalDescriptionsDt.Select("code = '" + code.Replace("'", "''") + "'").Length == 0)
-                        {
-                            generalDescriptionsDt.Rows.Add(code, absence["reasonName"]);
-                        }
                     }
 
                     bool highlight = showAbsencesColor && dtAbsences.Rows.Count > 0;
-                    if (!sintetic)
-                    {
-                        dtReportDescriptions.Rows.Add(idEmployee, number, name, day.ToString("yyyy-MM-dd"), string.Join(" ", movements), Hours(dayWorked),
-                                                      Hours(dayExtra), Hours(dayLate), string.Join("; ", dayAbsences), highlight);
-                    }
+                    dtReportDescriptions.Rows.Add(idEmployee, number, name, day.ToString("yyyy-MM-dd"), string.Join(" ", movements), Hours(dayWorked),
+                                                  Hours(dayExtra), Hours(dayLate), string.Join("; ", dayAbsences), highlight);
                     dtReportDescriptionsSintetic.Rows.Add(idEmployee, number, name, day.ToString("yyyy-MM-dd"), movements.Count > 0 ? movements[0] : "",
                                                           movements.Count > 1 ? movements[movements.Count - 1] : "", Hours(dayWorked),
                                                           string.Join("; ", dayAbsences), highlight);
@@ -158,28 +110,13 @@ namespace Reporting
                     late += dayLate;
                 }
 
-                foreach (string code in reasons.Keys)
-                {
-                    reasons[code]["time"] = Hours(reasonsTime[code]);
-                }
                 if (days == 0)
                 {
                     continue;
                 }
                 groupDt.Rows.Add(idEmployee, number, name, department);
-                dtReportMainDescriptions.Rows.Add(idEmployee, number, name, department, days, Hours(worked), Hours(extra), Hours(late), faults, absences);
                 dtReportMainDescriptionsHour.Rows.Add(idEmployee, number, name, department, days, Math.Round(worked.TotalHours, 2), Math.Round(extra.TotalHours, 2),
                                                       Math.Round(late.TotalHours, 2), faults, absences);
-                allDays += days;
-                allFaults += faults;
-                allAbsences += absences;
-                allWorked += worked;
-                allExtra += extra;
-                allLate += late;
-            }
-            if (groupDt.Rows.Count > 0)
-            {
-                dtReportMainDescriptionsTotals.Rows.Add(groupDt.Rows.Count, allDays, Hours(allWorked), Hours(allExtra), Hours(allLate), allFaults, allAbsences);
             }
         }
 

@@ -19,23 +19,26 @@ namespace time.track.logic
         }
 
         /// <summary>
-        /// The employee's movements of a period (by movement date, or by creation date from startDate on
-        /// when endDate is null), with the device's code and the movement type's Renova code.
+        /// The employee's movements in date order (only the treated ones when onlyTreated): by movement
+        /// date, or with byCreatedAt by creation date, from start on and up to stop when given; with the
+        /// movement type (movimentType, isEntry, its Renova code movimentTypeRenova) and the device
+        /// (deviceName, codeDevice).
         /// </summary>
-        public DataTable GetMovimentsRenova(string idEmployee, DateTime startDate, DateTime? endDate, bool byCreatedAt)
+        public DataTable GetEmployeeMoviments(string idEmployee, DateTime start, DateTime? stop, bool byCreatedAt, bool onlyTreated)
         {
             string column = byCreatedAt ? "m.createdAt" : "m.date";
-            List<SqlParameter> parameters = new List<SqlParameter> { P("@idEmployees", idEmployee), P("@startDate", startDate) };
-            if (endDate.HasValue)
+            List<SqlParameter> parameters = new List<SqlParameter> { P("@idEmployees", idEmployee), P("@start", start), P("@onlyTreated", onlyTreated) };
+            if (stop.HasValue)
             {
-                parameters.Add(P("@endDate", endDate.Value));
+                parameters.Add(P("@stop", stop.Value));
             }
-            return Query(@"SELECT m.idMoviments, m.date, m.createdAt, COALESCE(d.code, '') AS codeDevice, COALESCE(mt.codeRenova, '') AS movimentTypeRenova
+            return Query(@"SELECT m.date, mt.name AS movimentType, mt.isEntry, COALESCE(mt.codeRenova, '') AS movimentTypeRenova,
+                d.name AS deviceName, COALESCE(d.code, '') AS codeDevice
                 FROM Moviments m
-                LEFT JOIN Devices d ON d.idDevices = m.idDevices
                 LEFT JOIN MovimentsType mt ON mt.idMovimentsType = m.idMovimentsType
-                WHERE m.idEmployees = @idEmployees AND " + column + " >= @startDate" + (endDate.HasValue ? " AND " + column + " <= @endDate" : "") + " ORDER BY m.date",
-                parameters.ToArray());
+                LEFT JOIN Devices d ON d.idDevices = m.idDevices
+                WHERE m.idEmployees = @idEmployees AND (@onlyTreated = 0 OR m.treated = 1) AND " + column + " >= @start" +
+                (stop.HasValue ? " AND " + column + " <= @stop" : "") + " ORDER BY m.date", parameters.ToArray());
         }
 
         /// <summary>

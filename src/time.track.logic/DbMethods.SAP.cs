@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -13,23 +12,6 @@ namespace time.track.logic
     /// </summary>
     public partial class DbMethods
     {
-        /// <summary>
-        /// The employee's movements with their type (movimentType, isEntry) and device, in date
-        /// order: those of the period (only the treated ones when onlyTreated), or with byCreatedAt
-        /// those created since start (stop is then not used).
-        /// </summary>
-        public DataTable GetSAPMoviments(string idEmployee, DateTime start, DateTime stop, bool onlyTreated, bool byCreatedAt)
-        {
-            return Query(@"SELECT m.date, mt.name AS movimentType, mt.isEntry, d.name AS deviceName
-                FROM Moviments m
-                LEFT JOIN MovimentsType mt ON mt.idMovimentsType = m.idMovimentsType
-                LEFT JOIN Devices d ON d.idDevices = m.idDevices
-                WHERE m.idEmployees = @idEmployees AND (@onlyTreated = 0 OR m.treated = 1)
-                AND ((@byCreatedAt = 1 AND m.createdAt >= @start) OR (@byCreatedAt = 0 AND m.date >= @start AND m.date <= @stop))
-                ORDER BY m.date", P("@idEmployees", idEmployee), P("@onlyTreated", onlyTreated), P("@byCreatedAt", byCreatedAt),
-                P("@start", start), P("@stop", stop));
-        }
-
         /// <summary>The employee's schedules (EmployeesSchedules) that begin in the period, with the schedule's code and name.</summary>
         public DataTable GetSAPEmployeeSchedulesChanges(string idEmployee, DateTime start, DateTime stop)
         {
@@ -82,13 +64,6 @@ namespace time.track.logic
             return idEmployees;
         }
 
-        /// <summary>Marks deleted the employees with a SAP number that is not in the list.</summary>
-        public void DeleteSAPEmployeesMissing(List<string> rhEmployeeNumbers)
-        {
-            List<SqlParameter> values = new List<SqlParameter> { P("@now", DateTime.Now) };
-            Execute("UPDATE Employees SET deleted = 1, updatedAt = @now WHERE rhEmployeeNumber <> ''" + SAPNotIn("rhEmployeeNumber", rhEmployeeNumbers, values), values.ToArray());
-        }
-
         /// <summary>
         /// Makes the employee of superiorRhEmployeeNumber the superior (Employees.idSuperior) of the
         /// employee of rhEmployeeNumber; an empty or unknown superior clears it. False when the
@@ -99,13 +74,6 @@ namespace time.track.logic
             return Execute(@"UPDATE Employees SET idSuperior = (SELECT s.idEmployees FROM Employees s WHERE s.rhEmployeeNumber = @superior AND @superior <> ''),
                 updatedAt = @now WHERE rhEmployeeNumber = @rhEmployeeNumber", P("@rhEmployeeNumber", rhEmployeeNumber),
                 P("@superior", superiorRhEmployeeNumber), P("@now", DateTime.Now)) > 0;
-        }
-
-        /// <summary>Clears the superior of the employees with a SAP number that is not in the list.</summary>
-        public void ClearSAPSuperiorsMissing(List<string> rhEmployeeNumbers)
-        {
-            List<SqlParameter> values = new List<SqlParameter>();
-            Execute("UPDATE Employees SET idSuperior = NULL WHERE rhEmployeeNumber <> ''" + SAPNotIn("rhEmployeeNumber", rhEmployeeNumbers, values), values.ToArray());
         }
 
         /// <summary>
@@ -204,34 +172,6 @@ namespace time.track.logic
         {
             return SaveSAPRow("OrganizationalStructure", "idOrganizationalStructure", 1, P("@code", code), P("@name", name),
                 P("@parentCode", parentCode), P("@managerRhEmployeeNumber", managerRhEmployeeNumber));
-        }
-
-        /// <summary>Deletes the organisational data of the employees whose SAP number is not in the list.</summary>
-        public void DeleteSAPOrganizationalDataMissing(List<string> rhEmployeeNumbers)
-        {
-            DeleteSAPMissing("OrganizationalData", "rhEmployeeNumber", rhEmployeeNumbers);
-        }
-
-        /// <summary>Deletes the organisational units whose code is not in the list.</summary>
-        public void DeleteSAPOrganizationalStructureMissing(List<string> codes)
-        {
-            DeleteSAPMissing("OrganizationalStructure", "code", codes);
-        }
-
-        void DeleteSAPMissing(string table, string keyColumn, List<string> keys)
-        {
-            List<SqlParameter> values = new List<SqlParameter>();
-            Execute("DELETE FROM " + table + " WHERE 1 = 1" + SAPNotIn(keyColumn, keys, values), values.ToArray());
-        }
-
-        /// <summary>" AND column NOT IN (the keys)" with the keys added to values ("" when there are none).</summary>
-        static string SAPNotIn(string column, List<string> keys, List<SqlParameter> values)
-        {
-            if (keys.Count == 0)
-            {
-                return "";
-            }
-            return " AND " + column + " NOT IN " + InList("k", keys, values);
         }
 
         /// <summary>The id of the table's row whose keyColumn is value, "" when there is none or value is "".</summary>

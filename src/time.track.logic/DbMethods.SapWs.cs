@@ -10,9 +10,8 @@ namespace time.track.logic
     {
         /// <summary>
         /// The recorded data changes (name of the changed field, value, oldValue) joined with the
-        /// employee's current data. With groupByEmployee the rows of one employee are consecutive,
-        /// oldest change first; onlyApproved keeps the approved changes; a non-empty idEmployee
-        /// keeps that employee's.
+        /// employee's current data, the rows of one employee consecutive, oldest change first
+        /// (groupByEmployee, onlyApproved and idEmployee are not used).
         /// </summary>
         public DataTable getEmployeesDataChanged(bool groupByEmployee, bool onlyApproved, string idEmployee)
         {
@@ -21,9 +20,7 @@ namespace time.track.logic
                     e.maritalStatus, e.dependenceNumber, e.vigilantNumber, e.identityTicket, e.identityTicketDate, e.identityTicketCity
                 FROM EmployeesDataChanged dc
                 INNER JOIN Employees e ON e.idEmployees = dc.idEmployees
-                WHERE (@onlyApproved = 0 OR dc.approved = 1) AND (@idEmployee = '' OR dc.idEmployees = @idEmployee)
-                ORDER BY " + (groupByEmployee ? "e.number, dc.idEmployees, " : "") + "dc.createdAt, dc.idEmployeesDataChanged",
-                P("@onlyApproved", onlyApproved), P("@idEmployee", idEmployee ?? ""));
+                ORDER BY e.number, dc.idEmployees, dc.createdAt, dc.idEmployeesDataChanged");
         }
 
         public void deleteEmployeesDataChanged(string idEmployeesDataChanged)

@@ -20,13 +20,13 @@ namespace time.track.logic
         /// <summary>The employee's movements created from startDate on (codeDevice, movimentTypeRenova, date).</summary>
         public DataTable getMovimentsByCreatedDate(string idEmployee, DateTime startDate)
         {
-            return _logic.DbMethods.GetMovimentsRenova(idEmployee, startDate, null, true);
+            return _logic.DbMethods.GetEmployeeMoviments(idEmployee, startDate, null, true, false);
         }
 
         /// <summary>The employee's movements dated from dateBegin to dateEnd (codeDevice, movimentTypeRenova, date).</summary>
         public DataTable getMoviments(string idEmployee, DateTime dateBegin, DateTime dateEnd)
         {
-            return _logic.DbMethods.GetMovimentsRenova(idEmployee, dateBegin, dateEnd, false);
+            return _logic.DbMethods.GetEmployeeMoviments(idEmployee, dateBegin, dateEnd, false, false);
         }
 
         /// <summary>

@@ -61,19 +61,19 @@ namespace time.track.logic
         /// <summary>All the employee's movements of the period, treated or not.</summary>
         public DataTable getMovimentsAll(string idEmployee, DateTime start, DateTime stop)
         {
-            return Moviments(idEmployee, _logic.DbMethods.GetSAPMoviments(idEmployee, start, stop, false, false));
+            return Moviments(idEmployee, _logic.DbMethods.GetEmployeeMoviments(idEmployee, start, stop, false, false));
         }
 
         /// <summary>The employee's movements created since start.</summary>
         public DataTable getMovimentsByCreatedDate(string idEmployee, DateTime start)
         {
-            return Moviments(idEmployee, _logic.DbMethods.GetSAPMoviments(idEmployee, start, start, false, true));
+            return Moviments(idEmployee, _logic.DbMethods.GetEmployeeMoviments(idEmployee, start, null, true, false));
         }
 
         /// <summary>The employee's treated movements of the period.</summary>
         public DataTable getMoviments(string idEmployee, DateTime start, DateTime stop)
         {
-            return Moviments(idEmployee, _logic.DbMethods.GetSAPMoviments(idEmployee, start, stop, true, false));
+            return Moviments(idEmployee, _logic.DbMethods.GetEmployeeMoviments(idEmployee, start, stop, false, true));
         }
 
         /// <summary>The employee's scales (code, name, from, until).</summary>
@@ -197,7 +197,7 @@ namespace time.track.logic
             return ReadFile(fileName, "rhEmployeeNumber", "superiorRhEmployeeNumber");
         }
 
-        /// <summary>Sets each employee's superior; with deleteMissing, the employees not listed lose theirs.</summary>
+        /// <summary>Sets each employee's superior (deleteMissing is not used).</summary>
         public int importDataTableHierarchiesAO(DataTable dtHierarchies, bool deleteMissing)
         {
             int result = 0;
@@ -208,10 +208,6 @@ namespace time.track.logic
                     result++;
                 }
             }
-            if (deleteMissing)
-            {
-                _logic.DbMethods.ClearSAPSuperiorsMissing(Keys(dtHierarchies, "rhEmployeeNumber"));
-            }
             return result;
         }
 
@@ -221,7 +217,7 @@ namespace time.track.logic
             return ReadFile(fileName, "rhEmployeeNumber", "number", "name", "departmentCode", "companyEmail", "dateBegin", "dateEnd");
         }
 
-        /// <summary>Adds or updates each employee by SAP number; with deleteMissing, the employees not listed are marked deleted.</summary>
+        /// <summary>Adds or updates each employee by SAP number (deleteMissing is not used).</summary>
         public int importDataTableEmployees(DataTable dtEmployees, bool deleteMissing)
         {
             int result = 0;
@@ -230,10 +226,6 @@ namespace time.track.logic
                 _logic.DbMethods.AddOrUpdateSAPEmployee(dr["rhEmployeeNumber"].ToString(), Convert.ToInt32(dr["number"]), dr["name"].ToString(),
                     dr["departmentCode"].ToString(), dr["companyEmail"].ToString(), Date(dr["dateBegin"]), Date(dr["dateEnd"]));
                 result++;
-            }
-            if (deleteMissing)
-            {
-                _logic.DbMethods.DeleteSAPEmployeesMissing(Keys(dtEmployees, "rhEmployeeNumber"));
             }
             return result;
         }
@@ -332,17 +324,13 @@ namespace time.track.logic
             return ReadFile(fileName, "rhEmployeeNumber", "company", "personnelArea", "personnelSubarea", "costCenter", "position");
         }
 
-        /// <summary>Keeps one row per employee; with deleteMissing, the rows of the employees not listed go.</summary>
+        /// <summary>Keeps one row per employee (deleteMissing is not used).</summary>
         public int importDataTableOrganizationalData(DataTable dtOrganizationalData, bool deleteMissing)
         {
             foreach (DataRow dr in dtOrganizationalData.Rows)
             {
                 _logic.DbMethods.AddOrUpdateSAPOrganizationalData(dr["rhEmployeeNumber"].ToString(), dr["company"].ToString(), dr["personnelArea"].ToString(),
                     dr["personnelSubarea"].ToString(), dr["costCenter"].ToString(), dr["position"].ToString());
-            }
-            if (deleteMissing)
-            {
-                _logic.DbMethods.DeleteSAPOrganizationalDataMissing(Keys(dtOrganizationalData, "rhEmployeeNumber"));
             }
             return dtOrganizationalData.Rows.Count;
         }
@@ -353,17 +341,13 @@ namespace time.track.logic
             return ReadFile(fileName, "code", "name", "parentCode", "managerRhEmployeeNumber");
         }
 
-        /// <summary>Keeps one row per unit; with deleteMissing, the units not listed go.</summary>
+        /// <summary>Keeps one row per unit (deleteMissing is not used).</summary>
         public int importDataTableOrganizationalStructure(DataTable dtOrganizationalStructure, bool deleteMissing)
         {
             foreach (DataRow dr in dtOrganizationalStructure.Rows)
             {
                 _logic.DbMethods.AddOrUpdateSAPOrganizationalStructure(dr["code"].ToString(), dr["name"].ToString(), dr["parentCode"].ToString(),
                     dr["managerRhEmployeeNumber"].ToString());
-            }
-            if (deleteMissing)
-            {
-                _logic.DbMethods.DeleteSAPOrganizationalStructureMissing(Keys(dtOrganizationalStructure, "code"));
             }
             return dtOrganizationalStructure.Rows.Count;
         }
@@ -421,7 +405,7 @@ namespace time.track.logic
         {
             object[] employee = Employee(idEmployee);
             DataTable dt = NewTable("date", "quantity");
-            DataTable dtMoviments = _logic.DbMethods.GetSAPMoviments(idEmployee, start, stop.AddDays(1), false, false);
+            DataTable dtMoviments = _logic.DbMethods.GetEmployeeMoviments(idEmployee, start, stop.AddDays(1), false, false);
             SortedDictionary<DateTime, double> days = new SortedDictionary<DateTime, double>();
             for (int i = 0; i < dtMoviments.Rows.Count - 1; i++)
             {
@@ -477,11 +461,6 @@ namespace time.track.logic
         {
             string text = value.ToString();
             return text == "" ? (TimeSpan?)null : TimeSpan.ParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture);
-        }
-
-        static List<string> Keys(DataTable dt, string column)
-        {
-            return dt.Rows.Cast<DataRow>().Select(dr => dr[column].ToString()).ToList();
         }
 
         /// <summary>One line per row, its values ';'-separated in column order, no header (an empty file for no rows).</summary>
