@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using time.track.logic;
 using Xunit;
 
@@ -13,7 +12,6 @@ namespace timetrackService.Tests
         static readonly DateTime Yesterday = DateTime.Today.AddDays(-1);
         static readonly DateTime Tomorrow4 = DateTime.Today.AddDays(1).AddHours(4);
         static readonly string Due = "1, " + DateTime.Today.Day + ", 0, '', NULL, ''";
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         readonly time.track.timetrackService service;
 
         public AlertsTests()
@@ -21,42 +19,36 @@ namespace timetrackService.Tests
             ServiceFixture.NewDatabase();
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False");
             service = new time.track.timetrackService("");
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", Private).SetValue(service, new System.Threading.ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", Private).Invoke(service, null);
+            ServiceFixture.RunWorker(service);
             Employee("emp1", 1, "Ana", "ana@acme.pt", "911111111");
-        }
-
-        static void Sql(string sql, params object[] args)
-        {
-            ServiceFixture.Execute(string.Format(sql, args.Select(a => a is DateTime ? ((DateTime)a).ToString("yyyy-MM-dd HH:mm:ss") : a).ToArray()));
         }
 
         static void Employee(string id, int number, string name, string companyEmail, string mobile)
         {
-            Sql("INSERT INTO Employees (idEmployees, number, name, companyEmail, personalEmail, companyMobilePhone) VALUES ('{0}', {1}, '{2}', '{3}', '{2}@home.pt', '{4}')",
+            ServiceFixture.ExecuteFormat("INSERT INTO Employees (idEmployees, number, name, companyEmail, personalEmail, companyMobilePhone) VALUES ('{0}', {1}, '{2}', '{3}', '{2}@home.pt', '{4}')",
                 id, number, name, companyEmail, mobile);
         }
 
         /// <summary>An alert given to the employee as "ea-" + idAlerts (flags: recipients; schedule: needToExecute's columns).</summary>
         static void Alert(string idAlerts, string type, string properties, string idEmployees = "emp1", string flags = "1, 0, 0, 0, '', ''", string schedule = "0, 1, 0, '', NULL, ''")
         {
-            Sql(@"INSERT INTO Alerts (idAlerts, idAlertType, properties, sendToEmployees, sendToEmployeesSMS, sendToSuperior, sendToSuperiorSMS, sendToSpecificEmail, sendToSpecificSMS,
+            ServiceFixture.ExecuteFormat(@"INSERT INTO Alerts (idAlerts, idAlertType, properties, sendToEmployees, sendToEmployeesSMS, sendToSuperior, sendToSuperiorSMS, sendToSpecificEmail, sendToSpecificSMS,
                 employeesSubjectTemplate, employeesBodyTemplate, superiorSubjectTemplate, superiorBodyTemplate) VALUES ('{0}', '{1}', '{2}', {3}, 'Alert {{{{name}}}}',
                 'Hi {{{{name}}}}: {{{{occurrenceDate}}}} {{{{alertLimit}}}}/{{{{daysTotal}}}}/{{{{hoursTotal}}}}{{{{documentType}}}}{{{{deviceName}}}}', 'Sup {{{{name}}}}', 'Employee {{{{number}}}} {{{{name}}}}')",
                 idAlerts, type, properties, flags);
-            Sql("INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees, oneTimePerMonth, dayOfMonth, [repeat], daysToRepeat, [date], [time]) VALUES ('ea-{0}', '{0}', '{1}', {2})",
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees, oneTimePerMonth, dayOfMonth, [repeat], daysToRepeat, [date], [time]) VALUES ('ea-{0}', '{0}', '{1}', {2})",
                 idAlerts, idEmployees, schedule);
         }
 
         /// <summary>The worker's alert step (its report tables come from the constructor's cycle).</summary>
         void RunAlerts()
         {
-            typeof(time.track.timetrackService).GetMethod("processAlerts", Private).Invoke(service, new object[] { service.Logic.DbMethods.getEmployeesAlertsByLastProcess(DateTime.Now) });
+            ServiceFixture.InvokePrivate(service, "processAlerts", service.Logic.DbMethods.getEmployeesAlertsByLastProcess(DateTime.Now));
         }
 
         DataTable Report(string field)
         {
-            return (DataTable)typeof(time.track.timetrackService).GetField(field, Private).GetValue(service);
+            return (DataTable)ServiceFixture.PrivateField(field).GetValue(service);
         }
 
         static DateTime? Stamp(string idAlerts)
@@ -75,8 +67,8 @@ namespace timetrackService.Tests
         {
             Employee("sup1", 2, "Rui", "abc", "922222222");
             Employee("sup2", 3, "Eva", "eva@acme.pt", "");
-            Sql("UPDATE Employees SET idSuperior = 'sup1', companyMobilePhone = '', personalMobilePhone = '933333333', dateBirth = '{0}' WHERE idEmployees = 'emp1'", DateTime.Today.AddYears(-30));
-            Sql("INSERT INTO EmployeesSuperiors (idEmployees, idEmployeesSuperior) VALUES ('emp1', 'sup2'), ('emp1', 'sup1')");
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET idSuperior = 'sup1', companyMobilePhone = '', personalMobilePhone = '933333333', dateBirth = '{0}' WHERE idEmployees = 'emp1'", DateTime.Today.AddYears(-30));
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesSuperiors (idEmployees, idEmployeesSuperior) VALUES ('emp1', 'sup2'), ('emp1', 'sup1')");
             Alert("a1", Oids.oidAlertsTypeBirthday, "", flags: "1, 1, 1, 1, 'boss@acme.pt,hr@acme.pt', '944444444;;955555555'");
 
             RunAlerts();
@@ -98,10 +90,10 @@ namespace timetrackService.Tests
         public void DatesMatchOnlyOnTheirDay()
         {
             DateTime end = DateTime.Today.AddDays(30);
-            Sql("UPDATE Employees SET dateBirth = '{0}', joinDate = '{1}', identityTicketDate = '{2}' WHERE idEmployees = 'emp1'", DateTime.Today.AddYears(-30).AddDays(1), DateTime.Today.AddYears(-5), end);
-            Sql("INSERT INTO EmployeesContracts (idEmployeesContracts, idEmployees, startDate, endDate) VALUES ('c1', 'emp1', '2020-01-01', '{0}'), ('c2', 'emp1', '2021-01-01', '{1}')", end, end.AddDays(1));
-            Sql("INSERT INTO EmployeesSkills (idEmployeesSkills, idEmployees, dateEnd) VALUES ('s1', 'emp1', '{0}'), ('s2', 'emp1', '{0}')", end);
-            Sql("INSERT INTO EmployeesDocuments (idEmployeesDocuments, idEmployees, expirationDate) VALUES ('d1', 'emp1', '{0}'), ('d2', 'emp1', '{0}')", end);
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET dateBirth = '{0}', joinDate = '{1}', identityTicketDate = '{2}' WHERE idEmployees = 'emp1'", DateTime.Today.AddYears(-30).AddDays(1), DateTime.Today.AddYears(-5), end);
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesContracts (idEmployeesContracts, idEmployees, startDate, endDate) VALUES ('c1', 'emp1', '2020-01-01', '{0}'), ('c2', 'emp1', '2021-01-01', '{1}')", end, end.AddDays(1));
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesSkills (idEmployeesSkills, idEmployees, dateEnd) VALUES ('s1', 'emp1', '{0}'), ('s2', 'emp1', '{0}')", end);
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesDocuments (idEmployeesDocuments, idEmployees, expirationDate) VALUES ('d1', 'emp1', '{0}'), ('d2', 'emp1', '{0}')", end);
             Alert("birthday", Oids.oidAlertsTypeBirthday, "");
             Alert("years5", Oids.oidAlertsTypeHomeYears, "5");
             Alert("years4", Oids.oidAlertsTypeHomeYears, "4");
@@ -136,12 +128,12 @@ namespace timetrackService.Tests
         [Fact]
         public void DocumentsNotFilledAndInfoOfScheduleNameWhatTheyFound()
         {
-            Sql("UPDATE Employees SET fiscalNumber = '123456789', identityTicket = '1', passportNumber = 'P', nib = '' WHERE idEmployees = 'emp1'");
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET fiscalNumber = '123456789', identityTicket = '1', passportNumber = 'P', nib = '' WHERE idEmployees = 'emp1'");
             Alert("fields", Oids.oidAlertsTypeDocumentsNotFilled, "1;12;13", schedule: Due);
             DateTime day = DateTime.Today.AddDays(2);
-            Sql("INSERT INTO Devices (idDevices, name) VALUES ('d1', 'Door'), ('d3', 'Lab')");
-            Sql("INSERT INTO TimeZones (idTimeZones, idDevices, daysOfWeek) VALUES ('z1', 'd1', '{0}'), ('z3', 'd3', '{1}')", (int)day.DayOfWeek + 1, (int)day.AddDays(1).DayOfWeek + 1);
-            Sql("INSERT INTO EmployeesTimeZones (idEmployeesTimeZones, idEmployees, idTimeZones, startDate) VALUES ('e1', 'emp1', 'z1', NULL), ('e3', 'emp1', 'z3', NULL)");
+            ServiceFixture.ExecuteFormat("INSERT INTO Devices (idDevices, name) VALUES ('d1', 'Door'), ('d3', 'Lab')");
+            ServiceFixture.ExecuteFormat("INSERT INTO TimeZones (idTimeZones, idDevices, daysOfWeek) VALUES ('z1', 'd1', '{0}'), ('z3', 'd3', '{1}')", (int)day.DayOfWeek + 1, (int)day.AddDays(1).DayOfWeek + 1);
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesTimeZones (idEmployeesTimeZones, idEmployees, idTimeZones, startDate) VALUES ('e1', 'emp1', 'z1', NULL), ('e3', 'emp1', 'z3', NULL)");
             Alert("info", Oids.oidAlertsTypeInfoOfSchedule, "2", schedule: Due);
 
             RunAlerts();
@@ -153,7 +145,7 @@ namespace timetrackService.Tests
         public void ReportsAvailableAddsARequestPerSuperiorOrOneAccessRequest()
         {
             Employee("sup1", 2, "Rui", "rui@acme.pt", "");
-            Sql("UPDATE Employees SET idSuperior = 'sup1' WHERE idEmployees = 'emp1'");
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET idSuperior = 'sup1' WHERE idEmployees = 'emp1'");
             Alert("report", Oids.oidAlertsTypeReportsAvailaible, "2", schedule: Due);
 
             RunAlerts();
@@ -163,8 +155,8 @@ namespace timetrackService.Tests
             Assert.Empty(Report("_dtAccessReport").Rows);
 
             Report("_dtEmployeesReport").Clear();
-            Sql("UPDATE Alerts SET properties = '5|1;2;'");
-            Sql("UPDATE EmployeesAlerts SET lastProcess = NULL");
+            ServiceFixture.ExecuteFormat("UPDATE Alerts SET properties = '5|1;2;'");
+            ServiceFixture.ExecuteFormat("UPDATE EmployeesAlerts SET lastProcess = NULL");
             RunAlerts();
 
             Assert.Empty(Report("_dtEmployeesReport").Rows);
@@ -174,8 +166,8 @@ namespace timetrackService.Tests
         [Fact]
         public void PeriodCountsAreComparedWithTheAlertsLimit()
         {
-            Sql("INSERT INTO WorkResume (idWorkResume, idEmployees, date, extraHours) VALUES ('w1', 'emp1', '{0}', '2001-01-01 02:30:00'), ('w2', 'emp1', '{1}', '2001-01-01 01:00:00')", Yesterday, Yesterday.AddDays(-1));
-            Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f1', 'emp1', '{0}', '{2}', '{2}'), ('f2', 'emp1', '{1}', '{2}', '{2}'), ('f3', 'emp1', '{0}', '{3}', '{3}')",
+            ServiceFixture.ExecuteFormat("INSERT INTO WorkResume (idWorkResume, idEmployees, date, extraHours) VALUES ('w1', 'emp1', '{0}', '2001-01-01 02:30:00'), ('w2', 'emp1', '{1}', '2001-01-01 01:00:00')", Yesterday, Yesterday.AddDays(-1));
+            ServiceFixture.ExecuteFormat("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f1', 'emp1', '{0}', '{2}', '{2}'), ('f2', 'emp1', '{1}', '{2}', '{2}'), ('f3', 'emp1', '{0}', '{3}', '{3}')",
                 Oids.oidReasonsFault, Oids.oidReasonsFaultFixedSchedule, Yesterday, DateTime.Today);
             Alert("day2", Oids.oidAlertsTypeDayExtraHours, "2");
             Alert("monthFaults0", Oids.oidAlertsTypeMonthFaults, "0");
@@ -192,9 +184,9 @@ namespace timetrackService.Tests
         [Fact]
         public void WorkResumeStreaksAndTasksWaitUntilEightOClock()
         {
-            Sql(@"INSERT INTO WorkResume (idWorkResume, idEmployees, date, late, lateTime, fault) VALUES ('w3', 'emp1', '{0}', 0, NULL, 1),
+            ServiceFixture.ExecuteFormat(@"INSERT INTO WorkResume (idWorkResume, idEmployees, date, late, lateTime, fault) VALUES ('w3', 'emp1', '{0}', 0, NULL, 1),
                 ('w2', 'emp1', '{1}', 1, '2001-01-01 00:10:00', 0), ('w1', 'emp1', '{2}', 1, '2001-01-01 00:35:00', 0)", Yesterday.AddDays(-2), Yesterday.AddDays(-1), Yesterday);
-            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, isTask, approved) VALUES ('t1', 'emp1', '{0}', 1, 0), ('t2', 'emp1', '{1}', 1, 1)", DateTime.Now.AddDays(-3), DateTime.Now.AddDays(-5));
+            ServiceFixture.ExecuteFormat("INSERT INTO Moviments (idMoviments, idEmployees, date, isTask, approved) VALUES ('t1', 'emp1', '{0}', 1, 0), ('t2', 'emp1', '{1}', 1, 1)", DateTime.Now.AddDays(-3), DateTime.Now.AddDays(-5));
             Alert("limit30", Oids.oidAlertsTypeLateLimite, "30");
             Alert("limit50", Oids.oidAlertsTypeLateLimite, "50");
             Alert("lates2", Oids.oidAlertsTypeConsecutivesLates, "2");
@@ -215,14 +207,14 @@ namespace timetrackService.Tests
         {
             Employee("emp2", 2, "Rui", "rui@acme.pt", "");
             Employee("emp3", 3, "Eva", "eva@acme.pt", "");
-            Sql("UPDATE Employees SET ignoreHolidays = 1 WHERE idEmployees IN ('emp1', 'emp3')");
-            Sql("INSERT INTO Holidays (idHolidays, date, description) VALUES ('h1', '{0}', 'Holiday')", Yesterday);
-            Sql("INSERT INTO Schedules (idSchedules, name) VALUES ('all', 'All week')");
-            Sql("INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour) " + string.Join(" UNION ALL ", Enumerable.Range(1, 7).Select(d => "SELECT 'l" + d + "', 'all', " + d + ", '2001-01-01 09:00:00', '2001-01-01 18:00:00'")));
-            Sql("INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idSchedules, startDate) VALUES ('s1', 'emp1', 'all', '2020-01-01'), ('s2', 'emp2', 'all', '2020-01-01'), ('s3', 'emp3', 'all', '2020-01-01')");
-            Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, workCode, isTask) VALUES ('m1', 'emp3', '{0}', '', 0), ('m2', 'emp1', '{1}', '0', 0), ('m3', 'emp2', '{1}', 'T1', 1)", Yesterday.AddHours(9), DateTime.Today.AddMinutes(1));
-            Sql("INSERT INTO Reasons (idReasons, name, alertsWhenMovements) VALUES ('sick', 'Sick', 1)");
-            Sql("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('a1', 'emp1', 'sick', '{0}', '{0}'), ('a2', 'emp2', 'sick', '{0}', '{0}')", DateTime.Today);
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET ignoreHolidays = 1 WHERE idEmployees IN ('emp1', 'emp3')");
+            ServiceFixture.ExecuteFormat("INSERT INTO Holidays (idHolidays, date, description) VALUES ('h1', '{0}', 'Holiday')", Yesterday);
+            ServiceFixture.ExecuteFormat("INSERT INTO Schedules (idSchedules, name) VALUES ('all', 'All week')");
+            ServiceFixture.ExecuteFormat("INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour) " + string.Join(" UNION ALL ", Enumerable.Range(1, 7).Select(d => "SELECT 'l" + d + "', 'all', " + d + ", '2001-01-01 09:00:00', '2001-01-01 18:00:00'")));
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idSchedules, startDate) VALUES ('s1', 'emp1', 'all', '2020-01-01'), ('s2', 'emp2', 'all', '2020-01-01'), ('s3', 'emp3', 'all', '2020-01-01')");
+            ServiceFixture.ExecuteFormat("INSERT INTO Moviments (idMoviments, idEmployees, date, workCode, isTask) VALUES ('m1', 'emp3', '{0}', '', 0), ('m2', 'emp1', '{1}', '0', 0), ('m3', 'emp2', '{1}', 'T1', 1)", Yesterday.AddHours(9), DateTime.Today.AddMinutes(1));
+            ServiceFixture.ExecuteFormat("INSERT INTO Reasons (idReasons, name, alertsWhenMovements) VALUES ('sick', 'Sick', 1)");
+            ServiceFixture.ExecuteFormat("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('a1', 'emp1', 'sick', '{0}', '{0}'), ('a2', 'emp2', 'sick', '{0}', '{0}')", DateTime.Today);
             foreach (string emp in new[] { "emp1", "emp2", "emp3" })
             {
                 Alert("missing" + emp, Oids.oidAlertsTypeMovimentMissing, "", emp);
@@ -249,7 +241,7 @@ namespace timetrackService.Tests
             db.AddAlertsEmail("ea-a1", "y@acme.pt", "S", "B1", "", false, true);
             db.AddAlertsEmail("ea-a1", "y@acme.pt", "S", "B1", "", false, true);
             db.AddAlertsEmail("ea-a1", "y@acme.pt", "S", "B2", "", false, true);
-            Sql("UPDATE AlertsEmail SET createdAt = '{0}' WHERE emailsToSend = 'x@acme.pt'", Yesterday);
+            ServiceFixture.ExecuteFormat("UPDATE AlertsEmail SET createdAt = '{0}' WHERE emailsToSend = 'x@acme.pt'", Yesterday);
             db.AddAlertsEmail("ea-a1", "x@acme.pt", "S", "B1", "", true, false);
             db.AddAlertsSMS("ea-a1", "911", "T", true);
             db.AddAlertsSMS("ea-a1", "911", "T", true);

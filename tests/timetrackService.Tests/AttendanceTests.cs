@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using time.track.logic;
 using Xunit;
 
@@ -30,13 +28,7 @@ namespace timetrackService.Tests
             }
             var service = new time.track.timetrackService("");
             service.CloseDays = closeDays;
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
             return service;
-        }
-
-        static FieldInfo Field(string field)
-        {
-            return typeof(time.track.timetrackService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         /// <summary>Stored punches of emp7, not typed yet.</summary>
@@ -54,7 +46,7 @@ namespace timetrackService.Tests
         {
             ServiceFixture.Execute(string.Format(@"INSERT OR REPLACE INTO CloudService (idCloudService, idCloudServiceType, numberDaysBack) VALUES ('task', '{0}', {1});
                 INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES ('{2}', 'task', '2026-01-01 00:00:00');", idCloudServiceType, numberDaysBack, Guid.NewGuid()));
-            service.GetType().GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            ServiceFixture.RunWorker(service);
         }
 
         static string[] Types(DateTime day)
@@ -174,7 +166,7 @@ namespace timetrackService.Tests
             var service = NewService();
             Punch(Today.AddDays(-1), false, "09:05");
 
-            service.GetType().GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            ServiceFixture.RunWorker(service);
 
             DataRow moviment = ServiceFixture.Query("SELECT idMovimentsType, treated FROM Moviments").Rows[0];
             Assert.Equal(Oids.oidMovimentsTypeEntryWork, moviment["idMovimentsType"]);

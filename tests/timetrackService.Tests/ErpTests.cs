@@ -2,10 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -21,14 +17,8 @@ namespace timetrackService.Tests
 
         public ErpTests()
         {
-            if (Directory.Exists(Folder))
-            {
-                Directory.Delete(Folder, true);
-            }
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            ServiceFixture.DeleteFolder(Folder);
+            int port = ServiceFixture.FreePort();
             url = "http://127.0.0.1:" + port + "/api/";
             erp = new ErpServer.Server(port, Folder);
             erp.Start();
@@ -39,20 +29,15 @@ namespace timetrackService.Tests
             erp.Stop();
         }
 
-        static FieldInfo Field(string name)
-        {
-            return typeof(time.track.timetrackService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
-        }
-
         /// <summary>A service on a new database, with the ERP settings of the flows asked for set after construction.</summary>
         time.track.timetrackService NewService(bool currentApi, bool gop, bool employees)
         {
             ServiceFixture.NewDatabase();
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False");
             var service = new time.track.timetrackService("");
-            Field("cookies").SetValue(null, null);
-            Field("lastEticadataImport").SetValue(null, DateTime.Now.AddDays(-1));
-            Field("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddDays(-1));
+            ServiceFixture.PrivateField("cookies").SetValue(null, null);
+            ServiceFixture.PrivateField("lastEticadataImport").SetValue(null, DateTime.Now.AddDays(-1));
+            ServiceFixture.PrivateField("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddDays(-1));
             Assert.Equal("", service.URLLogin);
             service.URLLogin = url + "login";
             service.URLOpenCompany = url + "openCompany";
@@ -73,13 +58,6 @@ namespace timetrackService.Tests
             service.URLGopEmployees = gop ? url + "gopEmployees" : "";
             service.URLEmployees = employees ? url + "employees" : "";
             return service;
-        }
-
-        /// <summary>Runs the worker once, as the tick's worker thread does.</summary>
-        static void Run(time.track.timetrackService service)
-        {
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
         }
 
         static JObject[] Received(string endpoint)
@@ -124,8 +102,8 @@ namespace timetrackService.Tests
                 INSERT INTO TaskManagementSectors (idTaskManagementSectors, idTaskManagement, codeEticadata, paused, updatedAt) VALUES ('p1', 'paused', 'PAUSA', 1, '{0}');
                 INSERT INTO TaskManagement (idTaskManagement, code, createdAt) VALUES ('old', 'old', '{1}')", Date(DateTime.Now.AddMinutes(-2)), Date(DateTime.Now.AddMonths(-13))));
 
-            Run(service);
-            Run(service);
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Single(Received("login"));
             Assert.Equal("EMP", (string)Received("openCompany").Single()["codEmpresa"]);
@@ -148,12 +126,12 @@ namespace timetrackService.Tests
             Serve("tasks", "[]");
             AddWorkedTask("t9", 9, true);
 
-            Run(service);
-            Field("lastEticadataLogin").SetValue(null, DateTime.Now.AddMinutes(-8));
-            Run(service);
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.PrivateField("lastEticadataLogin").SetValue(null, DateTime.Now.AddMinutes(-8));
+            ServiceFixture.RunWorker(service);
             Assert.Single(Received("login"));
-            Field("lastEticadataLogin").SetValue(null, DateTime.Now.AddMinutes(-10));
-            Run(service);
+            ServiceFixture.PrivateField("lastEticadataLogin").SetValue(null, DateTime.Now.AddMinutes(-10));
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(2, Received("login").Length);
             Assert.Equal(3, Received("finish").Length);
@@ -172,8 +150,8 @@ namespace timetrackService.Tests
                 ('start', 'e101', '{0}', 'movtype-task-start', 'A,2024,OBR,15,IT1,1'), ('stop', 'e101', '{1}', 'movtype-task-stop', 'A,2024,OBR,15,IT1,1'),
                 ('running', 'e101', '{2}', 'movtype-task-start', 'A,2024,OBR,15')", Date(day.AddHours(8)), Date(day.AddHours(9.75)), Date(day.AddHours(10))));
 
-            Run(service);
-            Run(service);
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             DataTable tasks = ServiceFixture.Query("SELECT * FROM TaskManagement ORDER BY code");
             Assert.Equal(new[] { "A,2024,OBR,15", "A,2024,OBR,15,IT1,1" }, tasks.Rows.Cast<DataRow>().Select(r => r["code"].ToString()));
@@ -196,20 +174,20 @@ namespace timetrackService.Tests
             var service = NewService(false, true, true);
             Serve("gop", "[{\"strCodSeccao\":\"A\",\"strCodExercicio\":\"2024\",\"strAbrevTpDoc\":\"OBR\",\"intNumero\":1,\"strDescricao\":\"Old\",\"strDescricaoDet\":\"\",\"GopProjectosLines\":[]}]");
             Serve("employees", "[]");
-            Run(service);
+            ServiceFixture.RunWorker(service);
             Serve("gop", "[{\"strCodSeccao\":\"A\",\"strCodExercicio\":\"2024\",\"strAbrevTpDoc\":\"OBR\",\"intNumero\":1,\"strDescricao\":\"New\",\"strDescricaoDet\":\"\",\"GopProjectosLines\":[]}]");
             Serve("employees", "[{\"intCodigo\":7,\"strNome\":\"Rui\"}]");
             ServiceFixture.Execute("INSERT INTO Employees (idEmployees, number, name) VALUES ('e7', 7, 'Old')");
 
-            Field("lastEticadataImport").SetValue(null, DateTime.Now.AddMinutes(-29));
-            Field("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddMinutes(-119));
-            Run(service);
+            ServiceFixture.PrivateField("lastEticadataImport").SetValue(null, DateTime.Now.AddMinutes(-29));
+            ServiceFixture.PrivateField("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddMinutes(-119));
+            ServiceFixture.RunWorker(service);
             Assert.Equal("Old", Value("SELECT name FROM TaskManagement"));
             Assert.Equal("Old", Value("SELECT name FROM Employees WHERE idEmployees = 'e7'"));
 
-            Field("lastEticadataImport").SetValue(null, DateTime.Now.AddMinutes(-31));
-            Field("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddMinutes(-121));
-            Run(service);
+            ServiceFixture.PrivateField("lastEticadataImport").SetValue(null, DateTime.Now.AddMinutes(-31));
+            ServiceFixture.PrivateField("lastEticadataImportEmployees").SetValue(null, DateTime.Now.AddMinutes(-121));
+            ServiceFixture.RunWorker(service);
             Assert.Equal("New", Value("SELECT name FROM TaskManagement"));
             Assert.Equal("Rui", Value("SELECT name FROM Employees WHERE idEmployees = 'e7'"));
         }
@@ -223,7 +201,7 @@ namespace timetrackService.Tests
             ServiceFixture.Execute(@"INSERT INTO Cities (idCity, name) VALUES ('lx', 'Lisboa'), ('po', 'Porto');
                 INSERT INTO Employees (idEmployees, number, name) VALUES ('e5', 5, 'Rui')");
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             DataRow added = ServiceFixture.Query("SELECT * FROM Employees WHERE number = 101").Rows[0];
             Assert.Equal(new[] { "Ana Maria Costa", "Ana Costa", "lx" }, new[] { "name", "shortName", "idCity" }.Select(c => added[c].ToString()));
@@ -244,9 +222,9 @@ namespace timetrackService.Tests
             slots[0] = "PT"; slots[1] = "False"; slots[2] = ServiceFixture.ConnectionString(); slots[3] = "False";
             ServiceFixture.WriteSettings(slots);
             var service = new time.track.timetrackService("");
-            Field("cookies").SetValue(null, null);
+            ServiceFixture.PrivateField("cookies").SetValue(null, null);
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Empty(Directory.GetFiles(Folder));
         }

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using ClosedXML.Excel;
 using Xunit;
 
@@ -28,11 +26,7 @@ namespace timetrackService.Tests
             }
             slots[38] = ExcelFolder;
             ServiceFixture.WriteSettings(slots);
-            if (Directory.Exists(ExcelFolder))
-            {
-                Directory.Delete(ExcelFolder, true);
-            }
-            Directory.CreateDirectory(ExcelFolder);
+            ServiceFixture.NewFolder(ExcelFolder);
 
             string file = Path.Combine(ExcelFolder, "employees.xlsx");
             using (var workbook = new XLWorkbook())
@@ -50,14 +44,6 @@ namespace timetrackService.Tests
             return file;
         }
 
-        /// <summary>One run of the worker, as the minute tick starts it.</summary>
-        static void RunWorker()
-        {
-            var service = new time.track.timetrackService("");
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
-        }
-
         static DataRow Employee(int number)
         {
             return ServiceFixture.Query("SELECT * FROM Employees WHERE number = " + number).Rows.Cast<DataRow>().SingleOrDefault();
@@ -72,7 +58,7 @@ namespace timetrackService.Tests
                 new object[] { 1002, "Bernardo Costa", new DateTime(2026, 2, 1), new DateTime(2026, 12, 31) });
             ServiceFixture.Execute("INSERT INTO Employees (idEmployees, number, name, shortName) VALUES ('e1', 1001, 'Ana', 'Ana')");
 
-            RunWorker();
+            ServiceFixture.RunWorker(new time.track.timetrackService(""));
 
             DataRow ana = Employee(1001);
             Assert.Equal("e1", ana["idEmployees"]);
@@ -97,7 +83,7 @@ namespace timetrackService.Tests
                 new object[] { 12.5, "Decimal" },
                 new object[] { "7", "Seven" });
 
-            RunWorker();
+            ServiceFixture.RunWorker(new time.track.timetrackService(""));
 
             var names = ServiceFixture.Query("SELECT name FROM Employees WHERE idEmployees <> 'employee-admin'").Rows.Cast<DataRow>().Select(r => r[0]);
             Assert.Equal(new object[] { "Seven" }, names);

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Reflection;
-using System.Threading;
 using Xunit;
 
 namespace timetrackService.Tests
@@ -19,13 +17,7 @@ namespace timetrackService.Tests
 
         static string NewFolder(string name)
         {
-            string folder = Path.Combine(ServiceFixture.Bin, "exports", name);
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-            Directory.CreateDirectory(folder);
-            return folder;
+            return ServiceFixture.NewFolder(Path.Combine(ServiceFixture.Bin, "exports", name));
         }
 
         /// <summary>A service on a new database with employee 42 (RH42) and device 1 (code 7).</summary>
@@ -49,8 +41,7 @@ namespace timetrackService.Tests
         {
             ServiceFixture.Execute(string.Format(@"INSERT INTO CloudService (idCloudService, idCloudServiceType, name, numberDaysBack{0}) VALUES ('payroll', 'service-export-files', 'Payroll', {1}{2});
                 INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES ('task', 'payroll', '{3}')", columns, daysBack, values, Stamp(Now)));
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new ManualResetEvent(false));
-            service.GetType().GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            ServiceFixture.RunWorker(service);
         }
 
         [Fact]
@@ -67,8 +58,8 @@ namespace timetrackService.Tests
             AddMoviment("before", yesterday.AddHours(2), "movtype-entry-work", Now);
 
             // The worker's method itself: a failing export would be retried for 20 minutes.
-            object written = service.GetType().GetMethod("ProcessOutRenovaFiles", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(service, new object[] { service.FolderRenovaExport, 1, service.Logic.DbMethods.getAllEmployeesDetails("user-admin", false, false) });
+            object written = ServiceFixture.InvokePrivate(service, "ProcessOutRenovaFiles",
+                service.FolderRenovaExport, 1, service.Logic.DbMethods.getAllEmployeesDetails("user-admin", false, false));
 
             Assert.True((bool)written);
             // 305419896 is 0x12345678; its bytes reversed, 0x78563412, are 2018915346.
@@ -137,8 +128,7 @@ namespace timetrackService.Tests
             AddMoviment("notChosen", at, "movtype-entry-work", Now.AddMinutes(-10), "other");
             DataTable employees = ServiceFixture.Query("SELECT idEmployees FROM Employees WHERE idEmployees = 'emp'");
 
-            object written = service.GetType().GetMethod("ProcessInfosMULTIFiles", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(service, new object[] { Now.AddHours(-1), Now, "123", employees, "layout.txt" });
+            object written = ServiceFixture.InvokePrivate(service, "ProcessInfosMULTIFiles", Now.AddHours(-1), Now, "123", employees, "layout.txt");
 
             Assert.True((bool)written);
             string[] lines = File.ReadAllLines(Path.Combine(service.InfosMULTIFolderLocation, "layout.txt"));

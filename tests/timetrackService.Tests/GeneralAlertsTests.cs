@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using time.track.logic;
 using Xunit;
 
@@ -68,13 +67,6 @@ namespace timetrackService.Tests
             get { return now.TimeOfDay < TimeSpan.FromMinutes(50) || now.TimeOfDay > TimeSpan.FromMinutes(23 * 60 + 10); }
         }
 
-        void RunCycle()
-        {
-            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", flags).SetValue(service, new System.Threading.ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", flags).Invoke(service, null);
-        }
-
         static string[] Rows(string sql)
         {
             return ServiceFixture.Query(sql).Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).OrderBy(r => r).ToArray();
@@ -95,9 +87,9 @@ namespace timetrackService.Tests
             Alert("doors", Oids.oidAlertsTypeAccessOnUnauthorizedDoors, "", "sec@acme.pt,hr@acme.pt", "", "{{name}} at {{deviceName}}");
             Alert("net", Oids.oidAlertsTypeNetworkFailure, "30", "it@acme.pt", "933", "{{deviceName}} is silent");
             Alert("temp", Oids.oidAlertsTypeTemperature, "", "hs@acme.pt", "", "Fever at {{deviceName}}");
-            typeof(time.track.timetrackService).GetField("lastTemperatureNotificationCheck", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, now.AddMinutes(-1));
+            ServiceFixture.PrivateField("lastTemperatureNotificationCheck").SetValue(service, now.AddMinutes(-1));
 
-            RunCycle();
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[]
             {
@@ -118,8 +110,8 @@ namespace timetrackService.Tests
                 ('d', 'Unlisted', 1, {D(now.AddMinutes(-40))}, NULL), ('e', 'Disabled', 0, {D(now.AddMinutes(-40))}, NULL), ('f', 'Never', 1, NULL, NULL)");
             Alert("net", Oids.oidAlertsTypeNetworkFailure, "30|a,b,c,e,f|30", "it@acme.pt", "", "{{deviceName}}");
 
-            RunCycle();
-            RunCycle();
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "Forty" }, Rows("SELECT bodyToSend FROM AlertsEmail"));
             Assert.Equal(new[] { "b", "c" }, Rows("SELECT idDevices FROM Devices WHERE lastEmailSend IS NOT NULL"));
@@ -149,8 +141,8 @@ namespace timetrackService.Tests
             }
             ServiceFixture.Execute($"INSERT INTO Moviments (idMoviments, idEmployees, date, workCode, isTask) VALUES ('task', 'after', {D(DateTime.Now)}, 'T1', 1)");
 
-            RunCycle();
-            RunCycle();
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "Out Name after", "Out Name before", "Out Name between", "Out Name none" }, Rows("SELECT bodyToSend FROM AlertsEmail"));
         }
@@ -171,7 +163,7 @@ namespace timetrackService.Tests
             Alert("miss", Oids.oidAlertsTypeImmediateWhenMissingMovementsOnSchedule, "", "", "", "Missing {{name}}");
             ServiceFixture.Execute("INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees) VALUES ('e1', 'miss', 'missing'), ('e2', 'miss', 'punched'), ('e3', 'miss', 'late'), ('e4', 'miss', 'break')");
 
-            RunCycle();
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "Missing Name break", "Missing Name missing" }, Rows("SELECT bodyToSend FROM AlertsEmail"));
         }
@@ -185,8 +177,8 @@ namespace timetrackService.Tests
             Alert("birthday", Oids.oidAlertsTypeBirthday, "", "", "", "Happy birthday {{name}}");
             Alert("untrained", Oids.oidAlertsTypeUntrainedDays, "7", "", "", "We miss you {{name}}");
 
-            RunCycle();
-            RunCycle();
+            ServiceFixture.RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "v1-birthday|rui@mail.pt|Happy birthday Rui", "v2-untrained|eva@mail.pt|We miss you Eva" }, Rows("SELECT idAlerts, emailsToSend, bodyToSend FROM AlertsEmail"));
             DataRow stamp = Assert.Single(ServiceFixture.Query("SELECT DISTINCT lastProcess FROM VisitorsAlerts").Rows.Cast<DataRow>());

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ClosedXML.Excel;
 using time.track.logic;
 using Xunit;
@@ -14,55 +13,38 @@ namespace timetrackService.Tests
     {
         static readonly DateTime Yesterday = DateTime.Today.AddDays(-1);
         static readonly string Reports = Path.Combine(ServiceFixture.Bin, "reports");
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         readonly time.track.timetrackService service;
 
         public ReportsTests()
         {
             ServiceFixture.NewDatabase();
-            if (Directory.Exists(Reports))
-            {
-                Directory.Delete(Reports, true);
-            }
-            Directory.CreateDirectory(Reports);
+            ServiceFixture.NewFolder(Reports);
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False", "", "", "", "", Reports);
             service = new time.track.timetrackService("");
-            Sql("INSERT INTO Departments (idDepartments, name) VALUES ('dep1', 'Produção')");
-            Sql(@"INSERT INTO Employees (idEmployees, number, name, idDepartments, idSuperior, companyEmail) VALUES ('boss', 9, 'Eva', 'dep1', '', 'eva@acme.pt'),
+            ServiceFixture.ExecuteFormat("INSERT INTO Departments (idDepartments, name) VALUES ('dep1', 'Produção')");
+            ServiceFixture.ExecuteFormat(@"INSERT INTO Employees (idEmployees, number, name, idDepartments, idSuperior, companyEmail) VALUES ('boss', 9, 'Eva', 'dep1', '', 'eva@acme.pt'),
                 ('emp1', 1, 'Ana', 'dep1', 'boss', ''), ('emp2', 2, 'Rui', 'dep1', 'boss', '')");
-            Sql("INSERT INTO Schedules (idSchedules, name) VALUES ('all', 'All week')");
-            Sql("INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) " + string.Join(" UNION ALL ",
+            ServiceFixture.ExecuteFormat("INSERT INTO Schedules (idSchedules, name) VALUES ('all', 'All week')");
+            ServiceFixture.ExecuteFormat("INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours) " + string.Join(" UNION ALL ",
                 Enumerable.Range(1, 7).Select(d => "SELECT 'l" + d + "', 'all', " + d + ", '2001-01-01 09:00:00', '2001-01-01 18:00:00', '2001-01-01 08:00:00'")));
-            Sql("INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idSchedules, startDate) VALUES ('s1', 'emp1', 'all', '2020-01-01'), ('s2', 'emp2', 'all', '2020-01-01')");
-        }
-
-        static void Sql(string sql, params object[] args)
-        {
-            ServiceFixture.Execute(string.Format(sql, args.Select(a => a is DateTime ? ((DateTime)a).ToString("yyyy-MM-dd HH:mm:ss") : a).ToArray()));
+            ServiceFixture.ExecuteFormat("INSERT INTO EmployeesSchedules (idEmployeesSchedules, idEmployees, idSchedules, startDate) VALUES ('s1', 'emp1', 'all', '2020-01-01'), ('s2', 'emp2', 'all', '2020-01-01')");
         }
 
         static void Movements(string idEmployees, string idDevices, params DateTime[] dates)
         {
             foreach (DateTime date in dates)
             {
-                Sql("INSERT INTO Moviments (idMoviments, idEmployees, date, idDevices) VALUES ('{0}', '{1}', '{2}', '{3}')", Guid.NewGuid(), idEmployees, date, idDevices);
+                ServiceFixture.ExecuteFormat("INSERT INTO Moviments (idMoviments, idEmployees, date, idDevices) VALUES ('{0}', '{1}', '{2}', '{3}')", Guid.NewGuid(), idEmployees, date, idDevices);
             }
         }
 
         /// <summary>A "reports available" alert (properties) given to emp1 and emp2, due today.</summary>
         static void Request(string properties, string sendToSuperior, string specificEmail)
         {
-            Sql(@"INSERT INTO Alerts (idAlerts, idAlertType, properties, sendToSuperior, sendToSpecificEmail, superiorSubjectTemplate, superiorBodyTemplate)
+            ServiceFixture.ExecuteFormat(@"INSERT INTO Alerts (idAlerts, idAlertType, properties, sendToSuperior, sendToSpecificEmail, superiorSubjectTemplate, superiorBodyTemplate)
                 VALUES ('rep', '{0}', '{1}', {2}, '{3}', 'Report', 'Attached')", Oids.oidAlertsTypeReportsAvailaible, properties, sendToSuperior, specificEmail);
-            Sql(@"INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees, oneTimePerMonth, dayOfMonth) VALUES ('ea1', 'rep', 'emp1', 1, {0}),
+            ServiceFixture.ExecuteFormat(@"INSERT INTO EmployeesAlerts (idEmployeesAlerts, idAlerts, idEmployees, oneTimePerMonth, dayOfMonth) VALUES ('ea1', 'rep', 'emp1', 1, {0}),
                 ('ea2', 'rep', 'emp2', 1, {0})", DateTime.Today.Day);
-        }
-
-        /// <summary>One cycle of the worker: the alerts, then the reports they ask for.</summary>
-        void RunCycle()
-        {
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", Private).SetValue(service, new System.Threading.ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", Private).Invoke(service, null);
         }
 
         /// <summary>The rows of the only sheet of the only report written, from row `from` on, cells joined by '|'.</summary>
@@ -88,11 +70,11 @@ namespace timetrackService.Tests
         public void TheSuperiorGetsYesterdaysAttendanceOfHisEmployeesByEmail()
         {
             Movements("emp1", "device-default", Yesterday.AddHours(9.5), Yesterday.AddHours(13), Yesterday.AddHours(14), Yesterday.AddHours(18.5));
-            Logic logic = (Logic)typeof(time.track.timetrackService).GetField("_logic", Private).GetValue(service);
+            Logic logic = (Logic)ServiceFixture.PrivateField("_logic").GetValue(service);
             logic.Core.recalcData(logic.DbMethods.getAllEmployeesDetails(Oids.oidUsers, false, false), "", Yesterday, Yesterday, true, false);
             Request("1", "1", "hr@acme.pt");
 
-            RunCycle();
+            ServiceFixture.RunWorker(service);
 
             string day = Yesterday.ToString("yyyy-MM-dd");
             // Ana's late entry and extra half hour, Rui's fault
@@ -108,13 +90,13 @@ namespace timetrackService.Tests
         [Fact]
         public void TheAccessReportHoldsTheAccessMovementsOfYesterdayAndToday()
         {
-            Sql("INSERT INTO Devices (idDevices, name, ipAddress, isAccessDevice) VALUES ('door', 'Porta', '127.0.0.1', 1), ('clock', 'Relógio', '127.0.0.1', 0)");
+            ServiceFixture.ExecuteFormat("INSERT INTO Devices (idDevices, name, ipAddress, isAccessDevice) VALUES ('door', 'Porta', '127.0.0.1', 1), ('clock', 'Relógio', '127.0.0.1', 0)");
             Movements("emp1", "door", Yesterday.AddDays(-1).AddHours(8), Yesterday.AddHours(8), DateTime.Today.AddMinutes(1));
             Movements("emp2", "door", Yesterday.AddHours(7));
             Movements("emp2", "clock", Yesterday.AddHours(9));
             Request("5|1;2", "0", "sec@acme.pt");
 
-            RunCycle();
+            ServiceFixture.RunWorker(service);
 
             string day = Yesterday.ToString("yyyy-MM-dd");
             string[] sheet = Sheet(1);
@@ -142,16 +124,14 @@ namespace timetrackService.Tests
             {
                 Process(period.report, "emp1", "emp2");
                 Assert.Equal(period.days.OrderBy(d => d), Sheet(6).Select(r => r.Split('|')[2]).OrderBy(d => d));
-                Directory.Delete(Reports, true);
-                Directory.CreateDirectory(Reports);
+                ServiceFixture.NewFolder(Reports);
             }
 
             // 4: the synthetic lines, first and last movement of the day
             Process("4", "emp1");
             Assert.Equal(new[] { "Número|Nome|Dia|Entrada|Saída|Tempo trabalhado|Ausências", "1|Ana|" + ago(1) + "|09:00|18:00|00:00|" }, Sheet(5));
 
-            Directory.Delete(Reports, true);
-            Directory.CreateDirectory(Reports);
+            ServiceFixture.NewFolder(Reports);
             int emails = Emails().Length;
             Process("1", "emp2");
             Assert.Empty(Directory.GetFiles(Reports));
@@ -161,7 +141,7 @@ namespace timetrackService.Tests
         /// <summary>Runs processPDFs on the requests of the employees, of superior boss, as processAlerts leaves them.</summary>
         void Process(string report, params string[] employees)
         {
-            DataTable requests = (DataTable)typeof(time.track.timetrackService).GetField("_dtEmployeesReport", Private).GetValue(service);
+            DataTable requests = (DataTable)ServiceFixture.PrivateField("_dtEmployeesReport").GetValue(service);
             foreach (string id in new[] { "idEmployees", "idSuperior", "sendToEmployees", "employeesSubjectTemplate", "employeesBodyTemplate", "idEmployeesAlerts",
                                           "sendToSuperior", "superiorSubjectTemplate", "superiorBodyTemplate", "report", "sendToSpecificEmail" }.Where(c => !requests.Columns.Contains(c)))
             {
@@ -172,7 +152,7 @@ namespace timetrackService.Tests
             {
                 requests.Rows.Add(employee, "boss", "0", "", "", "ea1", "True", "Report", "Attached", report, "");
             }
-            typeof(time.track.timetrackService).GetMethod("processPDFs", Private).Invoke(service, null);
+            ServiceFixture.InvokePrivate(service, "processPDFs");
         }
     }
 }

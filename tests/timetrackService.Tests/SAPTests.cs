@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Xunit;
 
 namespace timetrackService.Tests
@@ -20,27 +17,13 @@ namespace timetrackService.Tests
 
         static time.track.timetrackService NewService(string sql)
         {
-            foreach (string folder in new[] { In, Out })
-            {
-                if (Directory.Exists(folder))
-                {
-                    Directory.Delete(folder, true);
-                }
-                Directory.CreateDirectory(folder);
-            }
+            ServiceFixture.NewFolder(In);
+            ServiceFixture.NewFolder(Out);
             ServiceFixture.NewDatabase();
             ServiceFixture.Execute(sql);
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False", "", "", "", "", "", "", "False", "", "False", "9999",
                 "False", "False", "False", "False", "False", "False", "False", "30", "True", "False", "False", In, Out);
-            var service = new time.track.timetrackService("");
-            // executeTasks signals the worker's event at its end.
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new ManualResetEvent(false));
-            return service;
-        }
-
-        static void Invoke(object service, string method, params object[] args)
-        {
-            typeof(time.track.timetrackService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
+            return new time.track.timetrackService("");
         }
 
         static string D(DateTime date, string time = "00:00:00")
@@ -74,7 +57,7 @@ namespace timetrackService.Tests
                 INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES ('t1', 'exp', '{0}');",
                 D(Y), D(Y, "23:59:59"), D(Y, "21:00:00"), D(Y.AddDays(1), "02:00:00"), Y.Year));
 
-            Invoke(service, "executeTasks");
+            ServiceFixture.RunWorker(service);
 
             string day = Y.ToString("yyyy-MM-dd");
             Assert.Equal(new[] { "R1;Ana;" + D(Y) + ";" + D(Y, "23:59:59") + ";Falta;F" }, Lines("3_ausencias.txt"));
@@ -106,7 +89,7 @@ namespace timetrackService.Tests
             service.NameFileExtraHours = "PresencasExtrasMM.txt";
             DataTable employees = ServiceFixture.Query("SELECT idEmployees FROM Employees WHERE idEmployees = 'e1'");
 
-            Invoke(service, "ProcessOutFiles", Out, employees);
+            ServiceFixture.InvokePrivate(service, "ProcessOutFiles", Out, employees);
 
             string month = DateTime.Now.ToString("MM");
             Assert.Equal(new[] { "Ausencias" + month + ".txt", "PresencasExtras" + month + ".txt" }, Directory.GetFiles(Out).Select(Path.GetFileName).OrderBy(n => n));
@@ -123,11 +106,11 @@ namespace timetrackService.Tests
             File.WriteAllText(Path.Combine(In, "other.txt"), "R9;9;Nobody;D1;;;");
             File.WriteAllText(Path.Combine(In, string.Format("Funcionarios{0:MMdd}.txt", Y)), "R9;Nobody;D1;;;");
 
-            Invoke(service, "executeTasks");
+            ServiceFixture.RunWorker(service);
             File.WriteAllLines(Path.Combine(In, "colaboradores.txt"), new[] { "R7;7;Eva Lopes;D2;eva@empresa.pt;2020-01-01;", "R8;8;New Name;;;;" });
-            Invoke(service, "executeTasks");
+            ServiceFixture.RunWorker(service);
             File.WriteAllLines(Path.Combine(In, string.Format("Hierarquias{0:MMdd}.txt", DateTime.Now)), new[] { "R8;R7" });
-            Invoke(service, "executeTasks");
+            ServiceFixture.RunWorker(service);
 
             Assert.Empty(Directory.GetFiles(In));
             Assert.Equal("Vendas", ServiceFixture.Query("SELECT p.name FROM Departments d JOIN Departments p ON p.idDepartments = d.idDepartmentsParent WHERE d.code = 'D2'").Rows[0][0]);
@@ -145,73 +128,32 @@ namespace timetrackService.Tests
         [Fact]
         public void TheAlertsTaskMailsTheSuperiorsOfTheEmployeesOverTheSAPLimits()
         {
-            var smtp = new TcpListener(IPAddress.Loopback, 0);
-            smtp.Start();
-            var mails = new List<string>();
-            var server = new Thread(() => Serve(smtp, mails)) { IsBackground = true };
-            server.Start();
-            var sql = new List<string> { Employees, string.Format(@"INSERT INTO Parameters (name, value) VALUES ('SmtpHost', '127.0.0.1'), ('SmtpPort', '{0}'),
-                ('SmtpFrom', 'ponto@empresa.pt');", ((IPEndPoint)smtp.LocalEndpoint).Port) };
-            // e1: five late days in a row and 2.5 extra hours yesterday; e2: four late days after an
-            // on-time one, exactly 2 extra hours, and four faults this month.
-            for (int i = 0; i < 6; i++)
+            using (var smtp = new SmtpSink())
             {
-                sql.Add(string.Format("INSERT INTO WorkResume (idWorkResume, idEmployees, date, late) VALUES ('a{0}', 'e1', '{1}', {2}), ('b{0}', 'e2', '{1}', {3});",
-                    i, D(Y.AddDays(i - 5)), i > 0 ? 1 : 0, i > 1 ? 1 : 0));
-            }
-            sql.Add(string.Format("UPDATE WorkResume SET extraHours = CASE idEmployees WHEN 'e1' THEN '2001-01-01 02:30:00' ELSE '2001-01-01 02:00:00' END WHERE date = '{0}';", D(Y)));
-            for (int i = 0; i < 4; i++)
-            {
-                sql.Add(string.Format("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f{0}', 'e2', 'reason-fault', '{1}', '{1}');", i, D(Y)));
-            }
-            var service = NewService(string.Join("\n", sql));
-
-            Invoke(service, "processAlertsSAP");
-
-            smtp.Stop();
-            Func<string, IEnumerable<string>> subjects = to => mails.Where(m => m.Contains("To: " + to))
-                .Select(m => m.Split('\n').First(l => l.StartsWith("Subject: ")).Substring(9).Trim()).OrderBy(s => s);
-            Assert.Equal(new[] { "Aviso de atrasos", "Aviso de horas extra" }, subjects("chefe1@empresa.pt"));
-            Assert.Equal(new[] { "Aviso de faltas mensais" }, subjects("chefe2@empresa.pt"));
-            Assert.Equal(3, mails.Count);
-        }
-
-        /// <summary>A minimal SMTP server: keeps the data of each message it receives.</summary>
-        static void Serve(TcpListener listener, List<string> mails)
-        {
-            try
-            {
-                while (true)
+                var sql = new List<string> { Employees, string.Format(@"INSERT INTO Parameters (name, value) VALUES ('SmtpHost', '127.0.0.1'), ('SmtpPort', '{0}'),
+                    ('SmtpFrom', 'ponto@empresa.pt');", smtp.Port) };
+                // e1: five late days in a row and 2.5 extra hours yesterday; e2: four late days after an
+                // on-time one, exactly 2 extra hours, and four faults this month.
+                for (int i = 0; i < 6; i++)
                 {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    using (var reader = new StreamReader(client.GetStream()))
-                    using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
-                    {
-                        writer.WriteLine("220 localhost");
-                        string line;
-                        while ((line = reader.ReadLine()) != null)
-                        {
-                            if (line.StartsWith("DATA"))
-                            {
-                                writer.WriteLine("354 go on");
-                                var data = new List<string>();
-                                while ((line = reader.ReadLine()) != ".")
-                                {
-                                    data.Add(line);
-                                }
-                                lock (mails)
-                                {
-                                    mails.Add(string.Join("\n", data));
-                                }
-                            }
-                            writer.WriteLine(line.StartsWith("QUIT") ? "221 bye" : "250 ok");
-                        }
-                    }
+                    sql.Add(string.Format("INSERT INTO WorkResume (idWorkResume, idEmployees, date, late) VALUES ('a{0}', 'e1', '{1}', {2}), ('b{0}', 'e2', '{1}', {3});",
+                        i, D(Y.AddDays(i - 5)), i > 0 ? 1 : 0, i > 1 ? 1 : 0));
                 }
-            }
-            catch (Exception)
-            {
-                // The listener was stopped.
+                sql.Add(string.Format("UPDATE WorkResume SET extraHours = CASE idEmployees WHEN 'e1' THEN '2001-01-01 02:30:00' ELSE '2001-01-01 02:00:00' END WHERE date = '{0}';", D(Y)));
+                for (int i = 0; i < 4; i++)
+                {
+                    sql.Add(string.Format("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f{0}', 'e2', 'reason-fault', '{1}', '{1}');", i, D(Y)));
+                }
+                var service = NewService(string.Join("\n", sql));
+
+                ServiceFixture.InvokePrivate(service, "processAlertsSAP");
+
+                List<string> mails = smtp.Messages.Select(m => m.Data).ToList();
+                Func<string, IEnumerable<string>> subjects = to => mails.Where(m => m.Contains("To: " + to))
+                    .Select(m => m.Split('\n').First(l => l.StartsWith("Subject: ")).Substring(9).Trim()).OrderBy(s => s);
+                Assert.Equal(new[] { "Aviso de atrasos", "Aviso de horas extra" }, subjects("chefe1@empresa.pt"));
+                Assert.Equal(new[] { "Aviso de faltas mensais" }, subjects("chefe2@empresa.pt"));
+                Assert.Equal(3, mails.Count);
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace timetrackService.Tests
@@ -23,10 +22,7 @@ namespace timetrackService.Tests
             slots[13] = slots[21] = "30";
             slots[24] = "True";
             ServiceFixture.WriteSettings(slots);
-            if (Directory.Exists(SapWsFolder))
-            {
-                Directory.Delete(SapWsFolder, true);
-            }
+            ServiceFixture.DeleteFolder(SapWsFolder);
         }
 
         static void AddChange(string id, string idEmployees, string name, string value, string createdAt)
@@ -38,7 +34,7 @@ namespace timetrackService.Tests
         {
             var service = new time.track.timetrackService("");
             Assert.True(service.NeedToProcessSAPWS);
-            typeof(time.track.timetrackService).GetMethod("processSapWS", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            ServiceFixture.InvokePrivate(service, "processSapWS");
         }
 
         /// <summary>The calls the stand-in logged for a method, each as its field=value pairs.</summary>

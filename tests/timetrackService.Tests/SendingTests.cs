@@ -1,13 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using Mono.Data.Sqlite;
 using time.track.logic;
 using Xunit;
@@ -43,13 +38,6 @@ namespace timetrackService.Tests
             return new time.track.timetrackService("");
         }
 
-        /// <summary>One cycle of the worker, as Check() starts it.</summary>
-        static void RunWorker(time.track.timetrackService service)
-        {
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
-        }
-
         /// <summary>Runs SQL on the gateway's sms.db (made by the gateway first).</summary>
         static DataTable Gateway(string sql)
         {
@@ -81,7 +69,7 @@ namespace timetrackService.Tests
                     ('late', 'alert-immediate-late', 'ana@example.com', 'Late', 'Joe is late', '', '{1}'),
                     ('birthday', 'alert-birthday', 'rui@example.com', 'Birthday', 'Congratulations', '', '{1}')", attachment, Now()));
 
-                RunWorker(service);
+                ServiceFixture.RunWorker(service);
 
                 var report = smtp.Messages.Single(m => m.Data.Contains("Subject: Report ready"));
                 Assert.Equal(new[] { "<ana@example.com>", "<rui@example.com>" }, report.Recipients);
@@ -109,7 +97,7 @@ namespace timetrackService.Tests
                 ServiceFixture.Execute(string.Format(@"INSERT INTO AlertsEmail (idAlertsEmail, idAlertType, emailsToSend, subjecToSend, bodyToSend, attachPath, createdAt) VALUES
                     ('report', 'alert-reports-available', 'ana@example.com', 'Report ready', 'Ready', '/tmp/report.txt', '{0}')", Now()));
 
-                RunWorker(service);
+                ServiceFixture.RunWorker(service);
 
                 Assert.Empty(smtp.Messages);
                 Assert.NotEqual(DBNull.Value, ServiceFixture.Query("SELECT sendDate FROM AlertsEmail").Rows[0][0]);
@@ -123,7 +111,7 @@ namespace timetrackService.Tests
             ServiceFixture.Execute(string.Format(@"INSERT INTO AlertsSMS (idAlertsSMS, idAlertType, numberToSend, messageToSend, createdAt) VALUES ('alert', 'alert-immediate-late', '+351910000001', 'Late', '{0}');
                 INSERT INTO ManualSMS (idManualSMS, number, message, createdAt) VALUES ('manual', '+351910000002', 'Hello', '{0}')", Now()));
 
-            RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(0L, ServiceFixture.Query("SELECT COUNT(*) FROM AlertsSMS").Rows[0][0]);
             Assert.Equal(0L, ServiceFixture.Query("SELECT COUNT(*) FROM ManualSMS").Rows[0][0]);
@@ -142,7 +130,7 @@ namespace timetrackService.Tests
                 INSERT INTO AlertsSMS (idAlertsSMS, numberToSend, messageToSend, sendDate, id) VALUES ('alert', '+351910000002', 'Late', '{0}', {3})", Now(), manual, pending, alert));
             Gateway(string.Format("UPDATE MessagesOut SET dateSend = '2026-01-02 10:00:05' WHERE id IN ({0}, {1})", manual, alert));
 
-            RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             var confirmations = ServiceFixture.Query("SELECT idManualSMS, confirmationDate FROM ManualSMS UNION SELECT idAlertsSMS, confirmationDate FROM AlertsSMS ORDER BY 1").Rows;
             Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 5), confirmations[0][1]);
@@ -158,7 +146,7 @@ namespace timetrackService.Tests
             Gateway(string.Format(@"INSERT INTO MessagesIn (number, message, createdAt) VALUES ('+351910000001', 'Yes', '{0}'),
                 ('+351910000009', 'Who is it?', '{1}'), ('+351910000008', 'Hello?', '{2}')", Now(), DateTime.Now.Date.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now.Date.ToString("yyyy-MM-dd HH:mm:ss")));
 
-            RunWorker(service);
+            ServiceFixture.RunWorker(service);
 
             DataRow response = ServiceFixture.Query("SELECT idManualSMS, number, message FROM ManualSMSResponses").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "question", "+351910000001", "Yes" }, response.ItemArray);
@@ -166,83 +154,6 @@ namespace timetrackService.Tests
             Assert.Equal(new object[] { "+351910000001", 1L, "acme" }, received[0].ItemArray);
             Assert.Equal(new object[] { "+351910000009", 1L, "acme" }, received[1].ItemArray);
             Assert.Equal(new object[] { "+351910000008", 0L, DBNull.Value }, received[2].ItemArray);
-        }
-
-        /// <summary>An SMTP server on 127.0.0.1 (a free port) that keeps each message's recipients and data.</summary>
-        class SmtpSink : IDisposable
-        {
-            public class Message
-            {
-                public List<string> Recipients = new List<string>();
-                public string Data = "";
-            }
-
-            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            public readonly List<Message> Messages = new List<Message>();
-
-            public SmtpSink()
-            {
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-            void Serve()
-            {
-                try
-                {
-                    while (true)
-                    {
-                        using (TcpClient client = listener.AcceptTcpClient())
-                        using (NetworkStream stream = client.GetStream())
-                        using (var reader = new StreamReader(stream, Encoding.ASCII))
-                        using (var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
-                        {
-                            writer.WriteLine("220 localhost");
-                            var message = new Message();
-                            string line;
-                            while ((line = reader.ReadLine()) != null)
-                            {
-                                string command = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
-                                if (command == "RCPT")
-                                {
-                                    message.Recipients.Add(line.Substring(line.IndexOf(':') + 1).Trim());
-                                }
-                                if (command == "DATA")
-                                {
-                                    writer.WriteLine("354 go on");
-                                    var data = new StringBuilder();
-                                    while ((line = reader.ReadLine()) != null && line != ".")
-                                    {
-                                        data.AppendLine(line.StartsWith("..") ? line.Substring(1) : line);
-                                    }
-                                    message.Data = data.ToString();
-                                    lock (Messages)
-                                    {
-                                        Messages.Add(message);
-                                    }
-                                    message = new Message();
-                                }
-                                writer.WriteLine(command == "QUIT" ? "221 bye" : "250 ok");
-                                if (command == "QUIT")
-                                {
-                                    break;
-                                }
-                            }
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // the listener was stopped
-                }
-            }
-
-            public void Dispose()
-            {
-                listener.Stop();
-            }
         }
     }
 }

@@ -1,6 +1,11 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Mono.Data.Sqlite;
 using Xunit;
 
@@ -62,6 +67,29 @@ namespace timetrackService.Tests
             }
         }
 
+        /// <summary>Executes string.Format(sql, args), with each DateTime argument written as yyyy-MM-dd HH:mm:ss.</summary>
+        public static int ExecuteFormat(string sql, params object[] args)
+        {
+            return Execute(string.Format(sql, args.Select(a => a is DateTime ? ((DateTime)a).ToString("yyyy-MM-dd HH:mm:ss") : a).ToArray()));
+        }
+
+        /// <summary>Removes the folder and all it holds, if it is there.</summary>
+        public static void DeleteFolder(string folder)
+        {
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>An empty folder at that path, whatever was there before.</summary>
+        public static string NewFolder(string folder)
+        {
+            DeleteFolder(folder);
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
         public static DataTable Query(string sql, string name = "timetrackDB")
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(DbFolder, name + ".db")))
@@ -74,6 +102,35 @@ namespace timetrackService.Tests
                 }
                 return table;
             }
+        }
+
+        /// <summary>A private field of the service, instance or static.</summary>
+        public static FieldInfo PrivateField(string name)
+        {
+            return typeof(time.track.timetrackService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+        }
+
+        /// <summary>Calls a private instance method of the service and returns what it returns.</summary>
+        internal static object InvokePrivate(time.track.timetrackService service, string method, params object[] args)
+        {
+            return typeof(time.track.timetrackService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, args);
+        }
+
+        /// <summary>One cycle of the worker, as the tick's worker thread runs it: a new unsignalled shutdown event, then executeTasks (which signals it at its end).</summary>
+        internal static void RunWorker(time.track.timetrackService service)
+        {
+            PrivateField("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
+            InvokePrivate(service, "executeTasks");
+        }
+
+        /// <summary>A loopback port that was free a moment ago.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -16,16 +15,6 @@ namespace timetrackService.Tests
             ServiceFixture.NewDatabase();
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False", "", "", "", backupFolder);
             return new time.track.timetrackService("");
-        }
-
-        static void Invoke(object service, string method)
-        {
-            service.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
-        }
-
-        static FieldInfo Field(string name)
-        {
-            return typeof(time.track.timetrackService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
         }
 
         static void AddService(string id, string time, string days, string extra = "", string extraValues = "")
@@ -57,9 +46,9 @@ namespace timetrackService.Tests
             AddService("zeroStepShort", at(-3), today, window, ", 1, '00:00:00', '02:00:00'");
             AddService("afterWindow", at(-3), today, window, ", 1, '01:00:00', '01:00:00'");
             // A worker that counts as running keeps the tick from starting one.
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
+            ServiceFixture.PrivateField("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
 
-            Invoke(service, "processService");
+            ServiceFixture.InvokePrivate(service, "processService");
 
             var queued = ServiceFixture.Query("SELECT idCloudService FROM CloudServiceTask ORDER BY idCloudService").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString());
             Assert.Equal(new[] { "dated", "exact", "sinceYesterday", "step", "zeroStep" }, queued);
@@ -69,18 +58,13 @@ namespace timetrackService.Tests
         public void TheWorkerRunsTheOldestTaskABackupAndRemovesItFromTheQueue()
         {
             string folder = Path.Combine(ServiceFixture.Bin, "backups");
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-            Directory.CreateDirectory(folder);
+            ServiceFixture.NewFolder(folder);
             var service = NewService(folder);
             AddService("backup", "00:00:00", "");
             ServiceFixture.Execute(@"INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES
                 ('old', 'backup', '2026-01-01 10:00:00'), ('new', 'backup', '2026-01-01 10:01:00')");
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
 
-            Invoke(service, "executeTasks");
+            ServiceFixture.RunWorker(service);
 
             string zip = Assert.Single(Directory.GetFiles(folder));
             Assert.EndsWith(".zip", zip);
@@ -101,15 +85,15 @@ namespace timetrackService.Tests
             var running = new ManualResetEvent(false);
             var worker = new Thread(() => Thread.Sleep(Timeout.Infinite));
             worker.Start();
-            Field("m_shutdownEvent").SetValue(service, running);
-            Field("workerThread").SetValue(null, worker);
-            Field("threadStarted").SetValue(null, DateTime.Now.AddMinutes(-4));
+            ServiceFixture.PrivateField("m_shutdownEvent").SetValue(service, running);
+            ServiceFixture.PrivateField("workerThread").SetValue(null, worker);
+            ServiceFixture.PrivateField("threadStarted").SetValue(null, DateTime.Now.AddMinutes(-4));
 
-            Invoke(service, "processService");
+            ServiceFixture.InvokePrivate(service, "processService");
             Assert.False(running.WaitOne(0));
 
-            Field("threadStarted").SetValue(null, DateTime.Now.AddMinutes(-6));
-            Invoke(service, "processService");
+            ServiceFixture.PrivateField("threadStarted").SetValue(null, DateTime.Now.AddMinutes(-6));
+            ServiceFixture.InvokePrivate(service, "processService");
             Assert.True(running.WaitOne(0));
             Assert.True(worker.Join(5000));
         }

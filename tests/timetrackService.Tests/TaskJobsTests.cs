@@ -2,10 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,13 +18,6 @@ namespace timetrackService.Tests
             ServiceFixture.Execute(@"INSERT INTO Employees (idEmployees, number, name) VALUES ('e7', 7, 'Rui Sousa'), ('e8', 8, 'Ana Costa');
                 INSERT INTO TaskManagement (idTaskManagement, code, name) VALUES ('tk101', '101', 'Obra 101'), ('tk102', '102', 'Obra 102')");
             return new time.track.timetrackService("");
-        }
-
-        /// <summary>Runs the worker once, as the tick's worker thread does.</summary>
-        static void Run(time.track.timetrackService service)
-        {
-            typeof(time.track.timetrackService).GetField("m_shutdownEvent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, new ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
         }
 
         static void Queue(string type, string columns, string values)
@@ -60,13 +49,13 @@ namespace timetrackService.Tests
             Punch("p1", "e7", "10:30", false, "101");
             Punch("s2", "e7", "11:00", true, "102");
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "tk101|e7|2026-03-02 08:00:00|2026-03-02 10:30:00|150" }, Column(TaskTimes));
             // The open start waits for its stop, which closes it in a later cycle.
             Assert.Equal(new[] { "s2" }, Column("SELECT idMoviments FROM Moviments WHERE taskTreated = 0"));
             Punch("p2", "e7", "12:00", false, "102");
-            Run(service);
+            ServiceFixture.RunWorker(service);
             Assert.Equal("tk102|e7|2026-03-02 11:00:00|2026-03-02 12:00:00|60", Column(TaskTimes).Last());
             Assert.Empty(Column("SELECT idMoviments FROM Moviments WHERE taskTreated = 0"));
         }
@@ -82,7 +71,7 @@ namespace timetrackService.Tests
             Punch("b2", "e8", "09:00", true, "999");    // no task has this code
             Punch("b3", "e8", "10:00", false, "999");
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "tk102|e7|2026-03-02 09:00:00|2026-03-02 10:00:00|60" }, Column(TaskTimes));
             Assert.Empty(Column("SELECT idMoviments FROM Moviments WHERE taskTreated = 0"));
@@ -97,7 +86,7 @@ namespace timetrackService.Tests
                 ('old', 'e7', '{0:yyyy-MM-dd} 09:00:00', 'movtype-task-start', '101', 1, 0, 1, 1),
                 ('new', 'e7', '{1:yyyy-MM-dd} 09:00:00', 'movtype-task-start', '101', 1, 0, 1, 1)", DateTime.Now.AddDays(-4), DateTime.Now.AddDays(-2)));
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "new|False", "old|True" }, Column("SELECT idMoviments || '|' || CASE approved WHEN 1 THEN 'True' ELSE 'False' END FROM Moviments ORDER BY idMoviments"));
         }
@@ -106,14 +95,8 @@ namespace timetrackService.Tests
         public void TheSgmExportPostsThePeriodsTaskTimesToTheApi()
         {
             string folder = Path.Combine(ServiceFixture.Bin, "sgm");
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            ServiceFixture.DeleteFolder(folder);
+            int port = ServiceFixture.FreePort();
             var sgm = new ErpServer.Server(port, folder);
             sgm.Start();
             try
@@ -126,7 +109,7 @@ namespace timetrackService.Tests
                     ('out', 'tk102', 'e8', '', '{1:yyyy-MM-dd} 09:00:00', '{1:yyyy-MM-dd} 10:00:00', 60)", DateTime.Now.AddDays(-1), DateTime.Now.AddDays(-3)));
                 Queue("service-export-tasks-sgm", ", numberDaysBack, apiUrl", ", 2, 'http://127.0.0.1:" + port + "/sgm/exportTasks'");
 
-                Run(service);
+                ServiceFixture.RunWorker(service);
 
                 string[] posts = File.ReadAllLines(Path.Combine(folder, "exportTasks.jsonl"));
                 Assert.Single(posts);
@@ -160,12 +143,12 @@ namespace timetrackService.Tests
             Obras("'OB200', 'Armazém Norte', 'AN', 'CC10', 'Obras Norte', '', 0", "'OB300', 'Escola', 'ES', 'CC10', 'Obras Norte', '', 1");
             QueuePhcImport();
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "AN|Armazém Norte|OB200|CC10|Obras Norte|costcenter-default" }, Column(@"SELECT t.code || '|' || t.name || '|' || t.codeAuxiliar || '|' || c.code || '|' || c.name || '|' || c.idCostCenterParent
                 FROM TaskManagement t INNER JOIN CostCenters c ON c.idCostCenters = t.idCostCenter"));
             QueuePhcImport();
-            Run(service);
+            ServiceFixture.RunWorker(service);
             Assert.Equal(new[] { "3", "2" }, new[] { Column("SELECT COUNT(*) FROM TaskManagement")[0], Column("SELECT COUNT(*) FROM CostCenters")[0] });
         }
 
@@ -177,7 +160,7 @@ namespace timetrackService.Tests
                   "'OB2010000001', 'D', 'PS1', 'CC2', 'S', '', 0");
             QueuePhcImport();
 
-            Run(service);
+            ServiceFixture.RunWorker(service);
 
             Assert.Equal(new[] { "OB1|CC1", "OB2|CC1", "OB3|CC1", "PS1|OB20100000" },
                 Column("SELECT t.code || '|' || c.code FROM TaskManagement t INNER JOIN CostCenters c ON c.idCostCenters = t.idCostCenter ORDER BY t.code"));

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -17,10 +16,7 @@ namespace timetrackService.Tests
         static void NewSettings(bool checkPing = false, bool onlyTimeDevices = false, bool alarms = false)
         {
             ServiceFixture.NewDatabase();
-            if (Directory.Exists(Devices))
-            {
-                Directory.Delete(Devices, true);
-            }
+            ServiceFixture.DeleteFolder(Devices);
             ServiceFixture.WriteSettings("PT", "False", ServiceFixture.ConnectionString(), "False", "", "", "", "", "", "", "False", "",
                 "False", "30", checkPing.ToString(), onlyTimeDevices.ToString(), alarms.ToString(), "False", "False", "False", "False", "30", "False");
         }
@@ -58,13 +54,7 @@ namespace timetrackService.Tests
             string id = Guid.NewGuid().ToString();
             ServiceFixture.Execute(string.Format(@"INSERT INTO CloudService (idCloudService, idCloudServiceType, numberDaysBack) VALUES ('{0}', '{1}', {2});
                 INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES ('{0}', '{0}', '2026-01-01 00:00:00')", id, type, numberDaysBack));
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
-            typeof(time.track.timetrackService).GetMethod("executeTasks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
-        }
-
-        static FieldInfo Field(string name)
-        {
-            return typeof(time.track.timetrackService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+            ServiceFixture.RunWorker(service);
         }
 
         [Fact]
@@ -187,9 +177,9 @@ namespace timetrackService.Tests
                 (int)now.DayOfWeek + 1, now, now.AddMinutes(2)));
             var service = new time.track.timetrackService("");
             // A worker that counts as running keeps the tick from starting one.
-            Field("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
+            ServiceFixture.PrivateField("m_shutdownEvent").SetValue(service, new ManualResetEvent(false));
 
-            service.GetType().GetMethod("processService", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            ServiceFixture.InvokePrivate(service, "processService");
 
             Func<string, string[]> relays = id => Lines(id, "relay.log").Select(l => l.Substring(20)).ToArray();
             Assert.Equal(new[] { "1;5" }, relays("board"));
