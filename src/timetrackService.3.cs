@@ -2278,7 +2278,7 @@ namespace time.track
                             dtTaskManagementUnits = _logic.DbMethods.getAllTaskManagementUnits();
                         }
 
-                        DataTable dtTasks = _logic.DbMethods.getAllTaskManagement("", true, Oids.oidUsers, true, false, false);
+                        DataTable dtTasks = _logic.DbMethods.getAllTaskManagement("", true, Oids.oidUsers, false, false, false);
 
                         for (int i = 0; i < tasks.Count; i++)
                         {

@@ -143,7 +143,7 @@ namespace timetrackService.Tests
         {
             var service = NewService(false, true, false);
             Serve("gop", @"[{""strCodSeccao"":""A"",""strCodExercicio"":""2024"",""strAbrevTpDoc"":""OBR"",""intNumero"":15,""strDescricao"":""Obra 15"",""strDescricaoDet"":""Det"",
-                ""strNumDescricaoObra"":"""",""intWorkDirector"":101,""GopProjectosLines"":[{""intNumLinha"":1,""strItem"":""IT1"",""strDescricao"":""Linha 1""}]}]");
+                ""strNumDescricaoObra"":"""",""intWorkDirector"":101,""GopProjectosLines"":[{""intNumLinha"":1,""strItem"":""IT1"",""strDescricao"":""Linha 0""}]}]");
             DateTime day = DateTime.Now.Date.AddDays(-1);
             ServiceFixture.Execute(string.Format(@"INSERT INTO Employees (idEmployees, number, name) VALUES ('e101', 101, 'Ana Costa');
                 INSERT INTO Moviments (idMoviments, idEmployees, date, idMovimentsType, workCode) VALUES
@@ -151,6 +151,8 @@ namespace timetrackService.Tests
                 ('running', 'e101', '{2}', 'movtype-task-start', 'A,2024,OBR,15')", Date(day.AddHours(8)), Date(day.AddHours(9.75)), Date(day.AddHours(10))));
 
             ServiceFixture.RunWorker(service);
+            Serve("gop", File.ReadAllText(Path.Combine(Folder, "gop.json")).Replace("Linha 0", "Linha 1"));
+            ServiceFixture.PrivateField("lastEticadataImport").SetValue(null, DateTime.Now.AddMinutes(-31));
             ServiceFixture.RunWorker(service);
 
             DataTable tasks = ServiceFixture.Query("SELECT * FROM TaskManagement ORDER BY code");
