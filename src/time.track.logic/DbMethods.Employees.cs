@@ -33,7 +33,8 @@ namespace time.track.logic
         }
 
         /// <summary>
-        /// The ERP import's call: as the overload below, without a second e-mail.
+        /// The ERP import's call: as the overload below, without a second e-mail, admissionOnCompany
+        /// as the joinDate (fiscalIncapacityBegin is not stored).
         /// </summary>
         public string AddOrUpdateEmployee(
             int number,
@@ -124,21 +125,23 @@ namespace time.track.logic
             bool requireRegisterPPP,
             string mesId)
         {
-            return AddOrUpdateEmployee(number, name, taxTableIRS, numberOfHolidays, fiscalIncapacityBegin, idDepartment, cellNumber, nameEmergencyContact, birthDate, idCityBirthPlace, districtOfBirth, idCountryBirthPlace, admissionOnCompany, idNationality, residenceAddress, zipCode, closeTo, idCity, idCountry, phone, mobilePhone, email, string.Empty, nifOfSpouse, namesOfChilds, numberOfDependentes, photo, irsOccupation, irsEntityPayPoint, ssType, ssPalace, ssDelegation, isActive, contactEmail, lastAlertSendDate, confirm, idProfile, password, idAcademicDegree, description, shortName, passwordType, license, cardNumber, totalExtraHours, useTimeBank, postalCode, bankAccount, imagePath, vacationsTypeCalc, vacationsAlertDays, vacationsAlertPeriod, netBankAccount, grossSalary, socialSecurityContribPerc, vacationsAllowSubsDiscountDaysPerc, employeeFlexible, employeeOnLeft, reportSendEmail, idPortCityOnEmployeeEstabelecement, ignoreUseLegalHolidaysTolerance, nextAdmissionDate, navision, fototag, ignoreAutomaticAssignExtraHours, alternateSuperior, pisCredit, pisDebit, fiscalInscricao, isIregular, extraFlag1, biometricOid, extraFlag2, alertOldAdmission, personalEmail, costCenter, mobilePhone2, acessToken, accountNumber, accountNumberDigit, accessCardNumber, accessDateFrom, accessDateUntil, accessAuxDateFrom, accessAuxDateUntil, pppAuthorization, requireRegisterPPP, mesId);
+            return AddOrUpdateEmployee(number, name, taxTableIRS, numberOfHolidays, fiscalIncapacityBegin, idDepartment, cellNumber, nameEmergencyContact, birthDate, idCityBirthPlace, districtOfBirth, idCountryBirthPlace, admissionOnCompany, idNationality, residenceAddress, zipCode, closeTo, idCity, idCountry, phone, mobilePhone, email, string.Empty, nifOfSpouse, namesOfChilds, numberOfDependentes, photo, irsOccupation, irsEntityPayPoint, ssType, ssPalace, ssDelegation, isActive, contactEmail, lastAlertSendDate, confirm, idProfile, password, idAcademicDegree, description, shortName, passwordType, license, cardNumber, totalExtraHours, useTimeBank, postalCode, bankAccount, imagePath, vacationsTypeCalc, vacationsAlertDays, vacationsAlertPeriod, netBankAccount, grossSalary, socialSecurityContribPerc, vacationsAllowSubsDiscountDaysPerc, employeeFlexible, employeeOnLeft, reportSendEmail, idPortCityOnEmployeeEstabelecement, ignoreUseLegalHolidaysTolerance, nextAdmissionDate, navision, fototag, ignoreAutomaticAssignExtraHours, alternateSuperior, pisCredit, pisDebit, fiscalInscricao, isIregular, extraFlag1, biometricOid, extraFlag2, alertOldAdmission, personalEmail, costCenter, mobilePhone2, acessToken, accountNumber, accountNumberDigit, accessCardNumber, accessDateFrom, accessDateUntil, accessAuxDateFrom, accessAuxDateUntil, pppAuthorization, requireRegisterPPP, mesId, admissionOnCompany);
         }
 
         /// <summary>
-        /// Adds the employee, or updates the one (not deleted) with that number, storing the
-        /// arguments that have columns in Employees (phone, mobilePhone and email are the company
-        /// ones; birthDate and admissionOnCompany are stored as yyyy-MM-dd text in dateBirth and
-        /// joinDate). Returns the employee's id, "-1" on failure.
+        /// The Excel import's call, also reached by the ERP's with its joinDate: adds the employee,
+        /// or updates the one (not deleted) with that number, storing the arguments that have
+        /// columns in Employees (phone, mobilePhone and email are the company ones; birthDate and
+        /// joinDate are stored as yyyy-MM-dd text in dateBirth and joinDate). The validity
+        /// (dateBegin, dateEnd) is stored only without a joinDate. Returns the employee's id, "-1"
+        /// on failure.
         /// </summary>
         public string AddOrUpdateEmployee(
             int number,
             string name,
             int taxTableIRS,
             int numberOfHolidays,
-            DateTime fiscalIncapacityBegin,
+            DateTime dateBegin,
             string idDepartment,
             string cellNumber,
             string nameEmergencyContact,
@@ -146,7 +149,7 @@ namespace time.track.logic
             string idCityBirthPlace,
             string districtOfBirth,
             string idCountryBirthPlace,
-            DateTime admissionOnCompany,
+            DateTime dateEnd,
             string idNationality,
             string residenceAddress,
             string zipCode,
@@ -221,7 +224,8 @@ namespace time.track.logic
             DateTime accessAuxDateUntil,
             bool pppAuthorization,
             bool requireRegisterPPP,
-            string mesId)
+            string mesId,
+            DateTime? joinDate = null)
         {
             try
             {
@@ -233,7 +237,8 @@ namespace time.track.logic
                     P("@number", number), P("@name", name), P("@shortName", shortName), P("@active", isActive),
                     P("@idDepartments", idDepartment), P("@idCostCenters", costCenter), P("@idCity", idCity), P("@idCountry", idCountry),
                     P("@idNationality", idNationality), P("@idProfile", idProfile), P("@dateBirth", birthDate.ToString("yyyy-MM-dd")),
-                    P("@joinDate", admissionOnCompany.ToString("yyyy-MM-dd")), P("@address", residenceAddress), P("@postalCode", zipCode),
+                    P("@joinDate", joinDate?.ToString("yyyy-MM-dd")),
+                    P("@dateBegin", joinDate == null ? dateBegin : (DateTime?)null), P("@dateEnd", joinDate == null ? dateEnd : (DateTime?)null), P("@address", residenceAddress), P("@postalCode", zipCode),
                     P("@companyPhone", phone), P("@companyMobilePhone", mobilePhone), P("@companyEmail", email), P("@personalEmail", personalEmail),
                     P("@dependenceNumber", int.TryParse(numberOfDependentes, out int dependents) ? dependents : 0), P("@cardNumber", cardNumber),
                     P("@ignoreHolidays", ignoreUseLegalHolidaysTolerance), P("@ignoreExtraHours", ignoreAutomaticAssignExtraHours), P("@now", DateTime.Now),
@@ -244,7 +249,8 @@ namespace time.track.logic
                 {
                     Execute(@"UPDATE Employees SET name = @name, shortName = @shortName, active = @active, idDepartments = @idDepartments,
                         idCostCenters = @idCostCenters, idCity = @idCity, idCountry = @idCountry, idNationality = @idNationality, idProfile = @idProfile,
-                        dateBirth = @dateBirth, joinDate = @joinDate, address = @address, postalCode = @postalCode, companyPhone = @companyPhone,
+                        dateBirth = @dateBirth, joinDate = COALESCE(@joinDate, joinDate),
+                        dateBegin = COALESCE(@dateBegin, dateBegin), dateEnd = COALESCE(@dateEnd, dateEnd), address = @address, postalCode = @postalCode, companyPhone = @companyPhone,
                         companyMobilePhone = @companyMobilePhone, companyEmail = @companyEmail, personalEmail = @personalEmail,
                         dependenceNumber = @dependenceNumber, cardNumber = @cardNumber, ignoreHolidays = @ignoreHolidays,
                         ignoreExtraHours = @ignoreExtraHours, updatedAt = @now
@@ -253,10 +259,10 @@ namespace time.track.logic
                 else
                 {
                     Execute(@"INSERT INTO Employees (idEmployees, number, name, shortName, active, deleted, idDepartments, idCostCenters, idCity,
-                        idCountry, idNationality, idProfile, dateBirth, joinDate, address, postalCode, companyPhone, companyMobilePhone, companyEmail,
+                        idCountry, idNationality, idProfile, dateBirth, joinDate, dateBegin, dateEnd, address, postalCode, companyPhone, companyMobilePhone, companyEmail,
                         personalEmail, dependenceNumber, cardNumber, ignoreHolidays, ignoreExtraHours, createdAt, updatedAt)
                         VALUES (@idEmployees, @number, @name, @shortName, @active, 0, @idDepartments, @idCostCenters, @idCity,
-                        @idCountry, @idNationality, @idProfile, @dateBirth, @joinDate, @address, @postalCode, @companyPhone, @companyMobilePhone, @companyEmail,
+                        @idCountry, @idNationality, @idProfile, @dateBirth, @joinDate, @dateBegin, @dateEnd, @address, @postalCode, @companyPhone, @companyMobilePhone, @companyEmail,
                         @personalEmail, @dependenceNumber, @cardNumber, @ignoreHolidays, @ignoreExtraHours, @now, @now)", values);
                 }
                 return idEmployees;

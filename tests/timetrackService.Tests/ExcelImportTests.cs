@@ -69,6 +69,7 @@ namespace timetrackService.Tests
             DataRow bernardo = Employee(1002);
             Assert.Equal(new object[] { "Bernardo Costa", "Bernardo C", "1002", "department-default", "costcenter-default", "city-default", true, false },
                 new[] { bernardo["name"], bernardo["shortName"], bernardo["cardNumber"], bernardo["idDepartments"], bernardo["idCostCenters"], bernardo["idCity"], bernardo["active"], bernardo["deleted"] });
+            Assert.Equal(new object[] { new DateTime(2026, 2, 1), new DateTime(2026, 12, 31), DBNull.Value }, new[] { bernardo["dateBegin"], bernardo["dateEnd"], bernardo["joinDate"] });
             Assert.Equal(3, ServiceFixture.Query("SELECT * FROM Employees").Rows.Count);
             Assert.False(File.Exists(file));
         }
