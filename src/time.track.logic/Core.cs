@@ -105,7 +105,8 @@ namespace time.track.logic
         /// Stores a punch as a movement of the employee whose number it carries, unless a
         /// movement of that employee is already stored at that time; then the movements of that
         /// workday are typed again (CheckMovementsParameters). A punch with a work code is a task
-        /// movement: a start, or the stop of the same task started last. True when stored.
+        /// movement: a start, or the stop of the same task started last; a stored one not
+        /// classified by hand is typed so again. True when stored.
         /// </summary>
         public bool NewMoviment(string idDevice, int verifyType, DateTime date, int employeeNumber, int inoutMode, bool showMsgError,
                                 string workCode, bool deleteFile, int tnaEvent, string sourcePosID, string sourcePosName)
@@ -129,6 +130,14 @@ namespace time.track.logic
                 _logic.DbMethods.addMoviment(date, idEmployee, idMovimentsType, idDevice, "", _logic.Parameters.UserAutentication.IdUser, "", workCode, "", "",
                                              false, true, isTask, false, verifyType, false, "");
                 stored = true;
+            }
+            else if (isTask)
+            {
+                DataRow moviment = _logic.DbMethods.GetMovimentInDB(idEmployee, date).Rows[0];
+                if (!Convert.ToBoolean(moviment["manualyClassified"]))
+                {
+                    _logic.DbMethods.updateMovimentType(moviment["idMoviments"].ToString(), TaskMovimentType(idEmployee, date, workCode));
+                }
             }
             if (!isTask)
             {

@@ -59,12 +59,13 @@ namespace timetrackService.Tests
         public void RecalcMovementsTypesTheDaysPunchesByTheirPlaceInTheSchedule()
         {
             var service = NewService();
-            Punch(Today.AddDays(-2), true, "09:20", "13:00", "14:00", "18:30", "19:00", "20:00");
+            Punch(Today.AddDays(-2), true, "09:20", "10:00", "11:00", "13:00", "14:00", "18:30", "19:00", "20:00");
+            ServiceFixture.Execute(string.Format("UPDATE Moviments SET isTask = 1, workCode = '101' WHERE date IN ('{0:yyyy-MM-dd} 10:00:00', '{0:yyyy-MM-dd} 11:00:00')", Today.AddDays(-2)));
 
             RunTask(service, Oids.oidCloudServiceTypeRecalcMovimets, 3);
 
-            Assert.Equal(new[] { Oids.oidMovimentsTypeEntryWork, Oids.oidMovimentsTypeExitBreak, Oids.oidMovimentsTypeEntryAfterBreak, Oids.oidMovimentsTypeExitWork,
-                                 Oids.oidMovimentsTypeEntryExtraHours, Oids.oidMovimentsTypeExitExtraHours }, Types(Today.AddDays(-2)));
+            Assert.Equal(new[] { Oids.oidMovimentsTypeEntryWork, Oids.oidMovimentsTypeTaskStart, Oids.oidMovimentsTypeTaskStop, Oids.oidMovimentsTypeExitBreak,
+                                 Oids.oidMovimentsTypeEntryAfterBreak, Oids.oidMovimentsTypeExitWork, Oids.oidMovimentsTypeEntryExtraHours, Oids.oidMovimentsTypeExitExtraHours }, Types(Today.AddDays(-2)));
         }
 
         [Fact]
