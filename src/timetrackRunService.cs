@@ -10,6 +10,7 @@ namespace time.track
     {
         protected ManualResetEvent m_shutdownEvent;
         private AutoResetEvent autoEvent;
+        private Timer timer;
 
         public timetrackRunService()
         {
@@ -32,7 +33,7 @@ namespace time.track
             _timetrackService.SendToLog("ServiceMain(): OnStart ");
 
             // The first tick comes after 1 second, then one every 60 seconds.
-            Timer timer = new Timer(new TimerCallback(CheckStatus), autoEvent, 1000, 60000 );
+            timer = new Timer(new TimerCallback(CheckStatus), autoEvent, 1000, 60000 );
             m_shutdownEvent = new ManualResetEvent(false);
             base.OnStart(args);
         }

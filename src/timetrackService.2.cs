@@ -707,15 +707,15 @@ namespace time.track
                                                                 Shared.Log.Debug((UseCloud ? ClientId : "") 
                                                                     + " Open relay failed");
 
-                                                            // ZKbioDevice is connected above but left out of
-                                                            // this set, so it stays connected after the relay
-                                                            // command. URLDevice is neither connected nor
-                                                            // disconnected here.
+                                                            // The devices connected above are disconnected
+                                                            // after the relay command. URLDevice is neither
+                                                            // connected nor disconnected here.
                                                             if (device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.SupremaUSBDevice ||
                                                                 device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.ZKUSBDevice ||
                                                                 device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.SupremaUSBDevicev2 ||
                                                                 device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.SupremaWDevice ||
-                                                                device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.SupremaDevice)
+                                                                device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.SupremaDevice ||
+                                                                device.TimeTrackDeviceType == DeviceConnection.TimeTrackDevicesType.ZKbioDevice)
                                                             {
                                                                 device.Disconnect();
                                                             }

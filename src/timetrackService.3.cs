@@ -72,7 +72,7 @@ namespace time.track
                                 {
                                     using (UNCAccessWithCredentials.UNCAccessWithCredentials unc = new UNCAccessWithCredentials.UNCAccessWithCredentials())
                                     {
-                                        if (unc.NetUseWithCredentials(FolderSAPIn,
+                                        if (unc.NetUseWithCredentials(FolderSAPOut,
                                                                      "USER_PLACEHOLDER",
                                                                      "DOMAIN_PLACEHOLDER",
                                                                      "PASSWORD_PLACEHOLDER"))
@@ -756,11 +756,12 @@ namespace time.track
                     }
                     catch (Exception e)
                     {
+                        bSucess = false;
                         Shared.Log.Error((UseCloud ? ClientId : "") + " Error process task: " + dt.Rows[0]["idCloudServiceTask"].ToString(), e);
                     }
 
                     // The task row is deleted even after an exception, so a failing task is not
-                    // picked up again.
+                    // picked up again; its service's lastRunSuccess then records the failure.
                     _logic.DbMethods.deleteServiceTask(dt.Rows[0]["idCloudServiceTask"].ToString(), bSucess);
                 }
 

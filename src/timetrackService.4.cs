@@ -49,7 +49,7 @@ namespace time.track
                 {
                     // One client is shared by every employee and every update in this run.
                     ZWS_HR_EMPLOYEE wsEmployee = new ZWS_HR_EMPLOYEE();
-                    wsEmployee.Credentials = new NetworkCredential("RFC_EMPLOYEE", "<SAP_PASSWORD>");
+                    wsEmployee.Credentials = new NetworkCredential(SapWSLogin, SapWSPassword);
                     // The timeout is in milliseconds: 3,600,000 ms is one hour per call.
                     wsEmployee.Timeout = 3600000;
 
@@ -76,6 +76,8 @@ namespace time.track
                     string postalCode = "";
                     string mobilePhone = "";
                     string housePhone = "";
+                    // First row of the employee whose changes are being collected.
+                    int firstRowOfEmployee = 0;
 
                     // Rows are expected to arrive grouped by idEmployees. An employee is sent when
                     // the next row has a different idEmployees or there is no next row. If one
@@ -88,7 +90,7 @@ namespace time.track
                         string employeeName = dtEmployeesDataChanged.Rows[i]["employeeName"].ToString();
                         // The "name" column holds the changed field's name, and that name selects
                         // the case below. A name with no matching case is logged, and its row is
-                        // still deleted at the end of the iteration.
+                        // still deleted with the employee's other rows.
                         string column_value = dtEmployeesDataChanged.Rows[i]["name"].ToString();
                         string value = dtEmployeesDataChanged.Rows[i]["value"].ToString();
                         string oldValue = dtEmployeesDataChanged.Rows[i]["oldValue"].ToString();
@@ -216,8 +218,9 @@ namespace time.track
                             case "numberOfChilds":
                                 {
                                     // Any value that is not an integer throws here. That escapes
-                                    // to the outer catch, which ends the whole run. Rows already
-                                    // deleted stay deleted, and the rest are kept for a later run.
+                                    // to the outer catch, which ends the whole run. Employees
+                                    // already sent have their rows deleted, and the rest are kept
+                                    // for a later run.
                                     vigilantNumber = Convert.ToInt32(value);
                                     break;
                                 }
@@ -567,12 +570,17 @@ namespace time.track
                             postalCode = "";
                             mobilePhone = "";
                             housePhone = "";
+
+                            // The employee's change rows are deleted once its requests were made,
+                            // whatever their outcome. A failed update is therefore recorded only
+                            // in the log. Rows of an employee whose group ends in an exception are
+                            // kept for a later run.
+                            for (int r = firstRowOfEmployee; r <= i; r++)
+                            {
+                                _logic.DbMethods.deleteEmployeesDataChanged(dtEmployeesDataChanged.Rows[r]["idEmployeesDataChanged"].ToString());
+                            }
+                            firstRowOfEmployee = i + 1;
                         }
-                        // Each change row is deleted after its own iteration, whatever the outcome
-                        // of the calls. The delete for the last row of a group runs only after
-                        // that employee's requests. A failed update is therefore recorded only in
-                        // the log.
-                        _logic.DbMethods.deleteEmployeesDataChanged(dtEmployeesDataChanged.Rows[i]["idEmployeesDataChanged"].ToString());
                     }
                 }
             }
@@ -647,7 +655,7 @@ namespace time.track
             try
             {
                 ZWS_HR_EMPLOYEE wsEmployee = new ZWS_HR_EMPLOYEE();
-                wsEmployee.Credentials = new NetworkCredential("RFC_EMPLOYEE", "<SAP_PASSWORD>");
+                wsEmployee.Credentials = new NetworkCredential(SapWSLogin, SapWSPassword);
                 wsEmployee.Timeout = 3600000;
 
                 ZhrFmUpdateAddressData lv_updateAddressData = new ZhrFmUpdateAddressData();

@@ -658,7 +658,10 @@ namespace time.track
                                     }
                                 }
                             }
-                            catch { }
+                            catch (Exception ex)
+                            {
+                                Shared.Log.Error((UseCloud ? ClientId : "") + " Error processing alert Birthday, employee id: " + idEmployee + ", message: " + ex.Message, ex);
+                            }
                             _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(), dtBatchDate);
                         }
                         else if (idAlertType == Oids.oidAlertsTypeMonthlyPayment ||
@@ -874,56 +877,59 @@ namespace time.track
                                 string allProperties = dtAlerts.Rows[i]["properties"].ToString();
                                 if (allProperties != "")
                                 {
+                                    // The ";"-separated field codes are matched whole, so
+                                    // "12" does not also ask for 1 and 2.
+                                    string[] codes = allProperties.Split(';');
                                     DataTable dtEmployee = _logic.DbMethods.getEmployee(idEmployee, true);
                                     if (dtEmployee != null && dtEmployee.Rows.Count > 0)
                                     {
-                                        if (allProperties.Contains("1"))
+                                        if (codes.Contains("1"))
                                             if (dtEmployee.Rows[0]["fiscalNumber"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "NIF", true, "");
                                             }
-                                        if (allProperties.Contains("2"))
+                                        if (codes.Contains("2"))
                                             if (dtEmployee.Rows[0]["identityTicket"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "CC/BI", true, "");
                                             }
-                                        if (allProperties.Contains("3"))
+                                        if (codes.Contains("3"))
                                             if (dtEmployee.Rows[0]["passportNumber"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Passaporte", true, "");
                                             }
-                                        if (allProperties.Contains("4"))
+                                        if (codes.Contains("4"))
                                             if (dtEmployee.Rows[0]["address"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Morada", true, "");
                                             }
-                                        if (allProperties.Contains("5"))
+                                        if (codes.Contains("5"))
                                             if (dtEmployee.Rows[0]["postalCode"].ToString() == "")
                                             {
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Código-Postal", true, "");
                                             }
-                                        if (allProperties.Contains("6"))
+                                        if (codes.Contains("6"))
                                             if (dtEmployee.Rows[0]["personalMobilePhone"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Telemóvel Pessoal", true, "");
-                                        if (allProperties.Contains("7"))
+                                        if (codes.Contains("7"))
                                             if (dtEmployee.Rows[0]["companyMobilePhone"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Telemóvel Empresa", true, "");
-                                        if (allProperties.Contains("8"))
+                                        if (codes.Contains("8"))
                                             if (dtEmployee.Rows[0]["personalHousePhone"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Telefone Pessoal", true, "");
-                                        if (allProperties.Contains("9"))
+                                        if (codes.Contains("9"))
                                             if (dtEmployee.Rows[0]["companyPhone"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Telefone Empresa", true, "");
-                                        if (allProperties.Contains("10"))
+                                        if (codes.Contains("10"))
                                             if (dtEmployee.Rows[0]["personalEmail"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Email Pessoal", true, "");
-                                        if (allProperties.Contains("11"))
+                                        if (codes.Contains("11"))
                                             if (dtEmployee.Rows[0]["companyEmail"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Email Empresa", true, "");
-                                        if (allProperties.Contains("12"))
+                                        if (codes.Contains("12"))
                                             if (dtEmployee.Rows[0]["nib"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "NIB", true, "");
-                                        if (allProperties.Contains("13"))
+                                        if (codes.Contains("13"))
                                             if (dtEmployee.Rows[0]["socialSecurity"].ToString() == "")
                                                 needToSendEmails(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "", false, false, "Segurança Social", true, "");
                                     }
@@ -957,7 +963,10 @@ namespace time.track
                                     }
                                 }
                             }
-                            catch { }
+                            catch (Exception ex)
+                            {
+                                Shared.Log.Error((UseCloud ? ClientId : "") + " Error processing alert HomeYears, employee id: " + idEmployee + ", message: " + ex.Message, ex);
+                            }
                             _logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(), dtBatchDate);
                         }
                         else if (idAlertType == Oids.oidAlertsTypeFixedScheduleFailure)
@@ -1008,6 +1017,8 @@ namespace time.track
                                                 todosOsMovimentosEncontradosNoRegulamento = false;
                                                 encontramMovimentosSemJustificacao = true;
                                                 needToSendEmails(dtAlerts.Rows[i], dtNow, "", "", "", "", "", false, false, "", true, "");
+                                                // One alert for the day's movements, however many absences.
+                                                break;
                                             }
                                         }
                                     }

@@ -164,12 +164,10 @@ namespace time.track
                                 if (dtVisitor != null && dtVisitor.Rows.Count > 0)
                                 {
                                     // The stored month and day are moved into the current year
-                                    // before comparing with today. A 29 February date in a
-                                    // non-leap year makes the DateTime constructor throw. The
-                                    // empty catch then swallows it, so no message is queued that
-                                    // year, but the last-process time is still written.
+                                    // before comparing with today. A 29 February date falls on 28
+                                    // February in a non-leap year.
                                     DateTime lastPayment = Convert.ToDateTime(dtVisitor.Rows[0]["annuity"]);
-                                    lastPayment = new DateTime(DateTime.Now.Year, lastPayment.Month, lastPayment.Day, 0, 0, 0);
+                                    lastPayment = lastPayment.AddYears(DateTime.Now.Year - lastPayment.Year).Date;
 
                                     if (lastPayment.Date == DateTime.Now.Date)
                                     {
@@ -189,7 +187,7 @@ namespace time.track
                                 if (dtVisitor != null && dtVisitor.Rows.Count > 0)
                                 {
                                     DateTime lastPayment = Convert.ToDateTime(dtVisitor.Rows[0]["dateBirth"]);
-                                    lastPayment = new DateTime(DateTime.Now.Year, lastPayment.Month, lastPayment.Day, 0, 0, 0);
+                                    lastPayment = lastPayment.AddYears(DateTime.Now.Year - lastPayment.Year).Date;
 
                                     if (lastPayment.Date == DateTime.Now.Date)
                                     {
@@ -442,10 +440,10 @@ namespace time.track
                                         foreach (string em in sendto)
                                         {
                                             // A trailing ";" in listEmailSup yields an empty last
-                                            // item. Contains("") is always true, so that empty
-                                            // item is never added. Each new address is added with
-                                            // its own trailing ";".
-                                            if (!_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Contains(em))
+                                            // item. The emails split on ";" always hold an empty
+                                            // item, so that empty item is never added. Each new
+                                            // address is added with its own trailing ";".
+                                            if (Array.IndexOf(_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Split(';'), em) < 0)
                                             {
                                                 dr = _dtEmployeesMissingSchedule.Rows[0];
                                                 dr["emails"] = dr["emails"] + em + ";";
@@ -496,7 +494,7 @@ namespace time.track
                                 {
                                     foreach (string em in sendto)
                                     {
-                                        if (!_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Contains(em))
+                                        if (Array.IndexOf(_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Split(';'), em) < 0)
                                         {
                                             dr = _dtEmployeesMissingSchedule.Rows[0];
                                             dr["emails"] = dr["emails"] + em + ";";
@@ -551,7 +549,7 @@ namespace time.track
                                 {
                                     foreach (string em in sendto)
                                     {
-                                        if (!_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Contains(em))
+                                        if (Array.IndexOf(_dtEmployeesMissingSchedule.Rows[0]["emails"].ToString().Split(';'), em) < 0)
                                         {
                                             dr = _dtEmployeesMissingSchedule.Rows[0];
                                             dr["emails"] = dr["emails"] + em + ";";

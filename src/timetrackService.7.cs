@@ -800,41 +800,48 @@ namespace time.track
                     if (employeeMoviments != null)
                     {
                         // Automatic recalculation is switched off while the movements are replayed
-                        // and then restored to its previous value. This is done per employee, so
-                        // each replayed movement does not trigger its own recalculation.
+                        // and then restored to its previous value, also when a replay throws. This
+                        // is done per employee, so each replayed movement does not trigger its own
+                        // recalculation.
                         var currConfig = _logic.Parameters.AutomaticRecalcData;
                         _logic.Parameters.AutomaticRecalcData = false;
 
-                        foreach (DataRow dr in employeeMoviments.Rows)
+                        try
                         {
-                            var idDevice = dr["device"].ToString();
-                            int verifyMethod = 0;
-                            DateTime date = Convert.ToDateTime(dr["date"]);
-                            int enrollNumber = Convert.ToInt32(dr["number"]);
-                            int attState = 0;
-                            var workCode = dr["workCode"].ToString();
-
-                            // Only movements that were not classified by hand are classified again
-                            // through NewMoviment, with verify method and state 0. Movements
-                            // classified by hand keep their classification and are only checked
-                            // against the movement parameters.
-                            if (!Convert.ToBoolean(dr["manualyClassified"]))
+                            foreach (DataRow dr in employeeMoviments.Rows)
                             {
-                                Log.Debug((UseCloud ? ClientId : "") + " main.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true);");
-                                Log.Debug(idDevice + " " + verifyMethod + " " + date + " " + enrollNumber + " " + attState + " " + false.ToString() + " " + workCode + " " + true.ToString());
+                                var idDevice = dr["device"].ToString();
+                                int verifyMethod = 0;
+                                DateTime date = Convert.ToDateTime(dr["date"]);
+                                int enrollNumber = Convert.ToInt32(dr["number"]);
+                                int attState = 0;
+                                var workCode = dr["workCode"].ToString();
 
-                                _logic.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true, -1, dr["idEmployees"].ToString(), dr["name"].ToString());
-                            }
+                                // Only movements that were not classified by hand are classified again
+                                // through NewMoviment, with verify method and state 0. Movements
+                                // classified by hand keep their classification and are only checked
+                                // against the movement parameters.
+                                if (!Convert.ToBoolean(dr["manualyClassified"]))
+                                {
+                                    Log.Debug((UseCloud ? ClientId : "") + " main.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true);");
+                                    Log.Debug(idDevice + " " + verifyMethod + " " + date + " " + enrollNumber + " " + attState + " " + false.ToString() + " " + workCode + " " + true.ToString());
 
-                            else
-                            {
-                                _logic.Core.CheckMovementsParameters(dr["idEmployees"].ToString(), workCode, date, idDevice, dr["latitude"].ToString(), dr["longitude"].ToString(), null, true);
-                                Log.Debug((UseCloud ? ClientId : "") + " Moviment manualyClassified");
-                                Log.Debug((UseCloud ? ClientId : "") + " idDevice: " + idDevice + " verifyMethod: " + verifyMethod + " date: " + date + " enrollNumber: " + enrollNumber + " attState: " + attState);
+                                    _logic.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true, -1, dr["idEmployees"].ToString(), dr["name"].ToString());
+                                }
 
+                                else
+                                {
+                                    _logic.Core.CheckMovementsParameters(dr["idEmployees"].ToString(), workCode, date, idDevice, dr["latitude"].ToString(), dr["longitude"].ToString(), null, true);
+                                    Log.Debug((UseCloud ? ClientId : "") + " Moviment manualyClassified");
+                                    Log.Debug((UseCloud ? ClientId : "") + " idDevice: " + idDevice + " verifyMethod: " + verifyMethod + " date: " + date + " enrollNumber: " + enrollNumber + " attState: " + attState);
+
+                                }
                             }
                         }
-                        _logic.Parameters.AutomaticRecalcData = currConfig;
+                        finally
+                        {
+                            _logic.Parameters.AutomaticRecalcData = currConfig;
+                        }
                     }
 
                 }

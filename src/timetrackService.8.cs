@@ -189,6 +189,8 @@ namespace time.track
                         times = times.AddDays(-_logic.Parameters.TimeToCheckOnStart);
 
                         int countRecord = 0;
+                        // Set when a 100-row batch fails, so the device log is then kept.
+                        bool batchFailed = false;
                         // The rows are compared again as DateTime below. This filter compares
                         // against the text that DateTimeToString produces.
                         DataRow[] foundRows = deviceMovs.Select(string.Format("dwDate > '{0}'", Utils.DateTimeToString(times)));
@@ -239,17 +241,20 @@ namespace time.track
                                 // remainder is only the SET statement.
                                 if (countRecord >= 100)
                                 {
-                                    _logic.DbMethods.ExecuteQueries(strSQL, true);
+                                    if (_logic.DbMethods.ExecuteQueries(strSQL, true) < 0)
+                                    {
+                                        batchFailed = true;
+                                    }
                                     countRecord = 0;
                                     strSQL = "SET DATEFORMAT ymd ";
                                 }
                             }
                         }
-                        // Only the result of this final batch decides whether the device log is
-                        // cleared. Results of the 100-row batches flushed earlier are not checked.
-                        // ClearLog gets the same range flag and bounds used for reading, so a ZK
-                        // Universal range read clears the same window.
-                        if (_logic.DbMethods.ExecuteQueries(strSQL, true) >= 0)
+                        // The device log is cleared only when this final batch and every 100-row
+                        // batch flushed earlier succeeded. ClearLog gets the same range flag and
+                        // bounds used for reading, so a ZK Universal range read clears the same
+                        // window.
+                        if (_logic.DbMethods.ExecuteQueries(strSQL, true) >= 0 && !batchFailed)
                         {
                             if (device.DeleteMovimentsAfterImport)
                             {
@@ -625,6 +630,7 @@ namespace time.track
                     wb.Worksheets.Add(dt, "Movimentos de acesso");
                     string fileNamePath = SaveReportsFiles + "\\Relatorio_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".xlsx";
                     wb.SaveAs(fileNamePath);
+                    wb.Dispose();
 
                     string subject = foundRows[0]["superiorSubjectTemplate"].ToString();
                     string body = foundRows[0]["superiorBodyTemplate"].ToString();
@@ -857,15 +863,15 @@ namespace time.track
         
 
         /// <summary>
-        /// The ".xls" check also matches ".xlsx" and any name containing ".xls". Only the first
-        /// sheet is read, and rows whose first cell is not an integer are skipped. Columns are: 0
-        /// number, 1 name, 2 valid-from, 3 card-valid-until.
+        /// The ".xls" check ignores case and also matches ".xlsx" and any name containing ".xls".
+        /// Only the first sheet is read, and rows whose first cell is not an integer are skipped.
+        /// Columns are: 0 number, 1 name, 2 valid-from, 3 card-valid-until.
         /// </summary>
         private void ProcessRensanexExcelFile(string fileName)
         {
             Shared.Log.Debug(((UseCloud) ? ClientId : "") + " Proccess file: " + fileName);
 
-            if (fileName.Contains(".xls"))
+            if (fileName.ToLower().Contains(".xls"))
             {
                 using (var fileStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {

@@ -285,8 +285,9 @@ namespace time.track
                             dtAux.Rows[dtAux.Rows.Count - 1]["Duracao"] = totalHours.ToString().Replace('.', ',');
 
                             dtAux.Rows[dtAux.Rows.Count - 1]["Horas"] = "1";
-                            // The meal flag here is set only when numberDays is 8 or more.
-                            if (numberDays >= 8)
+                            // The meal flag here is set only when the line's duration is 8 hours or
+                            // more.
+                            if (totalHours >= 8)
                                 alim = 1;
                             else
                                 alim = 0;
@@ -322,6 +323,7 @@ namespace time.track
         /// </summary>
         private bool ProcessInfosMULTIFiles(DateTime startDate, DateTime endDate,string companyCode, DataTable dtEmployees, string fileName)
         {
+            StreamWriter file = null;
             try
             {
                 DateTime dt = DateTime.Now;
@@ -350,7 +352,7 @@ namespace time.track
                     fileName = InfosMULTIFolderLocation + @"\" + fileName;
                 }
                 // CreateText overwrites an existing file with the same name.
-                StreamWriter file = File.CreateText(fileName);
+                file = File.CreateText(fileName);
 
                 StringBuilder sb = new StringBuilder();
                 for(int i= 0 ;i < dtMoviments.Rows.Count;i++)
@@ -419,6 +421,8 @@ namespace time.track
             }
             catch (Exception e)
             {
+                if (file != null)
+                    file.Close();
                 time.track.utils.Shared.Log.Error((UseCloud ? ClientId : "") + " Error processing Out Files", e);
                 return false;
             }

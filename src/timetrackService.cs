@@ -141,6 +141,8 @@ namespace time.track
         public Boolean MovimentsByCreatedAt { get; set; }
 
         public Boolean NeedToProcessSAPWS { get; set; }
+        public String SapWSLogin { get; set; }
+        public String SapWSPassword { get; set; }
         public String FolderSAPIn { get; set; }
         public String FolderSAPOut { get; set; }
         public String NameFileAbsences { get; set; }
@@ -325,6 +327,9 @@ namespace time.track
                     URLGop = appSettings.Length > 65 ? appSettings[65] : "";
                     URLGopEmployees = appSettings.Length > 66 ? appSettings[66] : "";
                     URLEmployees = appSettings.Length > 67 ? appSettings[67] : "";
+
+                    SapWSLogin = appSettings.Length > 68 ? appSettings[68] : "RFC_EMPLOYEE";
+                    SapWSPassword = appSettings.Length > 69 ? appSettings[69] : "<SAP_PASSWORD>";
                 }
                 else
                 {

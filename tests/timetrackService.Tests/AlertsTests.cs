@@ -128,7 +128,8 @@ namespace timetrackService.Tests
         [Fact]
         public void DocumentsNotFilledAndInfoOfScheduleNameWhatTheyFound()
         {
-            ServiceFixture.ExecuteFormat("UPDATE Employees SET fiscalNumber = '123456789', identityTicket = '1', passportNumber = 'P', nib = '' WHERE idEmployees = 'emp1'");
+            // Codes are whole: 12 and 13 do not ask for the empty CC/BI (2) and passport (3).
+            ServiceFixture.ExecuteFormat("UPDATE Employees SET fiscalNumber = '123456789', identityTicket = '', passportNumber = '', nib = '' WHERE idEmployees = 'emp1'");
             Alert("fields", Oids.oidAlertsTypeDocumentsNotFilled, "1;12;13", schedule: Due);
             DateTime day = DateTime.Today.AddDays(2);
             ServiceFixture.ExecuteFormat("INSERT INTO Devices (idDevices, name) VALUES ('d1', 'Door'), ('d3', 'Lab')");

@@ -69,6 +69,20 @@ namespace timetrackService.Tests
         }
 
         [Fact]
+        public void AutomaticRecalcDataIsRestoredWhenAReplayFails()
+        {
+            var service = NewService();
+            service.Logic.Parameters.AutomaticRecalcData = true;
+            // A punch of an employee without a number cannot be replayed.
+            ServiceFixture.Execute("UPDATE Employees SET number = NULL WHERE idEmployees = 'emp7'");
+            Punch(Today.AddDays(-1), true, "09:00");
+
+            RunTask(service, Oids.oidCloudServiceTypeRecalcMovimets, 2);
+
+            Assert.True(service.Logic.Parameters.AutomaticRecalcData);
+        }
+
+        [Fact]
         public void RecalcDataGivesLateExtraHoursAndFaultsButNoFaultOnHolidaysOrVacations()
         {
             var service = NewService();

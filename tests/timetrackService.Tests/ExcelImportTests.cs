@@ -56,6 +56,8 @@ namespace timetrackService.Tests
                 new object[] { "Number", "Name", "Valid from", "Card valid until" },
                 new object[] { 1001, "Ana Silva", new DateTime(2026, 1, 1), new DateTime(2027, 6, 30) },
                 new object[] { 1002, "Bernardo Costa", new DateTime(2026, 2, 1), new DateTime(2026, 12, 31) });
+            // The extension's case does not matter.
+            File.Move(file, file = Path.ChangeExtension(file, ".XLSX"));
             ServiceFixture.Execute("INSERT INTO Employees (idEmployees, number, name, shortName) VALUES ('e1', 1001, 'Ana', 'Ana')");
 
             ServiceFixture.RunWorker(new time.track.timetrackService(""));

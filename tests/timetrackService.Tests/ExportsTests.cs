@@ -91,7 +91,7 @@ namespace timetrackService.Tests
             Assert.Equal("H;RH42;" + day + ";;2;1;0;0;0;0", lines[0]);
             Assert.Equal("F;RH42;" + day.AddHours(16.5) + ";F;7,5;1;0;0;0;0", lines[1]);
             // Of the vacation from Sunday to Wednesday, only the Wednesday lies in the window.
-            Assert.Equal("F;RH42;" + day + ";F50;8;1;0;0;0;0", lines[2]);
+            Assert.Equal("F;RH42;" + day + ";F50;8;1;1;0;0;0", lines[2]);
         }
 
         [Fact]

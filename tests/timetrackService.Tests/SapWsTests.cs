@@ -101,5 +101,19 @@ namespace timetrackService.Tests
             Assert.Equal(new[] { "1001:S:1", "1003:S:0", "1004:M:3" }, fiscal);
             Assert.Equal(0, ServiceFixture.Query("SELECT * FROM EmployeesDataChanged").Rows.Count);
         }
+
+        [Fact]
+        public void AnEmployeeWhoseChangeCannotBeReadKeepsAllItsRows()
+        {
+            NewSapDatabase();
+            ServiceFixture.Execute("INSERT INTO Employees (idEmployees, number, name) VALUES ('e1', 1001, 'Ana')");
+            AddChange("c1", "e1", "address", "Rua Nova 5", "08:00:00");
+            AddChange("c2", "e1", "numberOfChilds", "two", "08:00:01");
+
+            RunJob();
+
+            Assert.Empty(Calls("ZhrFmUpdateAddressData"));
+            Assert.Equal(2, ServiceFixture.Query("SELECT * FROM EmployeesDataChanged").Rows.Count);
+        }
     }
 }

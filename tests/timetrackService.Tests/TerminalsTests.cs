@@ -80,6 +80,21 @@ namespace timetrackService.Tests
         }
 
         [Fact]
+        public void ALogWithABatchTheDatabaseRefusesIsKept()
+        {
+            NewSettings();
+            ServiceFixture.Execute("CREATE TRIGGER refuse BEFORE INSERT ON MovimentsFromDevice WHEN NEW.dwEnrollNumber = '9' BEGIN SELECT RAISE(ABORT, 'refused'); END");
+            // The first 100 punches, sent as one batch, hold the refused one; the last five are stored.
+            string[] punches = Enumerable.Range(1, 105).Select(m => Punch(m == 1 ? 9 : 7, DateTime.Now.AddMinutes(m - 200))).ToArray();
+            AddDevice("t1", "devtype-zk-workcode", ", deleteMovimentsAfterImport", ", 1", punches);
+
+            RunTask(new time.track.timetrackService(""), "service-import-moviments");
+
+            Assert.NotEmpty(Stored("t1").Rows);
+            Assert.Equal(punches, Lines("t1", "log.csv"));
+        }
+
+        [Fact]
         public void ZkUniversalWithDaysBackReadsAndClearsOnlyThatWindow()
         {
             NewSettings();
