@@ -79,10 +79,10 @@ namespace time.track
             List<string> lstAccounts;
             if (timetrackService.CheckCloud(out lstAccounts))
             {
-                foreach (string akey in lstAccounts)
+                foreach (string account in lstAccounts)
                 {
-                    time.track.utils.Shared.Log.Debug(akey);
-                    string[] parms = akey.Split('|');
+                    time.track.utils.Shared.Log.Debug(account);
+                    string[] parms = account.Split('|');
                     // Account entries are expected as "id|flag". Entries with no '|' are ignored.
                     if (parms.Length > 1)
                     {
@@ -142,8 +142,6 @@ namespace time.track
         {
             try
             {
-
-                AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
                 // Accounts are checked in sequence within one tick. An exception from one account
                 // skips the remaining accounts until the next tick.
                 foreach (timetrackService ts in listServices)

@@ -71,9 +71,6 @@ namespace time.track
         {
             try
             {
-
-                AutoResetEvent autoEvent = (AutoResetEvent)stateInfo;
-                
                 // Exceptions are logged here so later timer ticks still run.
                 _timetrackService.Check();
      

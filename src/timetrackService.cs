@@ -217,7 +217,6 @@ namespace time.track
             ClientId = clientId;
             Log.Info("timetrackService work");
             string pathToExecutable = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
-            string p = System.IO.Directory.GetParent(pathToExecutable).ToString();
             string nameExe = "timetrackService.exe";
             // PathToExe always ends in the fixed name timetrackService.exe, joined to the entry
             // assembly's folder, whatever the running executable is called.
