@@ -220,9 +220,9 @@ namespace time.track
                             // The serial-to-id map is never cleared between loads. The first id
                             // stored for a serial is kept even if a later row or reload has the
                             // same serial with another id.
-                            if (!_logic.Parameters.AnvizSerialRelations.ContainsKey(serialNumber.ToString()))
+                            if (!_logic.Parameters.AnvizSerialRelations.ContainsKey(serialNumber))
                             {
-                                _logic.Parameters.AnvizSerialRelations.Add(serialNumber.ToString(), id);
+                                _logic.Parameters.AnvizSerialRelations.Add(serialNumber, id);
                             }
                         }
                         else if (type == Oids.oidDevicesTypeAnvizT50)
@@ -758,15 +758,14 @@ namespace time.track
                     bool repeat = Convert.ToBoolean(dtServices.Rows[s]["repeat"]);
                     string daysToRepeat = dtServices.Rows[s]["daysToRepeat"].ToString();
                     bool repeatTime = Convert.ToBoolean(dtServices.Rows[s]["repeatTime"]);
-                    string timeMaster = dtServices.Rows[s]["timeToRepeat"].ToString();
-                    string timeMaxMaster = dtServices.Rows[s]["repeatDuration"].ToString();
+                    string timeToRepeat = dtServices.Rows[s]["timeToRepeat"].ToString();
+                    string repeatDuration = dtServices.Rows[s]["repeatDuration"].ToString();
 
                     bool needToCheck = false;
                     bool needToCreate = false;
 
                     if (repeat)
                     {
-                        string dayToRepeatString = daysToRepeat;
                         string actualDayOfWeek = "1";
                         switch (DateTime.Now.DayOfWeek.ToString())
                         {
@@ -792,7 +791,7 @@ namespace time.track
                                 actualDayOfWeek = "7";
                                 break;
                         }
-                        if (dayToRepeatString.Contains(actualDayOfWeek))
+                        if (daysToRepeat.Contains(actualDayOfWeek))
                         {
                             needToCheck = true;
                         }
@@ -829,8 +828,8 @@ namespace time.track
                                 minTime = minTime.AddDays(-1);
                             }
 
-                            DateTime timeForCompare = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd") + " " + timeMaster);
-                            DateTime timeMaxForCompare = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd") + " " + timeMaxMaster);
+                            DateTime timeForCompare = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd") + " " + timeToRepeat);
+                            DateTime timeMaxForCompare = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd") + " " + repeatDuration);
 
                             // timeToRepeat is the step and repeatDuration is the window length,
                             // both parsed as times of day and added to minTime. For example, with
