@@ -712,8 +712,7 @@ namespace time.track
                                                             }
                                                             else
                                                             {
-                                                                string newCC = _logic.DbMethods.AddCentrosCusto(idCCusto, centroFerramenta, "", "", centroFerramenta);
-                                                                idCCusto = newCC;
+                                                                idCCusto = _logic.DbMethods.AddCentrosCusto(idCCusto, centroFerramenta, "", "", centroFerramenta);
 
                                                             }
 
@@ -878,22 +877,22 @@ namespace time.track
                         processAlertsVisitors(dtVisitorsAlerts);
                     }
 
-                    DataTable dt2 = _logic.DbMethods.getAlertsByLastProcess(DateTime.Now, true);
-                    if (dt2 != null && dt2.Rows.Count > 0)
+                    DataTable dtAlerts = _logic.DbMethods.getAlertsByLastProcess(DateTime.Now, true);
+                    if (dtAlerts != null && dtAlerts.Rows.Count > 0)
                     {
-                        for (int i = 0; i < dt2.Rows.Count; i++)
+                        for (int i = 0; i < dtAlerts.Rows.Count; i++)
                         {
                             // newLast is captured before processing, and every branch writes it
                             // back as the alert's last process time, even when processing threw.
                             // Events that arrive during processing fall into the next window.
                             DateTime newLast = DateTime.Now;
-                            string alertType = dt2.Rows[i]["idAlertType"].ToString();
+                            string alertType = dtAlerts.Rows[i]["idAlertType"].ToString();
                             if (alertType == Oids.oidAlertsTypeVisitorRegister)
                             {
                                 //vai buscar os visitantes registados
                                 try
                                 {
-                                    DateTime lastProcess = Convert.ToDateTime(dt2.Rows[i]["lastProcess"]);
+                                    DateTime lastProcess = Convert.ToDateTime(dtAlerts.Rows[i]["lastProcess"]);
                                     DataTable dtVisitorsToNotify = _logic.DbMethods.GetVisitorsToNotify();
                                     // newLast is taken again after the visitor query. Visitors
                                     // read in this batch are marked one by one through
@@ -903,33 +902,33 @@ namespace time.track
                                     {
                                         for (int j = 0; j < dtVisitorsToNotify.Rows.Count; j++)
                                         {
-                                            string email2 = Data.CryptorEngine.Decrypt(dtVisitorsToNotify.Rows[j]["companyEmail"].ToString());
+                                            string email = Data.CryptorEngine.Decrypt(dtVisitorsToNotify.Rows[j]["companyEmail"].ToString());
                                             // The company email is tried first, and the personal
                                             // email is used only when the company one decrypts to
                                             // an empty string.
-                                            if (email2 == "")
+                                            if (email == "")
                                             {
-                                                email2 = Data.CryptorEngine.Decrypt(dtVisitorsToNotify.Rows[j]["personalEmail"].ToString());
+                                                email = Data.CryptorEngine.Decrypt(dtVisitorsToNotify.Rows[j]["personalEmail"].ToString());
                                             }
-                                            if (email2 != "")
+                                            if (email != "")
                                             {
-                                                string subject = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitorsToNotify.Rows[j], "", "", "", "", TimetrackPortalURL);
-                                                string body = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitorsToNotify.Rows[j], "", "", "", "", TimetrackPortalURL);
+                                                string subject = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitorsToNotify.Rows[j], "", "", "", "", TimetrackPortalURL);
+                                                string body = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitorsToNotify.Rows[j], "", "", "", "", TimetrackPortalURL);
                                                 if ((subject != "") && (body != ""))
                                                 {
-                                                    _logic.DbMethods.AddAlertsEmail(dt2.Rows[i]["idAlerts"].ToString(), email2, subject, body, "", false, false);
+                                                    _logic.DbMethods.AddAlertsEmail(dtAlerts.Rows[i]["idAlerts"].ToString(), email, subject, body, "", false, false);
                                                 }
                                                 // SMS needs only a body, while email needs both
                                                 // subject and body. A template with an empty subject
                                                 // can still send SMS.
-                                                if (dt2.Rows[i]["sendToSpecificSMS"].ToString() != ""&& body != "")
+                                                if (dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != ""&& body != "")
                                                 {
-                                                    string[] sendToSpecificNumbers = dt2.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
+                                                    string[] sendToSpecificNumbers = dtAlerts.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
                                                     foreach (string number in sendToSpecificNumbers)
                                                     {
                                                         if (number != "")
                                                         {
-                                                            _logic.DbMethods.AddAlertsSMS(dt2.Rows[i]["idAlerts"].ToString(), number, body, false);
+                                                            _logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), number, body, false);
                                                         }
                                                     }
                                                 }
@@ -945,61 +944,61 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeAccessOnUnauthorizedDoors)
                             {
                                 try
                                 {
-                                    DateTime lastProcess = Convert.ToDateTime(dt2.Rows[i]["lastProcess"]);
-                                    DataTable dt3 = _logic.DbMethods.GetMovimentsDenied(lastProcess, DateTime.Now);
-                                    if (dt3 != null && dt3.Rows.Count > 0)
+                                    DateTime lastProcess = Convert.ToDateTime(dtAlerts.Rows[i]["lastProcess"]);
+                                    DataTable dtMovimentsDenied = _logic.DbMethods.GetMovimentsDenied(lastProcess, DateTime.Now);
+                                    if (dtMovimentsDenied != null && dtMovimentsDenied.Rows.Count > 0)
                                     {
-                                        for (int j = 0; j < dt3.Rows.Count; j++)
+                                        for (int j = 0; j < dtMovimentsDenied.Rows.Count; j++)
                                         {
                                             // The employee lookup and template work are skipped
                                             // entirely when the alert has neither an email nor an
                                             // SMS target.
-                                            if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" || dt2.Rows[i]["sendToSpecificSMS"].ToString() != "")
+                                            if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" || dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "")
                                             {
-                                                DataTable dt4 = _logic.DbMethods.getEmployee(dt3.Rows[j]["idEmployee"].ToString(), true);
-                                                if (dt4 != null && dt4.Rows.Count > 0)
+                                                DataTable dtEmployee = _logic.DbMethods.getEmployee(dtMovimentsDenied.Rows[j]["idEmployee"].ToString(), true);
+                                                if (dtEmployee != null && dtEmployee.Rows.Count > 0)
                                                 {
-                                                    string nameDevice = dt3.Rows[j]["deviceName"].ToString();
+                                                    string nameDevice = dtMovimentsDenied.Rows[j]["deviceName"].ToString();
                                                     int doorID = -1;
                                                     try
                                                     {
                                                         // A missing or non-numeric doorID leaves -1, so the
                                                         // device name is used without a door suffix.
-                                                        doorID = Convert.ToInt32(dt3.Rows[j]["doorID"]);
+                                                        doorID = Convert.ToInt32(dtMovimentsDenied.Rows[j]["doorID"]);
                                                     }
                                                     catch { }
                                                     if (doorID > 0)
                                                     {
-                                                        DataTable dtDoor = _logic.DbMethods.GetInbioDoorName(dt3.Rows[j]["device"].ToString(), doorID);
+                                                        DataTable dtDoor = _logic.DbMethods.GetInbioDoorName(dtMovimentsDenied.Rows[j]["device"].ToString(), doorID);
                                                         if ((dtDoor != null) && (dtDoor.Rows.Count > 0))
                                                         {
                                                             nameDevice = nameDevice + " - " + dtDoor.Rows[0]["doorName"].ToString();
                                                         }
                                                     }
 
-                                                    string subject = Utils.replaceStringTemplates(dt4, dt2.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", nameDevice, "", TimetrackPortalURL);
-                                                    string body = Utils.replaceStringTemplates(dt4, dt2.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", nameDevice, "", TimetrackPortalURL);
-                                                    if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
+                                                    string subject = Utils.replaceStringTemplates(dtEmployee, dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", nameDevice, "", TimetrackPortalURL);
+                                                    string body = Utils.replaceStringTemplates(dtEmployee, dtAlerts.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", nameDevice, "", TimetrackPortalURL);
+                                                    if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
                                                     {
                                                         // Recipients may be stored separated by commas, and
                                                         // they are normalised to semicolons for the email
                                                         // queue.
-                                                        _logic.DbMethods.AddAlertsEmail(dt2.Rows[i]["idAlerts"].ToString(), dt2.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, false);
+                                                        _logic.DbMethods.AddAlertsEmail(dtAlerts.Rows[i]["idAlerts"].ToString(), dtAlerts.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, false);
                                                     }
-                                                    if (dt2.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
+                                                    if (dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
                                                     {
-                                                        string[] sendToSpecificNumbers = dt2.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
+                                                        string[] sendToSpecificNumbers = dtAlerts.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
                                                         foreach (string number in sendToSpecificNumbers)
                                                         {
                                                             if (number != "")
                                                             {
-                                                                _logic.DbMethods.AddAlertsSMS(dt2.Rows[i]["idAlerts"].ToString(), number, body, false);
+                                                                _logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), number, body, false);
                                                             }
                                                         }
                                                     }
@@ -1008,34 +1007,34 @@ namespace time.track
                                         }
                                     }
 
-                                    dt3 = _logic.DbMethods.GetMovimentsVisitorsDenied(lastProcess, DateTime.Now);
-                                    if (dt3 != null && dt3.Rows.Count > 0)
+                                    dtMovimentsDenied = _logic.DbMethods.GetMovimentsVisitorsDenied(lastProcess, DateTime.Now);
+                                    if (dtMovimentsDenied != null && dtMovimentsDenied.Rows.Count > 0)
                                     {
-                                        for (int j = 0; j < dt3.Rows.Count; j++)
+                                        for (int j = 0; j < dtMovimentsDenied.Rows.Count; j++)
                                         {
                                             // This reads the column "sendToSpecificSms", while the
                                             // rest of the code uses "sendToSpecificSMS". DataRow
                                             // column lookup is case-insensitive unless two columns
                                             // differ only by case.
-                                            if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" || dt2.Rows[i]["sendToSpecificSms"].ToString() != "")
+                                            if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" || dtAlerts.Rows[i]["sendToSpecificSms"].ToString() != "")
                                             {
-                                                DataTable dt4 = _logic.DbMethods.getVisitor(dt3.Rows[j]["idVisitors"].ToString());
-                                                if (dt4 != null && dt4.Rows.Count > 0)
+                                                DataTable dtVisitor = _logic.DbMethods.getVisitor(dtMovimentsDenied.Rows[j]["idVisitors"].ToString());
+                                                if (dtVisitor != null && dtVisitor.Rows.Count > 0)
                                                 {
-                                                    string subject = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dt4.Rows[0], "", "", "", "", TimetrackPortalURL);
-                                                    string body = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dt4.Rows[0], "", "", "", "", TimetrackPortalURL);
-                                                    if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
+                                                    string subject = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitor.Rows[0], "", "", "", "", TimetrackPortalURL);
+                                                    string body = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", dtVisitor.Rows[0], "", "", "", "", TimetrackPortalURL);
+                                                    if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
                                                     {
-                                                        _logic.DbMethods.AddAlertsEmail(dt2.Rows[i]["idAlerts"].ToString(), dt2.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, false);
+                                                        _logic.DbMethods.AddAlertsEmail(dtAlerts.Rows[i]["idAlerts"].ToString(), dtAlerts.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, false);
                                                     }
-                                                    if (dt2.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
+                                                    if (dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
                                                     {
-                                                        string[] sendToSpecificNumbers = dt2.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
+                                                        string[] sendToSpecificNumbers = dtAlerts.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
                                                         foreach (string number in sendToSpecificNumbers)
                                                         {
                                                             if (number != "")
                                                             {
-                                                                _logic.DbMethods.AddAlertsSMS(dt2.Rows[i]["idAlerts"].ToString(), number, body, false);
+                                                                _logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), number, body, false);
                                                             }
                                                         }
                                                     }
@@ -1048,7 +1047,7 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeNetworkFailure)
                             {
@@ -1062,7 +1061,7 @@ namespace time.track
                                     string devices = "";
                                     int timeEmailSend = 30;
 
-                                    string[] properties = dt2.Rows[i]["properties"].ToString().Split('|');
+                                    string[] properties = dtAlerts.Rows[i]["properties"].ToString().Split('|');
                                     try
                                     {
                                         // Split always returns at least one element, so an empty
@@ -1098,9 +1097,8 @@ namespace time.track
                                             // Oids.oidDevices entry are skipped.
                                             if ((devices == "" || devices.Contains(dr["idDevices"].ToString())) && dr["idDevices"].ToString() != Oids.oidDevices && Convert.ToBoolean(dr["enable"]) && communicationDate != "")
                                             {
-                                                DateTime now2 = DateTime.Now;
                                                 DateTime dateCommunicationDate = Convert.ToDateTime(communicationDate);
-                                                if (now2 > dateCommunicationDate.AddMinutes(timeOfMinutes))
+                                                if (DateTime.Now > dateCommunicationDate.AddMinutes(timeOfMinutes))
                                                 {
                                                     string lastEmailSend = dr["lastEmailSend"].ToString();
                                                     // With no recorded send, the last send is placed one
@@ -1124,22 +1122,22 @@ namespace time.track
                                                         // checked, so the throttle applies even when the
                                                         // alert has no targets.
                                                         _logic.DbMethods.UpdateLastEmailSend(dr["idDevices"].ToString());
-                                                        if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" || dt2.Rows[i]["sendToSpecificSMS"].ToString()!="")
+                                                        if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" || dtAlerts.Rows[i]["sendToSpecificSMS"].ToString()!="")
                                                         {
-                                                            string subject = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dr["name"].ToString(), "", TimetrackPortalURL);
-                                                            string body = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dr["name"].ToString(), "", TimetrackPortalURL);
-                                                            if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
+                                                            string subject = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dr["name"].ToString(), "", TimetrackPortalURL);
+                                                            string body = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dr["name"].ToString(), "", TimetrackPortalURL);
+                                                            if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
                                                             {
-                                                                _logic.DbMethods.AddAlertsEmail(dt2.Rows[i]["idAlerts"].ToString(), dt2.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, true);
+                                                                _logic.DbMethods.AddAlertsEmail(dtAlerts.Rows[i]["idAlerts"].ToString(), dtAlerts.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, true);
                                                             }
-                                                            if (dt2.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
+                                                            if (dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
                                                             {
-                                                                string[] sendToSpecificNumbers = dt2.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
+                                                                string[] sendToSpecificNumbers = dtAlerts.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
                                                                 foreach (string number in sendToSpecificNumbers)
                                                                 {
                                                                     if (number != "")
                                                                     {
-                                                                        _logic.DbMethods.AddAlertsSMS(dt2.Rows[i]["idAlerts"].ToString(), number, body, false);
+                                                                        _logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), number, body, false);
                                                                     }
                                                                 }
                                                             }
@@ -1154,14 +1152,14 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeImmediateLate)
                             {
                                 try
                                 {
                                     //WORK ALERTS
-                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dt2.Rows[i]["idAlerts"].ToString());
+                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dtAlerts.Rows[i]["idAlerts"].ToString());
                                     if (dtEmployeesAlerts2 != null && dtEmployeesAlerts2.Rows.Count > 0)
                                     {
                                         // calcStatistics refreshes _logic.Core.EmployeesLATEOUT,
@@ -1181,7 +1179,7 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeTemperature)
                             {
@@ -1199,24 +1197,24 @@ namespace time.track
                                         Shared.Log.Debug((UseCloud ? ClientId : "") + " Have temperature records to notify");
                                         for (int j = 0; j < dtRecord.Rows.Count; j++)
                                         {
-                                            if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" || dt2.Rows[i]["sendToSpecificSMS"].ToString() != "")
+                                            if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" || dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "")
                                             {
-                                                string subject = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dtRecord.Rows[j]["device"].ToString(), "", TimetrackPortalURL);
-                                                string body = Utils.replaceStringTemplates(null, dt2.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dtRecord.Rows[j]["device"].ToString(), "", TimetrackPortalURL);
-                                                if (dt2.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
+                                                string subject = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dtRecord.Rows[j]["device"].ToString(), "", TimetrackPortalURL);
+                                                string body = Utils.replaceStringTemplates(null, dtAlerts.Rows[i]["superiorBodyTemplate"].ToString(), DateTime.Now, "", "", "", "", "", null, "", "", dtRecord.Rows[j]["device"].ToString(), "", TimetrackPortalURL);
+                                                if (dtAlerts.Rows[i]["sendToSpecificEmail"].ToString() != "" && subject != "" && body != "")
                                                 {
-                                                    Shared.Log.Debug(String.Format("Send email to {0}, body {1} ",dt2.Rows[i]["sendToSpecificEmail"].ToString(),body));
-                                                    _logic.DbMethods.AddAlertsEmail(dt2.Rows[i]["idAlerts"].ToString(), dt2.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, true);
+                                                    Shared.Log.Debug(String.Format("Send email to {0}, body {1} ",dtAlerts.Rows[i]["sendToSpecificEmail"].ToString(),body));
+                                                    _logic.DbMethods.AddAlertsEmail(dtAlerts.Rows[i]["idAlerts"].ToString(), dtAlerts.Rows[i]["sendToSpecificEmail"].ToString().Replace(',', ';'), subject, body, "", false, true);
                                                 }
-                                                if (dt2.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
+                                                if (dtAlerts.Rows[i]["sendToSpecificSMS"].ToString() != "" && body != "")
                                                 {
-                                                    string[] sendToSpecificNumbers = dt2.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
+                                                    string[] sendToSpecificNumbers = dtAlerts.Rows[i]["sendToSpecificSMS"].ToString().Split(new char[] { ';' });
                                                     foreach (string number in sendToSpecificNumbers)
                                                     {
                                                         if (number != "")
                                                         {
                                                             Shared.Log.Debug(String.Format("Send SMS to {0}, body {1} ", number, body));
-                                                            _logic.DbMethods.AddAlertsSMS(dt2.Rows[i]["idAlerts"].ToString(), number, body, false);
+                                                            _logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), number, body, false);
                                                         }
                                                     }
                                                 }
@@ -1231,32 +1229,32 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeImmediateWhenMovementsOutsideSchedule)
                             {
                                 try
                                 {
                                     //WORK ALERTS
-                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dt2.Rows[i]["idAlerts"].ToString());
+                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dtAlerts.Rows[i]["idAlerts"].ToString());
                                     if (dtEmployeesAlerts2 != null && dtEmployeesAlerts2.Rows.Count > 0)
                                     {
-                                        string details = "";
+                                        string employeeIds = "";
                                         foreach (DataRow drEmployeesAlerts in dtEmployeesAlerts2.Rows)
                                         {
                                             // This builds a quoted, comma-separated id list, for
                                             // example 'a', 'b', 'c'. The data method takes it as
                                             // an IN-style filter.
-                                            details += details == "" ? string.Format("'{0}'", drEmployeesAlerts["idEmployees"].ToString()) : string.Format(", '{0}'", drEmployeesAlerts["idEmployees"].ToString());
+                                            employeeIds += employeeIds == "" ? string.Format("'{0}'", drEmployeesAlerts["idEmployees"].ToString()) : string.Format(", '{0}'", drEmployeesAlerts["idEmployees"].ToString());
                                         }
 
-                                        if (details != "")
+                                        if (employeeIds != "")
                                         {
                                             // The movement interval runs from
                                             // lastImmediateWhenMovementsOutsideSchedule to
                                             // newLast. newLast is also what is written back as the
                                             // alert's last process time.
-                                            DataTable dtMoviments = _logic.DbMethods.GetEmployeesMovimentsWithoutWorkCodeFrominterval(details, lastImmediateWhenMovementsOutsideSchedule, newLast, false);
+                                            DataTable dtMoviments = _logic.DbMethods.GetEmployeesMovimentsWithoutWorkCodeFrominterval(employeeIds, lastImmediateWhenMovementsOutsideSchedule, newLast, false);
                                             lastImmediateWhenMovementsOutsideSchedule = newLast;
                                             if ((dtMoviments != null) && (dtMoviments.Rows.Count > 0))
                                             {
@@ -1399,7 +1397,7 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
                             else if (alertType == Oids.oidAlertsTypeImmediateWhenMissingMovementsOnSchedule)
                             {
@@ -1407,7 +1405,7 @@ namespace time.track
                                 {
                                     //VER SE TEM MOVIMENTOS NO HORARIO DO DIA
                                     //WORK ALERTS
-                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dt2.Rows[i]["idAlerts"].ToString());
+                                    DataTable dtEmployeesAlerts2 = _logic.DbMethods.getEmployeesAlertsByAlerts(dtAlerts.Rows[i]["idAlerts"].ToString());
                                     if (dtEmployeesAlerts2 != null && dtEmployeesAlerts2.Rows.Count > 0)
                                     {
                                         foreach (DataRow drEmployeesAlerts in dtEmployeesAlerts2.Rows)
@@ -1513,7 +1511,7 @@ namespace time.track
                                 {
                                     Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                 }
-                                _logic.DbMethods.UpdateAlertsLastProcess(dt2.Rows[i]["idAlerts"].ToString(), newLast);
+                                _logic.DbMethods.UpdateAlertsLastProcess(dtAlerts.Rows[i]["idAlerts"].ToString(), newLast);
                             }
 
                         }
@@ -1530,13 +1528,13 @@ namespace time.track
                     DataTable dtEmails = _logic.DbMethods.getEmailsToSend();
                     for (int i = 0; i < dtEmails.Rows.Count; i++)
                     {
-                        bool flag = false;
+                        bool sendNow = false;
                         // From 08:00 onward every queued email goes out. Before 08:00 only the
                         // immediate alert types listed below are sent, and the others wait in the
                         // queue.
                         if (DateTime.Now.Hour >= 8)
                         {
-                            flag = true;
+                            sendNow = true;
                         }
                         else
                         {
@@ -1555,7 +1553,7 @@ namespace time.track
                                     dtEmails.Rows[i]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsNotFilled ||
                                     dtEmails.Rows[i]["idAlertType"].ToString() == Oids.oidAlertsTypeInfoOfSchedule)
                                 {
-                                    flag = true;
+                                    sendNow = true;
                                 }
                             }
                             catch (Exception e)
@@ -1564,7 +1562,7 @@ namespace time.track
                             }
                         }
 
-                        if (flag)
+                        if (sendNow)
                         {
                             bool canSend = true;
                             // With attachments disabled, an email that has an attachment is not
@@ -1620,7 +1618,7 @@ namespace time.track
 
                         for (int j = 0; j < dt5.Rows.Count; j++)
                         {
-                            bool flag = false;
+                            bool sendNow = false;
                             // The sent count is read again for each message, so the limit accounts
                             // for messages sent earlier in the same loop. When the quota is used
                             // up, the queued SMS is deleted rather than kept.
@@ -1639,7 +1637,7 @@ namespace time.track
                             {
                                 if (DateTime.Now.Hour >= 8)
                                 {
-                                    flag = true;
+                                    sendNow = true;
                                 }
                                 else
                                 {
@@ -1658,7 +1656,7 @@ namespace time.track
                                         dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsNotFilled||
                                         dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeInfoOfSchedule)
                                         {
-                                            flag = true;
+                                            sendNow = true;
                                         }
                                     }
                                     catch (Exception e)
@@ -1666,7 +1664,7 @@ namespace time.track
                                         Shared.Log.Error((UseCloud ? ClientId : "") + " ", e);
                                     }
                                 }
-                                if (flag)
+                                if (sendNow)
                                 {
                                     Shared.Log.Debug((UseCloud ? ClientId : "") + " SendSMS");
                                     int responseCode = 0;
@@ -1775,10 +1773,10 @@ namespace time.track
                         List<Utils.messageIn> listSmsIn = Utils.GetMessagesIn();
                         foreach (Utils.messageIn item in listSmsIn)
                         {
-                            DataTable dt6 = _logic.DbMethods.GetManualSMSByNumber(item.number);
-                            if (dt6 != null && dt6.Rows.Count > 0)
+                            DataTable dtManualSMS = _logic.DbMethods.GetManualSMSByNumber(item.number);
+                            if (dtManualSMS != null && dtManualSMS.Rows.Count > 0)
                             {
-                                _logic.DbMethods.AddManualSMSResponses(dt6.Rows[0]["idManualSMS"].ToString(), item.number, item.message, (DateTime)item.createdAt);
+                                _logic.DbMethods.AddManualSMSResponses(dtManualSMS.Rows[0]["idManualSMS"].ToString(), item.number, item.message, (DateTime)item.createdAt);
 
                                 item.dateProcessed = DateTime.Now;
                                 item.client = ClientSMS;
@@ -1822,49 +1820,49 @@ namespace time.track
                 {
                     if (NeedToProcessNotTratedMoviments)
                     {
-                        DataTable dt9 = _logic.DbMethods.GetMovimentsNotTrated();
-                        if (dt9 != null && dt9.Rows.Count > 0)
+                        DataTable dtMovimentsNotTrated = _logic.DbMethods.GetMovimentsNotTrated();
+                        if (dtMovimentsNotTrated != null && dtMovimentsNotTrated.Rows.Count > 0)
                         {
-                            Shared.Log.Debug((UseCloud ? ClientId : "") + " Moviments not trated: " + dt9.Rows.Count);
+                            Shared.Log.Debug((UseCloud ? ClientId : "") + " Moviments not trated: " + dtMovimentsNotTrated.Rows.Count);
                             // Parameters are reloaded before analysis so AutomaticAnalyseMovs and
                             // related settings reflect the current database.
                             loadParameters();
-                            for (int j = 0; j < dt9.Rows.Count; j++)
+                            for (int j = 0; j < dtMovimentsNotTrated.Rows.Count; j++)
                             {
                                 if (_logic.Parameters.AutomaticAnalyseMovs)
                                 {
                                     // Movements that are not manually classified are reprocessed
                                     // as new movements. Manually classified ones keep their
                                     // classification and only have their parameters checked again.
-                                    if (!Convert.ToBoolean(dt9.Rows[j]["manualyClassified"]))
+                                    if (!Convert.ToBoolean(dtMovimentsNotTrated.Rows[j]["manualyClassified"]))
                                     {
-                                        _logic.Core.NewMoviment(dt9.Rows[j]["device"].ToString(),
+                                        _logic.Core.NewMoviment(dtMovimentsNotTrated.Rows[j]["device"].ToString(),
                                                                         0,
-                                                                        Convert.ToDateTime(dt9.Rows[j]["date"]),
-                                                                        Convert.ToInt32(dt9.Rows[j]["number"]),
+                                                                        Convert.ToDateTime(dtMovimentsNotTrated.Rows[j]["date"]),
+                                                                        Convert.ToInt32(dtMovimentsNotTrated.Rows[j]["number"]),
                                                                         0,
                                                                         false,
-                                                                        dt9.Rows[j]["workCode"].ToString(),
+                                                                        dtMovimentsNotTrated.Rows[j]["workCode"].ToString(),
                                                                         true,
                                                                         -1,
-                                                                        dt9.Rows[j]["idEmployee"].ToString(),
-                                                                        dt9.Rows[j]["name"].ToString());
+                                                                        dtMovimentsNotTrated.Rows[j]["idEmployee"].ToString(),
+                                                                        dtMovimentsNotTrated.Rows[j]["name"].ToString());
                                     }
                                     else
                                     {
-                                        _logic.Core.CheckMovementsParameters(dt9.Rows[j]["idEmployee"].ToString(),
-                                                                        dt9.Rows[j]["workCode"].ToString(),
-                                                                        Convert.ToDateTime(dt9.Rows[j]["date"]),
-                                                                        dt9.Rows[j]["device"].ToString(),
-                                                                        dt9.Rows[j]["latitude"].ToString(),
-                                                                        dt9.Rows[j]["longitude"].ToString(), null, true);
+                                        _logic.Core.CheckMovementsParameters(dtMovimentsNotTrated.Rows[j]["idEmployee"].ToString(),
+                                                                        dtMovimentsNotTrated.Rows[j]["workCode"].ToString(),
+                                                                        Convert.ToDateTime(dtMovimentsNotTrated.Rows[j]["date"]),
+                                                                        dtMovimentsNotTrated.Rows[j]["device"].ToString(),
+                                                                        dtMovimentsNotTrated.Rows[j]["latitude"].ToString(),
+                                                                        dtMovimentsNotTrated.Rows[j]["longitude"].ToString(), null, true);
                                     }
                                 }
 
                                 // Every movement is marked treated after the loop body, including
                                 // when automatic analysis is off, so each one is handled only
                                 // once.
-                                _logic.DbMethods.updateMovimentsNotTrated(dt9.Rows[j]["idMoviments"].ToString());
+                                _logic.DbMethods.updateMovimentsNotTrated(dtMovimentsNotTrated.Rows[j]["idMoviments"].ToString());
                             }
                         }
                     }
@@ -1915,10 +1913,10 @@ namespace time.track
 
                         if (bResultado)
                         {
-                            DataTable dt11 = _logic.DbMethods.GetEmployeesAutomaticInsOutsGroupWithDate();
-                            for (int j = 0; j < dt11.Rows.Count; j++)
+                            DataTable dtEmployeesAutomaticInsOuts = _logic.DbMethods.GetEmployeesAutomaticInsOutsGroupWithDate();
+                            for (int j = 0; j < dtEmployeesAutomaticInsOuts.Rows.Count; j++)
                             {
-                                _logic.Core.verifyAutomaticInsOuts(dt11.Rows[j]["idEmployee"].ToString());
+                                _logic.Core.verifyAutomaticInsOuts(dtEmployeesAutomaticInsOuts.Rows[j]["idEmployee"].ToString());
                             }
                         }
                     }
@@ -1958,10 +1956,10 @@ namespace time.track
                         // Movements older than the configured number of days, counted from today's
                         // midnight, are approved. For example, with 3 days on the 10th, the cutoff
                         // is the 7th at 00:00.
-                        DataTable dt10 = _logic.DbMethods.GetTaskManagementMovementsToApprove("", DateTime.Now.Date.AddDays(-_logic.Parameters.AutomaticallyApproveTaskManagementMovementsAfterXDays));
-                        if ((dt10 != null) && (dt10.Rows.Count > 0))
+                        DataTable dtMovimentsToApprove = _logic.DbMethods.GetTaskManagementMovementsToApprove("", DateTime.Now.Date.AddDays(-_logic.Parameters.AutomaticallyApproveTaskManagementMovementsAfterXDays));
+                        if ((dtMovimentsToApprove != null) && (dtMovimentsToApprove.Rows.Count > 0))
                         {
-                            foreach (DataRow dr in dt10.Rows)
+                            foreach (DataRow dr in dtMovimentsToApprove.Rows)
                             {
                                 _logic.DbMethods.updateMovimentApproved(dr["idMoviments"].ToString(),true);
                             }
@@ -2017,7 +2015,7 @@ namespace time.track
                         lastEticadataLogin = DateTime.Now;
                         // Parsing makes the cycle fail with an exception when the response is not
                         // JSON. The parsed object is not used otherwise.
-                        var obj = JObject.Parse(response2.Content);
+                        var loginJson = JObject.Parse(response2.Content);
                         cookies = response2.Cookies;
 
                         //OPEN COMPANY
@@ -2030,7 +2028,7 @@ namespace time.track
                         }
                         request3.AddJsonBody(new { blnBlockCompanyOnLogin = "true", blnIsCompanySystemTest = "false", codEmpresa = EticadataCompany, codExercicio = EticadataExercise, codSeccao = EticadataSection });
                         IRestResponse response3 = client3.Execute(request3);
-                        var obj2 = JObject.Parse(response3.Content);
+                        var openCompanyJson = JObject.Parse(response3.Content);
                     }
 
                     //get tasks
@@ -2073,9 +2071,9 @@ namespace time.track
                                 CA_estado = dtLastestMoviment.Rows[0]["codeEticadata"].ToString()
                             });
                             IRestResponse response6 = client6.Execute(request6);
-                            var obj4 = JObject.Parse(response6.Content);
+                            var updateJson = JObject.Parse(response6.Content);
                             Shared.Log.Debug((UseCloud ? ClientId : "") + " body update: " + request6.Body.Value.ToString());
-                            Shared.Log.Debug((UseCloud ? ClientId : "") + " response update: " + obj4.ToString());
+                            Shared.Log.Debug((UseCloud ? ClientId : "") + " response update: " + updateJson.ToString());
                         }
 
                         // finalizar tarefa
@@ -2152,13 +2150,13 @@ namespace time.track
                                 request5.AddJsonBody(finalizarFolhaObra);
 
                                 IRestResponse response5 = client5.Execute(request5);
-                                var obj3 = JObject.Parse(response5.Content);
+                                var finishJson = JObject.Parse(response5.Content);
                                
 
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " body close: " + request5.Body.Value.ToString());
-                                Shared.Log.Debug((UseCloud ? ClientId : "") + " response close: " + obj3.ToString());
+                                Shared.Log.Debug((UseCloud ? ClientId : "") + " response close: " + finishJson.ToString());
 
-                                string strCheck = obj3.ToString();
+                                string strCheck = finishJson.ToString();
                                 // The task is marked as sent only when the serialized response
                                 // contains this exact text, which depends on JObject.ToString's
                                 // indented "key": value format.
@@ -2198,9 +2196,9 @@ namespace time.track
                                 CA_estado = tmRow["codeEticadata"].ToString()
                             });
                             IRestResponse response6 = client6.Execute(request6);
-                            var obj4 = JObject.Parse(response6.Content);
+                            var updateJson = JObject.Parse(response6.Content);
                             Shared.Log.Debug((UseCloud ? ClientId : "") + " body update 2: " + request6.Body.Value.ToString());
-                            Shared.Log.Debug((UseCloud ? ClientId : "") + " response update 2: " + obj4.ToString());
+                            Shared.Log.Debug((UseCloud ? ClientId : "") + " response update 2: " + updateJson.ToString());
                         }
                     }
                     lastEticadataUpdate = DateTime.Now; ;
@@ -2238,7 +2236,7 @@ namespace time.track
                         request2.AddJsonBody(new { login = EticadataLogin, password = EticadataPassword, language = EticadataLanguage, server = EticadataServer, system = EticadataSystem });
                         IRestResponse response2 = client2.Execute(request2);
                         lastEticadataLogin = DateTime.Now;
-                        var obj = JObject.Parse(response2.Content);
+                        var loginJson = JObject.Parse(response2.Content);
                         cookies = response2.Cookies;
 
                         //OPEN COMPANY
@@ -2251,7 +2249,7 @@ namespace time.track
                         }
                         request3.AddJsonBody(new { blnBlockCompanyOnLogin = "true", blnIsCompanySystemTest = "false", codEmpresa = EticadataCompany, codExercicio = EticadataExercise, codSeccao = EticadataSection });
                         IRestResponse response3 = client3.Execute(request3);
-                        var obj2 = JObject.Parse(response3.Content);
+                        var openCompanyJson = JObject.Parse(response3.Content);
                     }
 
                     // The task import runs at most every 30 minutes. The movement export below
@@ -2462,10 +2460,10 @@ namespace time.track
                                         strCampoObrigatorio = "",
                                     });
                                     IRestResponse response = client.Execute(request);
-                                    var obj = JObject.Parse(response.Content);
+                                    var responseJson = JObject.Parse(response.Content);
                                     
                                     Shared.Log.Debug((UseCloud ? ClientId : "") + " body update 2: " + request.Body.Value.ToString());
-                                    Shared.Log.Debug((UseCloud ? ClientId : "") + " response update 2: " + obj.ToString());
+                                    Shared.Log.Debug((UseCloud ? ClientId : "") + " response update 2: " + responseJson.ToString());
 
                                     // The start and stop are marked sent together only after the
                                     // request returns parseable JSON.
@@ -2508,7 +2506,7 @@ namespace time.track
                         request2.AddJsonBody(new { login = EticadataLogin, password = EticadataPassword, language = EticadataLanguage, server = EticadataServer, system = EticadataSystem });
                         IRestResponse response2 = client2.Execute(request2);
                         lastEticadataLogin = DateTime.Now;
-                        var obj = JObject.Parse(response2.Content);
+                        var loginJson = JObject.Parse(response2.Content);
                         cookies = response2.Cookies;
 
                         //OPEN COMPANY
@@ -2521,7 +2519,7 @@ namespace time.track
                         }
                         request3.AddJsonBody(new { blnBlockCompanyOnLogin = "true", blnIsCompanySystemTest = "false", codEmpresa = EticadataCompany, codExercicio = EticadataExercise, codSeccao = EticadataSection });
                         IRestResponse response3 = client3.Execute(request3);
-                        var obj2 = JObject.Parse(response3.Content);
+                        var openCompanyJson = JObject.Parse(response3.Content);
                     }
 
                     //get employees
