@@ -91,14 +91,14 @@ namespace time.track
                         // The "name" column holds the changed field's name, and that name selects
                         // the case below. A name with no matching case is logged, and its row is
                         // still deleted with the employee's other rows.
-                        string column_value = dtEmployeesDataChanged.Rows[i]["name"].ToString();
+                        string fieldName = dtEmployeesDataChanged.Rows[i]["name"].ToString();
                         string value = dtEmployeesDataChanged.Rows[i]["value"].ToString();
                         string oldValue = dtEmployeesDataChanged.Rows[i]["oldValue"].ToString();
 
                         // This debug line writes both the new and the old value of every change,
                         // including personal data.
-                        Log.Debug(string.Format("number: {0}, employeeName: {1}, name: {2}, value: {3}, oldValue: {4}", number, employeeName, column_value, value, oldValue));
-                        switch (column_value)
+                        Log.Debug(string.Format("number: {0}, employeeName: {1}, name: {2}, value: {3}, oldValue: {4}", number, employeeName, fieldName, value, oldValue));
+                        switch (fieldName)
                         {
                             case "address":
                                 {
@@ -115,10 +115,10 @@ namespace time.track
                                     // The changed value is a city id, and the city's name is what
                                     // gets sent. If no city matches, Location keeps whatever it
                                     // held before.
-                                    DataTable dtEmployee = _logic.DbMethods.getCitiesById(value);
-                                    if (dtEmployee != null && dtEmployee.Rows.Count > 0)
+                                    DataTable dtCity = _logic.DbMethods.getCitiesById(value);
+                                    if (dtCity != null && dtCity.Rows.Count > 0)
                                     {
-                                        Location = dtEmployee.Rows[0]["name"].ToString();
+                                        Location = dtCity.Rows[0]["name"].ToString();
                                     }
                                     break;
                                 }
@@ -245,10 +245,10 @@ namespace time.track
                                 }
                             case "identityTicketCity":
                                 {
-                                    DataTable dtEmployee = _logic.DbMethods.getCitiesById(value);
-                                    if (dtEmployee != null && dtEmployee.Rows.Count > 0)
+                                    DataTable dtCity = _logic.DbMethods.getCitiesById(value);
+                                    if (dtCity != null && dtCity.Rows.Count > 0)
                                     {
-                                        identityTicketCity = dtEmployee.Rows[0]["name"].ToString();
+                                        identityTicketCity = dtCity.Rows[0]["name"].ToString();
                                     }
                                     break;
                                 }
@@ -279,10 +279,10 @@ namespace time.track
                                         // The row holds a city id. If the lookup finds no city,
                                         // the id itself is sent as the location.
                                         Location = dtEmployeesDataChanged.Rows[i]["city"].ToString();
-                                        DataTable dtEmployee = _logic.DbMethods.getCitiesById(Location);
-                                        if (dtEmployee != null && dtEmployee.Rows.Count > 0)
+                                        DataTable dtCity = _logic.DbMethods.getCitiesById(Location);
+                                        if (dtCity != null && dtCity.Rows.Count > 0)
                                         {
-                                            Location = dtEmployee.Rows[0]["name"].ToString();
+                                            Location = dtCity.Rows[0]["name"].ToString();
                                         }
                                     }
                                     if (postalCode == "")
@@ -604,10 +604,10 @@ namespace time.track
             {
                 // The row's identityTicketCity holds a city id. If no city matches, PAuth1 is sent
                 // empty.
-                DataTable dtEmployee = _logic.DbMethods.getCitiesById(dtEmployeesDataChanged.Rows[i]["identityTicketCity"].ToString());
-                if (dtEmployee != null && dtEmployee.Rows.Count > 0)
+                DataTable dtCity = _logic.DbMethods.getCitiesById(dtEmployeesDataChanged.Rows[i]["identityTicketCity"].ToString());
+                if (dtCity != null && dtCity.Rows.Count > 0)
                 {
-                    identityTicketCity = dtEmployee.Rows[0]["name"].ToString();
+                    identityTicketCity = dtCity.Rows[0]["name"].ToString();
                 }
             }
             if (identityTicketDate == "")
