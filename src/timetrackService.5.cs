@@ -51,7 +51,7 @@ namespace time.track
                             {
                                 try
                                 {
-                                    DateTime dtLimitedDate = Convert.ToDateTime(DateTime.Now).AddDays(-1);
+                                    DateTime dtLimitedDate = DateTime.Now.AddDays(-1);
                                     dtLimitedDate = dtLimitedDate.AddDays(-30);
                                     dtLimitedDate = new DateTime(dtLimitedDate.Year, dtLimitedDate.Month, dtLimitedDate.Day, 0, 0, 0);
                                     DateTime dtLimitedDateTime = new DateTime(eval_date.Year, eval_date.Month, eval_date.Day, 23, 59, 59);
@@ -89,7 +89,7 @@ namespace time.track
                             {
                                 try
                                 {
-                                    DateTime dtLimitedDate = Convert.ToDateTime(DateTime.Now).AddDays(-1);
+                                    DateTime dtLimitedDate = DateTime.Now.AddDays(-1);
                                     dtLimitedDate = dtLimitedDate.AddDays(-30);
                                     dtLimitedDate = new DateTime(dtLimitedDate.Year, dtLimitedDate.Month, dtLimitedDate.Day, 0, 0, 0);
                                     DateTime dtLimitedDateTime = new DateTime(eval_date.Year, eval_date.Month, eval_date.Day, 23, 59, 59);
@@ -98,12 +98,12 @@ namespace time.track
 
                                     int properties = Convert.ToInt32(dtAlerts.Rows[i]["properties"]);
 
-                                    int iCountFaults = 0;
+                                    int iCountLates = 0;
                                     for (int k = dtWorkResume.Rows.Count - 1; k >= 0; k--)
                                     {
                                         if (Convert.ToBoolean(dtWorkResume.Rows[k]["late"]) == true)
                                         {
-                                            iCountFaults++;
+                                            iCountLates++;
                                         }
                                         else
                                         {
@@ -111,9 +111,9 @@ namespace time.track
                                         }
                                     }
 
-                                    if (iCountFaults >= properties)
+                                    if (iCountLates >= properties)
                                     {
-                                        needToSendEmails(dtAlerts.Rows[i], eval_date, "", properties.ToString(), "", iCountFaults.ToString(), "", false, false, "", true, "");
+                                        needToSendEmails(dtAlerts.Rows[i], eval_date, "", properties.ToString(), "", iCountLates.ToString(), "", false, false, "", true, "");
                                     }
                                 }
                                 catch (Exception ex)
@@ -171,10 +171,10 @@ namespace time.track
                                 string[] spliter = allProperties.Split(':');
                                 if (spliter.Length > 1)
                                 {
-                                    string[] tmp = spliter[0].Split('=');
-                                    if (tmp.Length > 1)
+                                    string[] timeParts = spliter[0].Split('=');
+                                    if (timeParts.Length > 1)
                                     {
-                                        time = Convert.ToInt32(tmp[1]);
+                                        time = Convert.ToInt32(timeParts[1]);
                                     }
                                     types = spliter[1];
                                 }
@@ -306,9 +306,9 @@ namespace time.track
                                     if (Convert.ToBoolean(dtWorkResume.Rows[t]["late"]) == true)
                                     {
                                         days++;
-                                        DateTime dtTmp = Convert.ToDateTime(dtWorkResume.Rows[t]["lateTime"]);
-                                        minutes += (dtTmp.Hour * 60);
-                                        minutes += dtTmp.Minute;
+                                        DateTime lateTime = Convert.ToDateTime(dtWorkResume.Rows[t]["lateTime"]);
+                                        minutes += (lateTime.Hour * 60);
+                                        minutes += lateTime.Minute;
                                     }
                                 }
                                 if (minutes > properties)
@@ -413,15 +413,15 @@ namespace time.track
                                     dtAlerts.Rows[i]["properties"].ToString().Contains("3") ||
                                     dtAlerts.Rows[i]["properties"].ToString().Contains("4"))
                                 {
-                                    DataTable dt = _logic.DbMethods.GetEmployeeSuperior(idEmployee);
-                                    if (dt != null && dt.Rows.Count > 0)
+                                    DataTable dtSuperiors = _logic.DbMethods.GetEmployeeSuperior(idEmployee);
+                                    if (dtSuperiors != null && dtSuperiors.Rows.Count > 0)
                                     {
-                                        for (int j = 0; j < dt.Rows.Count; j++)
+                                        for (int j = 0; j < dtSuperiors.Rows.Count; j++)
                                         {
-                                            DataTable dtEmployee = _logic.DbMethods.getEmployee(dt.Rows[j]["idEmployeesSuperior"].ToString(), false);
+                                            DataTable dtEmployee = _logic.DbMethods.getEmployee(dtSuperiors.Rows[j]["idEmployeesSuperior"].ToString(), false);
                                             if (dtEmployee != null && dtEmployee.Rows.Count > 0)
                                             {
-                                                _dtEmployeesReport.Rows.Add(new object[] { idEmployee, dt.Rows[j]["idEmployeesSuperior"].ToString(),
+                                                _dtEmployeesReport.Rows.Add(new object[] { idEmployee, dtSuperiors.Rows[j]["idEmployeesSuperior"].ToString(),
                                                 dtAlerts.Rows[i]["sendToEmployees"].ToString(),dtAlerts.Rows[i]["employeesSubjectTemplate"].ToString(),
                                                 dtAlerts.Rows[i]["employeesBodyTemplate"].ToString(), dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(),
                                                 dtAlerts.Rows[i]["sendToSuperior"].ToString(), dtAlerts.Rows[i]["superiorSubjectTemplate"].ToString(),
@@ -592,9 +592,9 @@ namespace time.track
                                         if (Convert.ToBoolean(dtWorkResume.Rows[t]["late"]) == true)
                                         {
                                             days++;
-                                            DateTime dtTmp = Convert.ToDateTime(dtWorkResume.Rows[t]["lateTime"]);
-                                            minutes += (dtTmp.Hour * 60);
-                                            minutes += dtTmp.Minute;
+                                            DateTime lateTime = Convert.ToDateTime(dtWorkResume.Rows[t]["lateTime"]);
+                                            minutes += (lateTime.Hour * 60);
+                                            minutes += lateTime.Minute;
                                         }
                                     }
                                     if (days > properties)
@@ -724,7 +724,7 @@ namespace time.track
                                 {
                                     if (!(eval_date.DayOfWeek.ToString().ToLower() == "saturday" || eval_date.DayOfWeek.ToString().ToLower() == "sunday" || _logic.Core.VerifyHolidays(eval_date, idEmployee, out bool _, out string _)))
                                     {
-                                        if (_logic.Core.HasEmployeeSchedule(idEmployee, eval_date, out DataTable dtSchedule, out bool _, out bool isent))
+                                        if (_logic.Core.HasEmployeeSchedule(idEmployee, eval_date, out DataTable dtSchedule, out bool _, out bool isValidTolerance))
                                         {
                                             if (dtSchedule != null && dtSchedule.Rows.Count > 0)
                                             {

@@ -166,10 +166,10 @@ namespace time.track
                                     // The stored month and day are moved into the current year
                                     // before comparing with today. A 29 February date falls on 28
                                     // February in a non-leap year.
-                                    DateTime lastPayment = Convert.ToDateTime(dtVisitor.Rows[0]["annuity"]);
-                                    lastPayment = lastPayment.AddYears(DateTime.Now.Year - lastPayment.Year).Date;
+                                    DateTime annuityDate = Convert.ToDateTime(dtVisitor.Rows[0]["annuity"]);
+                                    annuityDate = annuityDate.AddYears(DateTime.Now.Year - annuityDate.Year).Date;
 
-                                    if (lastPayment.Date == DateTime.Now.Date)
+                                    if (annuityDate.Date == DateTime.Now.Date)
                                     {
                                         needToSendEmailsVisitors(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "");
                                     }
@@ -186,10 +186,10 @@ namespace time.track
                                 DataTable dtVisitor = _logic.DbMethods.getVisitor(idVisitor);
                                 if (dtVisitor != null && dtVisitor.Rows.Count > 0)
                                 {
-                                    DateTime lastPayment = Convert.ToDateTime(dtVisitor.Rows[0]["dateBirth"]);
-                                    lastPayment = lastPayment.AddYears(DateTime.Now.Year - lastPayment.Year).Date;
+                                    DateTime birthDate = Convert.ToDateTime(dtVisitor.Rows[0]["dateBirth"]);
+                                    birthDate = birthDate.AddYears(DateTime.Now.Year - birthDate.Year).Date;
 
-                                    if (lastPayment.Date == DateTime.Now.Date)
+                                    if (birthDate.Date == DateTime.Now.Date)
                                     {
                                         needToSendEmailsVisitors(dtAlerts.Rows[i], DateTime.Now, "", "", "", "", "");
                                     }
@@ -510,11 +510,11 @@ namespace time.track
                             // ";;" or a trailing ";" are skipped.
                             string[] sentsms = drAlert["sendToSpecificSMS"].ToString().Split(';');
 
-                            foreach (string par in sentsms)
+                            foreach (string smsNumber in sentsms)
                             {
-                                if (par != "")
+                                if (smsNumber != "")
                                 {
-                                    _logic.DbMethods.AddAlertsSMS(drAlert["idEmployeesAlerts"].ToString(), par, emailBody, checkEmailSendOnDate);
+                                    _logic.DbMethods.AddAlertsSMS(drAlert["idEmployeesAlerts"].ToString(), smsNumber, emailBody, checkEmailSendOnDate);
                                 }
                             }
 
@@ -563,11 +563,11 @@ namespace time.track
                         {
                             string[] sentsms = drAlert["sendToSpecificSMS"].ToString().Split(';');
 
-                            foreach (string par in sentsms)
+                            foreach (string smsNumber in sentsms)
                             {
-                                if (par != "")
+                                if (smsNumber != "")
                                 {
-                                    _logic.DbMethods.AddAlertsSMS(drAlert["idEmployeesAlerts"].ToString(), par, emailBody, checkEmailSendOnDate);
+                                    _logic.DbMethods.AddAlertsSMS(drAlert["idEmployeesAlerts"].ToString(), smsNumber, emailBody, checkEmailSendOnDate);
                                 }
                             }
 
@@ -713,7 +713,7 @@ namespace time.track
 
                     vEnd = new DateTime(lastVerifyDate.Year, lastVerifyDate.Month, lastVerifyDate.Day, 23, 59, 59);
 
-                    double hours = 2;
+                    double hoursLimit = 2;
 
                     DataTable dtExtraHours = sap.getExtraHours(idEmployee, vStart, vEnd);
 
@@ -734,7 +734,7 @@ namespace time.track
                         // Extra hours are the sum of "quantity" over the day's rows and must
                         // exceed 2, so exactly 2 hours does not alert. A DBNull quantity throws
                         // and ends the whole run for the remaining employees.
-                        if (totalHours > hours)
+                        if (totalHours > hoursLimit)
                         {
                             processEmail(idEmployee, "ExtraHoursDay");
                         }
@@ -748,7 +748,7 @@ namespace time.track
 
                     // The monthly limit is 40 hours and the comparison is strict, for example 40.5
                     // alerts but 40 does not.
-                    hours = 40;
+                    hoursLimit = 40;
 
                     dtExtraHours = sap.getExtraHours(idEmployee, vStart, vEnd);
 
@@ -764,7 +764,7 @@ namespace time.track
 
                         }
 
-                        if (totalHours > hours)
+                        if (totalHours > hoursLimit)
                         {
                             processEmail(idEmployee, "ExtraHoursMonth");
                         }
@@ -778,7 +778,7 @@ namespace time.track
 
                     // The yearly limit is 200 hours, summed from 1 January to the end of
                     // yesterday.
-                    hours = 200;
+                    hoursLimit = 200;
 
                     dtExtraHours = sap.getExtraHours(idEmployee, vStart, vEnd);
 
@@ -794,7 +794,7 @@ namespace time.track
 
                         }
 
-                        if (totalHours > hours)
+                        if (totalHours > hoursLimit)
                         {
                             processEmail(idEmployee, "ExtraHoursYear");
                         }
