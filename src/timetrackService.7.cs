@@ -32,33 +32,33 @@ namespace time.track
 
                 Log.Debug($"Employee with ID: {idEmployee}, have an alert. Type of alert: {type} ");
                 DataTable dtemployees = _logic.DbMethods.getEmployee(idEmployee, true);
-                DataTable dt = _logic.DbMethods.GetEmployeeSuperior(idEmployee);
+                DataTable dtSuperiors = _logic.DbMethods.GetEmployeeSuperior(idEmployee);
 
-                if (dt != null && dt.Rows.Count > 0 && dtemployees != null && dtemployees.Rows.Count > 0)
+                if (dtSuperiors != null && dtSuperiors.Rows.Count > 0 && dtemployees != null && dtemployees.Rows.Count > 0)
                 {
                     string to = "";
 
-                    for (int i = 0; i < dt.Rows.Count; i++)
+                    for (int i = 0; i < dtSuperiors.Rows.Count; i++)
                     {
-                        DataTable dtSuperior = _logic.DbMethods.getEmployee(dt.Rows[i]["idEmployeesSuperior"].ToString(), true);
+                        DataTable dtSuperior = _logic.DbMethods.getEmployee(dtSuperiors.Rows[i]["idEmployeesSuperior"].ToString(), true);
 
                         if (dtSuperior != null && dtSuperior.Rows.Count > 0)
                         {
                             // The company address is used when it has at least 6 characters.
                             // Otherwise the personal address is used. A superior with neither is
                             // skipped.
-                            string personalMail = dtSuperior.Rows[0]["companyEmail"].ToString();
-                            if (personalMail == "" || personalMail.Length < 6)
+                            string email = dtSuperior.Rows[0]["companyEmail"].ToString();
+                            if (email == "" || email.Length < 6)
                             {
-                                personalMail = dtSuperior.Rows[0]["personalEmail"].ToString();
+                                email = dtSuperior.Rows[0]["personalEmail"].ToString();
                             }
-                            if (personalMail != "" && personalMail.Length >= 6)
+                            if (email != "" && email.Length >= 6)
                             {
                                 // Addresses are joined with ';' and leave a trailing ';'. If no
                                 // superior has a usable address, the mail is still sent with an
                                 // empty recipient.
-                                to = to + personalMail + ";";
-                                Log.Debug(((UseCloud ? ClientId: "") + " Send mail to: " + personalMail));
+                                to = to + email + ";";
+                                Log.Debug(((UseCloud ? ClientId: "") + " Send mail to: " + email));
                             }
                         }
                     }
@@ -711,13 +711,13 @@ namespace time.track
                                         }
                                         dtEndDay = dtEntryDay.AddDays(1).AddSeconds(-1);
 
-                                        DataTable dt = _logic.DbMethods.GetAllLastEmployeeMovimentsFrominterval(idEmployees, dtEntryDay, dtEndDay);
+                                        DataTable dtDayMoviments = _logic.DbMethods.GetAllLastEmployeeMovimentsFrominterval(idEmployees, dtEntryDay, dtEndDay);
                                         // A day is closed only when it has exactly three movements
                                         // and the last one is an entry of work, after break or
                                         // extra hours. Other counts are left untouched.
-                                        if (dt != null && dt.Rows.Count == 3)
+                                        if (dtDayMoviments != null && dtDayMoviments.Rows.Count == 3)
                                         {
-                                            var lastMove = dt.Rows[dt.Rows.Count - 1]["movimentType"].ToString();
+                                            var lastMove = dtDayMoviments.Rows[dtDayMoviments.Rows.Count - 1]["movimentType"].ToString();
                                             if (lastMove == logic.Oids.oidMovimentsTypeEntryWork ||
                                                 lastMove == logic.Oids.oidMovimentsTypeEntryAfterBreak ||
                                                 lastMove == logic.Oids.oidMovimentsTypeEntryExtraHours)
@@ -728,7 +728,7 @@ namespace time.track
                                                 // workday window starts, at the schedule's exit
                                                 // time.
                                                 DateTime exitHourDay = new DateTime(dtEntryDay.Year, dtEntryDay.Month, dtEntryDay.Day, exitHour.Hour, exitHour.Minute, exitHour.Second);
-                                                DateTime dtMove = Convert.ToDateTime(dt.Rows[dt.Rows.Count - 1]["date"]);
+                                                DateTime dtMove = Convert.ToDateTime(dtDayMoviments.Rows[dtDayMoviments.Rows.Count - 1]["date"]);
 
                                                 DateTime exitHourDayMarginNextDay = exitHourDay.AddHours(-1);
 
@@ -780,9 +780,9 @@ namespace time.track
         {
             try
             {
-                DateTime writeToFirstFunc = DateTime.Now;
-                writeToFirstFunc = writeToFirstFunc.AddDays(-daysBack);
-                DateTime startDate = writeToFirstFunc.Date;
+                DateTime firstDay = DateTime.Now;
+                firstDay = firstDay.AddDays(-daysBack);
+                DateTime startDate = firstDay.Date;
                 DateTime stopDate = DateTime.Now;
 
                 // recalc
@@ -895,13 +895,13 @@ namespace time.track
         /// </summary>
         public Hashtable LoadHashtableEmployeesTime()
         {
-            Hashtable list = new Hashtable();
+            Hashtable employeesByNumber = new Hashtable();
             DataTable dtAllEmployees = _logic.DbMethods.getAllEmployeesDetails(_logic.Parameters.UserAutentication.IdUser, false, false);
             try
             {
                 Log.Debug((UseCloud ? ClientId : "") + " dtAllEmployees: " + dtAllEmployees.Rows.Count);
                 if (dtAllEmployees == null)
-                    return list;
+                    return employeesByNumber;
 
                 foreach (DataRow dr in dtAllEmployees.Rows)
                 {
@@ -910,9 +910,9 @@ namespace time.track
                         string rh = dr["rhEmployeeNumber"].ToString();
                         if (rh != "")
                         {
-                            if (!list.ContainsKey(rh))
+                            if (!employeesByNumber.ContainsKey(rh))
                             {
-                                list.Add(rh, dr["idEmployees"].ToString());
+                                employeesByNumber.Add(rh, dr["idEmployees"].ToString());
                             }
                         }
                     }
@@ -929,7 +929,7 @@ namespace time.track
             }
 
             dtAllEmployees?.Dispose();
-            return list;
+            return employeesByNumber;
         }
 
         #endregion

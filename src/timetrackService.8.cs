@@ -102,8 +102,8 @@ namespace time.track
                 if (!device.Connected)
                 {
                     Shared.Log.Info("Device not connected, try to connect");
-                    bool result1 = device.ConnectEthernet();
-                    Shared.Log.Debug(((UseCloud) ? ClientId : "") + " result of the connect: " + result1);
+                    bool connectResult = device.ConnectEthernet();
+                    Shared.Log.Debug(((UseCloud) ? ClientId : "") + " result of the connect: " + connectResult);
                 }
 
                 if (device.Connected)
@@ -163,14 +163,14 @@ namespace time.track
                         // date cannot be read. In that case every device row after it is sent for
                         // insertion. Otherwise the last row of the result is taken as the latest
                         // stored punch.
-                        DateTime times = new DateTime(2000, 1, 1);
-                        DataTable deviceLastMovs = _logic.DbMethods.GetMovimentsFromDevice(device.IdDevice, false, false, times, times);
+                        DateTime cutoffDate = new DateTime(2000, 1, 1);
+                        DataTable deviceLastMovs = _logic.DbMethods.GetMovimentsFromDevice(device.IdDevice, false, false, cutoffDate, cutoffDate);
 
                         if (deviceLastMovs != null && deviceLastMovs.Rows.Count > 0)
                         {
                             try
                             {
-                                times = Convert.ToDateTime(deviceLastMovs.Rows[deviceLastMovs.Rows.Count - 1]["dwDate"]);
+                                cutoffDate = Convert.ToDateTime(deviceLastMovs.Rows[deviceLastMovs.Rows.Count - 1]["dwDate"]);
                             }
                             catch (Exception ex) {
                                 Shared.Log.Error(((UseCloud) ? ClientId : "") + " ", ex);
@@ -181,19 +181,19 @@ namespace time.track
                         // running ahead cannot move the cutoff past real punches. The cutoff then
                         // steps back TimeToCheckOnStart days, so recent punches are re-read and
                         // left to the duplicate guard.
-                        if(times > DateTime.Now)
+                        if(cutoffDate > DateTime.Now)
                         {
-                            times = DateTime.Now;
+                            cutoffDate = DateTime.Now;
                         }
 
-                        times = times.AddDays(-_logic.Parameters.TimeToCheckOnStart);
+                        cutoffDate = cutoffDate.AddDays(-_logic.Parameters.TimeToCheckOnStart);
 
                         int countRecord = 0;
                         // Set when a 100-row batch fails, so the device log is then kept.
                         bool batchFailed = false;
                         // The rows are compared again as DateTime below. This filter compares
                         // against the text that DateTimeToString produces.
-                        DataRow[] foundRows = deviceMovs.Select(string.Format("dwDate > '{0}'", Utils.DateTimeToString(times)));
+                        DataRow[] foundRows = deviceMovs.Select(string.Format("dwDate > '{0}'", Utils.DateTimeToString(cutoffDate)));
                         // SET DATEFORMAT ymd makes SQL Server read the date literals in the batch
                         // as year-month-day, whatever the session language. Every batch must start
                         // with it, which is why it is re-seeded after each flush.
@@ -201,7 +201,7 @@ namespace time.track
                         
                         foreach (DataRow row in foundRows)
                         {
-                            if (Convert.ToDateTime(row["dwDate"]) > times)
+                            if (Convert.ToDateTime(row["dwDate"]) > cutoffDate)
                             {
                                 Shared.Log.Debug(String.Format("dwEnrollNumber: {0}, dwVerifyMode: {1}, dwInOUTMode: {2}, dwWorkCode: {3}, dwDate: {4}, doorID: {5}, tnaEvent: {6}, eventType: {7} ",
                                     row["dwEnrollNumber"].ToString(),
@@ -265,7 +265,7 @@ namespace time.track
                         // From here on, deviceMovs holds this device's rows read back from the
                         // database, not the raw device log. Everything below works on stored rows.
                         // If the insert block throws, deviceMovs still holds the device data.
-                        deviceMovs = _logic.DbMethods.GetMovimentsFromDevice(device.IdDevice, true, false, times, times);
+                        deviceMovs = _logic.DbMethods.GetMovimentsFromDevice(device.IdDevice, true, false, cutoffDate, cutoffDate);
                     }
                     catch (Exception ex)
                     {
@@ -434,12 +434,12 @@ namespace time.track
         /// array gives an empty table with the same columns. On any error, null is returned instead
         /// of a table.
         /// </summary>
-        private DataTable ConvertDataRowToTable(DataRow[] _rows, DataTable orig)
+        private DataTable ConvertDataRowToTable(DataRow[] rows, DataTable orig)
         {
             try
             {
                 DataTable result = orig.Clone();
-                foreach (DataRow row in _rows)
+                foreach (DataRow row in rows)
                 {
                     result.ImportRow(row);
                 }
@@ -541,16 +541,16 @@ namespace time.track
                     return;
                 }
 
-                List<string> supervisorList = new List<string>();
+                List<string> emailList = new List<string>();
 
 
                 // One workbook is built per distinct sendToSpecificEmail value. Rows with an empty
                 // value form their own group, which gets a file but no e-mail.
                 for (int i = 0; i < _dtAccessReport.Rows.Count; i++)
                 {
-                    if (!supervisorList.Contains(_dtAccessReport.Rows[i]["sendToSpecificEmail"].ToString()))
+                    if (!emailList.Contains(_dtAccessReport.Rows[i]["sendToSpecificEmail"].ToString()))
                     {
-                        supervisorList.Add(_dtAccessReport.Rows[i]["sendToSpecificEmail"].ToString());
+                        emailList.Add(_dtAccessReport.Rows[i]["sendToSpecificEmail"].ToString());
                     }
                 }
 
@@ -572,7 +572,7 @@ namespace time.track
                 dt.Columns.Add("Hora", typeof(string));
                 dt.Columns.Add("Terminal", typeof(string));
 
-                for (int j = 0; j < supervisorList.Count; j++)
+                for (int j = 0; j < emailList.Count; j++)
                 {
                     try
                     {
@@ -588,7 +588,7 @@ namespace time.track
                     // EscapeSqlValue doubles quotes, which DataTable filter expressions also
                     // accept. The group always has at least one row because its key came from this
                     // table, so foundRows[0] below exists.
-                    DataRow[] foundRows = _dtAccessReport.Select(string.Format("sendToSpecificEmail = '{0}' ", EscapeSqlValue(supervisorList[j])));
+                    DataRow[] foundRows = _dtAccessReport.Select(string.Format("sendToSpecificEmail = '{0}' ", EscapeSqlValue(emailList[j])));
                     foreach (DataRow drOp in foundRows)
                     {
                         string[] nrs = drOp["report"].ToString().Split(new char[] { '|' });
@@ -637,7 +637,7 @@ namespace time.track
 
                    
                     //Add an alert to send by email
-                    string emailTo = supervisorList[j];
+                    string emailTo = emailList[j];
                     if (emailTo != "")
                     {
                         _logic.DbMethods.AddAlertsEmail(foundRows[0]["idEmployeesAlerts"].ToString(), emailTo, subject, body, fileNamePath, false, false);
