@@ -95,22 +95,21 @@ namespace time.track
                         // (0x12345678) becomes 0x78563412, which is 2018915346. A card number that
                         // is not a valid long makes long.Parse throw, so the whole export returns
                         // false.
-                        if(employeeCardNumber.ToString()!="" && this.ConvertCardRenova == true)
+                        if(employeeCardNumber!="" && this.ConvertCardRenova == true)
                         {
                             long number = long.Parse(employeeCardNumber);
-                            string str = number.ToString("x");
-                            string str2 = str;
-                            string str3 = "";
-                            while (str2.Length > 0)
+                            string hex = number.ToString("x");
+                            string reversedHex = "";
+                            while (hex.Length > 0)
                             {
                                 // An odd leading hex digit is padded to a full byte, so 0x123 is
                                 // read as 01 23 and becomes 0x2301 (8961).
-                                if(str2.Length==1)
-                                    str2 = "0"+str2;                                
-                                str3 += str2.Substring(str2.Length - 2, 2);
-                                str2 = str2.Substring(0, str2.Length - 2);
+                                if(hex.Length==1)
+                                    hex = "0"+hex;                                
+                                reversedHex += hex.Substring(hex.Length - 2, 2);
+                                hex = hex.Substring(0, hex.Length - 2);
                             }
-                            employeeCardNumber = long.Parse(str3,NumberStyles.HexNumber).ToString();
+                            employeeCardNumber = long.Parse(reversedHex,NumberStyles.HexNumber).ToString();
                         }
                         // Numbers are left-padded with zeros to 12 digits. Longer numbers are kept
                         // whole.
@@ -149,7 +148,7 @@ namespace time.track
         {
             // These are passed by ref into the schedule and holiday checks, so their values carry
             // over between vacation rows and between employees.
-            bool saturdayWork = false, holidayFlag = false;
+            bool isValidTolerance = false, isHolidayTolerance = false;
             string holidayName = null;
             try
             {
@@ -168,29 +167,29 @@ namespace time.track
 
                 // Whole-day window. With daysBack 1 it runs from yesterday 00:00:00 to 23:59:59.
                 DateTime dtNow = DateTime.Now.AddDays(-daysBack);
-                DateTime dateEnd = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0);
-                DateTime dateEndTemp = dateEnd.AddDays(daysBack).AddSeconds(-1);
+                DateTime dateBegin = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0);
+                DateTime dateEndTemp = dateBegin.AddDays(daysBack).AddSeconds(-1);
                 for (int i = 0; i < dtEmployees.Rows.Count; i++)
                 {
                     // Meal flag. It is reset for each employee and then recomputed for every row.
                     int alim = 0;
                     string idEmployee = dtEmployees.Rows[i]["idEmployees"].ToString();
-                    DataTable dtAuxAux = this._logic.DbMethods.GetEmployeeDatePeriodExtraHours(idEmployee, dateEnd, dateEndTemp).Tables[0];
+                    DataTable dtExtraHours = this._logic.DbMethods.GetEmployeeDatePeriodExtraHours(idEmployee, dateBegin, dateEndTemp).Tables[0];
                     DataTable dt;
 
                     #region Extra hours
-                    if (dtAuxAux != null && dtAuxAux.Rows.Count > 0)
+                    if (dtExtraHours != null && dtExtraHours.Rows.Count > 0)
                     {
-                        for (int j = 0; j < dtAuxAux.Rows.Count; j++)
+                        for (int j = 0; j < dtExtraHours.Rows.Count; j++)
                         {
                             // Rows without an rhEmployeeNumber are left out of the export.
-                            if (dtAuxAux.Rows[j]["rhEmployeeNumber"].ToString().Trim() == string.Empty) continue;
+                            if (dtExtraHours.Rows[j]["rhEmployeeNumber"].ToString().Trim() == string.Empty) continue;
                             dtAux.Rows.Add();
                             dtAux.Rows[dtAux.Rows.Count - 1]["HorasFaltas"] = "H";
-                            dtAux.Rows[dtAux.Rows.Count - 1]["Funcionario"] = dtAuxAux.Rows[j]["rhEmployeeNumber"];
-                            dtAux.Rows[dtAux.Rows.Count - 1]["Data"] = dtAuxAux.Rows[j]["date"];
-                            dtAux.Rows[dtAux.Rows.Count - 1]["Codigo"] = dtAuxAux.Rows[j]["code"];
-                            dtAux.Rows[dtAux.Rows.Count - 1]["Duracao"] = dtAuxAux.Rows[j]["quantity"].ToString();
+                            dtAux.Rows[dtAux.Rows.Count - 1]["Funcionario"] = dtExtraHours.Rows[j]["rhEmployeeNumber"];
+                            dtAux.Rows[dtAux.Rows.Count - 1]["Data"] = dtExtraHours.Rows[j]["date"];
+                            dtAux.Rows[dtAux.Rows.Count - 1]["Codigo"] = dtExtraHours.Rows[j]["code"];
+                            dtAux.Rows[dtAux.Rows.Count - 1]["Duracao"] = dtExtraHours.Rows[j]["quantity"].ToString();
                             dtAux.Rows[dtAux.Rows.Count - 1]["Horas"] = "1";
                             dtAux.Rows[dtAux.Rows.Count - 1]["Subs.Alimentacao"] = "0";
                             dtAux.Rows[dtAux.Rows.Count - 1]["Subs.Turno"] = "0";
@@ -201,7 +200,7 @@ namespace time.track
 
                     #endregion
                     #region Absences all
-                    dt = this._logic.DbMethods.GetEmployeeDatePeriodAbsencesAll(idEmployee, dateEnd, dateEndTemp,true);
+                    dt = this._logic.DbMethods.GetEmployeeDatePeriodAbsencesAll(idEmployee, dateBegin, dateEndTemp,true);
                     if (dt != null && dt.Rows.Count>0)
                     {
                         if (dt != null && dt.Rows.Count > 0)
@@ -241,7 +240,7 @@ namespace time.track
                     #region Absences Vacations dias uteis
                     //FALTAS VACÕES e vai dias a dias e so calcula para dias uteis
 
-                    dt = this._logic.DbMethods.getEmployeeVacationsByPeriodToPrimavera(idEmployee, dateEnd, dateEndTemp);
+                    dt = this._logic.DbMethods.getEmployeeVacationsByPeriodToPrimavera(idEmployee, dateBegin, dateEndTemp);
                     if (dt != null && dt.Rows.Count > 0)
                     {
                         for (int j = 0; j < dt.Rows.Count; j++)
@@ -249,19 +248,19 @@ namespace time.track
                             if (dt.Rows[j]["rhEmployeeNumber"].ToString().Trim() == string.Empty) continue;
 
                             // Each vacation row yields at most one line, dated at its startDate.
-                            DateTime dt1 = Convert.ToDateTime(dt.Rows[j]["startDate"]);
+                            DateTime startDate = Convert.ToDateTime(dt.Rows[j]["startDate"]);
                             double numberDays = Convert.ToDouble(dt.Rows[j]["numberDays"]);
-                            DataTable dt2 = new DataTable();
-                            bool bTemp = false;
+                            DataTable dtSchedule = new DataTable();
+                            bool isTolerance = false;
                             // The date is skipped if the employee has no schedule on that day.
-                            // When a schedule exists, dt2 is filled and its first row supplies
+                            // When a schedule exists, dtSchedule is filled and its first row supplies
                             // minWorkHours below.
-                            if (!this._logic.Core.HasEmployeeSchedule(idEmployee, dt1, out dt2, out bTemp, out saturdayWork))
+                            if (!this._logic.Core.HasEmployeeSchedule(idEmployee, startDate, out dtSchedule, out isTolerance, out isValidTolerance))
                                 continue;
-                            if (this._logic.Core.VerifyHolidays(dt1, idEmployee, out holidayFlag, out holidayName))
+                            if (this._logic.Core.VerifyHolidays(startDate, idEmployee, out isHolidayTolerance, out holidayName))
                                 continue;
                             // Weekends are skipped by comparing the English DayOfWeek name.
-                            if (dt1.DayOfWeek.ToString().Equals("Saturday") || dt1.DayOfWeek.ToString().Equals("Sunday"))
+                            if (startDate.DayOfWeek.ToString().Equals("Saturday") || startDate.DayOfWeek.ToString().Equals("Sunday"))
                                 continue;
 
                             dtAux.Rows.Add();
@@ -270,12 +269,12 @@ namespace time.track
                             dtAux.Rows[dtAux.Rows.Count - 1]["Funcionario"] = dt.Rows[j]["rhEmployeeNumber"];
                             // Written with the current culture's default format, time part
                             // included.
-                            dtAux.Rows[dtAux.Rows.Count - 1]["Data"] = dt1.ToString();
+                            dtAux.Rows[dtAux.Rows.Count - 1]["Data"] = startDate.ToString();
                             dtAux.Rows[dtAux.Rows.Count - 1]["Codigo"] = "F50";
                             // The duration is the schedule's minimum work time read as hours. For
                             // example, 08:00 gives 8, or 4 when numberDays is below 1, meaning a
                             // half day.
-                            DateTime dtMinHours = Convert.ToDateTime(dt2.Rows[0]["minWorkHours"]);
+                            DateTime dtMinHours = Convert.ToDateTime(dtSchedule.Rows[0]["minWorkHours"]);
                             TimeSpan ts = new TimeSpan(dtMinHours.Hour, dtMinHours.Minute, dtMinHours.Second);
                             double totalHours;
                             totalHours = ts.TotalHours;
@@ -334,14 +333,13 @@ namespace time.track
                                    .Replace("HH", dt.ToString("HH")).Replace("mm", dt.ToString("mm")).Replace("ss", dt.ToString("ss"));
 
                 
-                // This list holds idEmployees values.
-                List<string> employeesNumbers = new List<string>();
+                List<string> employeesIds = new List<string>();
                 foreach(DataRow dr in dtEmployees.Rows)
                 {
-                    employeesNumbers.Add(dr["idEmployees"].ToString());
+                    employeesIds.Add(dr["idEmployees"].ToString());
                 }
                 
-                DataTable dtMoviments = this._logic.DbMethods.GetMovimentsFromIntervalByCreatedAt(employeesNumbers, startDate, endDate);
+                DataTable dtMoviments = this._logic.DbMethods.GetMovimentsFromIntervalByCreatedAt(employeesIds, startDate, endDate);
                 // When the query returns null, no file is created.
                 if (dtMoviments == null) return false;
 
@@ -362,9 +360,9 @@ namespace time.track
                     // becomes 'A' and '0' becomes '@'. An empty deviceNumber throws and the method
                     // returns false.
                     char ch = dtMoviments.Rows[i]["deviceNumber"].ToString()[0];
-                    int x = Convert.ToInt32(ch);
-                    x = x + 16;
-                    ch = Convert.ToChar(x);
+                    int charCode = Convert.ToInt32(ch);
+                    charCode = charCode + 16;
+                    ch = Convert.ToChar(charCode);
                     sb.Append(ch);
                     sb.Append("0");
 

@@ -45,7 +45,7 @@ namespace time.track.logic
         /// The movements created from startDate to endDate of the given employees (idEmployees), with the
         /// employee's number, the device's number (0 without a device) and the movement type.
         /// </summary>
-        public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesNumbers, DateTime startDate, DateTime endDate)
+        public DataTable GetMovimentsFromIntervalByCreatedAt(List<string> employeesIds, DateTime startDate, DateTime endDate)
         {
             DataTable dt = Query(@"SELECT m.idMoviments, m.idEmployees, e.number, m.date, m.idMovimentsType AS movimentType, COALESCE(d.number, 0) AS deviceNumber
                 FROM Moviments m
@@ -53,7 +53,7 @@ namespace time.track.logic
                 LEFT JOIN Devices d ON d.idDevices = m.idDevices
                 WHERE m.createdAt >= @startDate AND m.createdAt <= @endDate ORDER BY m.date, e.number",
                 P("@startDate", startDate), P("@endDate", endDate));
-            HashSet<string> employees = new HashSet<string>(employeesNumbers);
+            HashSet<string> employees = new HashSet<string>(employeesIds);
             for (int i = dt.Rows.Count - 1; i >= 0; i--)
             {
                 if (!employees.Contains(dt.Rows[i]["idEmployees"].ToString()))
