@@ -70,8 +70,8 @@ namespace Reporting
                 for (DateTime day = startDate.Date; day <= endDate.Date; day = day.AddDays(1))
                 {
                     DataTable dtSchedule;
-                    bool flag;
-                    logic.Core.HasEmployeeSchedule(idEmployee, day, out dtSchedule, out flag, out flag);
+                    bool isTolerance;
+                    logic.Core.HasEmployeeSchedule(idEmployee, day, out dtSchedule, out isTolerance, out isTolerance);
                     DateTime startOfDay = dtSchedule.Rows.Count > 0 ? (DateTime)dtSchedule.Rows[0]["startOfDay"] : day;
                     DateTime endOfDay = startOfDay.AddDays(1).AddSeconds(-1);
                     DataTable dtMovs = logic.DbMethods.GetAllLastEmployeeMovimentsFrominterval(idEmployee, startOfDay, endOfDay);

@@ -170,10 +170,10 @@ namespace time.track.logic
         {
             DateTime now = DateTime.Now;
             DataTable dtSchedule;
-            bool flag;
+            bool isTolerance;
             string description;
             int days;
-            if (!HasEmployeeSchedule(idEmployee, now.Date, out dtSchedule, out flag, out flag) || VerifyHolidays(now, idEmployee, out flag, out description)
+            if (!HasEmployeeSchedule(idEmployee, now.Date, out dtSchedule, out isTolerance, out isTolerance) || VerifyHolidays(now, idEmployee, out isTolerance, out description)
                 || isEmployeeOnVacations(idEmployee, now, out days))
             {
                 return;
@@ -378,11 +378,11 @@ namespace time.track.logic
         private void CalcDay(string idEmployee, DateTime day)
         {
             DataTable dtSchedule;
-            bool flag;
+            bool isTolerance;
             string description;
             int days;
-            bool hasSchedule = HasEmployeeSchedule(idEmployee, day, out dtSchedule, out flag, out flag);
-            bool isHoliday = VerifyHolidays(day, idEmployee, out flag, out description);
+            bool hasSchedule = HasEmployeeSchedule(idEmployee, day, out dtSchedule, out isTolerance, out isTolerance);
+            bool isHoliday = VerifyHolidays(day, idEmployee, out isTolerance, out description);
             bool isOnVacations = isEmployeeOnVacations(idEmployee, day, out days);
             DataRow schedule = dtSchedule.Rows.Count > 0 ? dtSchedule.Rows[0] : null;
             DateTime startOfDay = schedule != null ? (DateTime)schedule["startOfDay"] : day.Date;
@@ -454,9 +454,9 @@ namespace time.track.logic
         private void ClassifyDay(string idEmployee, DateTime day)
         {
             DataTable dtSchedule;
-            bool flag;
+            bool isTolerance;
             string description;
-            bool worked = HasEmployeeSchedule(idEmployee, day, out dtSchedule, out flag, out flag) && !VerifyHolidays(day, idEmployee, out flag, out description);
+            bool worked = HasEmployeeSchedule(idEmployee, day, out dtSchedule, out isTolerance, out isTolerance) && !VerifyHolidays(day, idEmployee, out isTolerance, out description);
             DateTime startOfDay = dtSchedule.Rows.Count > 0 ? (DateTime)dtSchedule.Rows[0]["startOfDay"] : day.Date;
             int exitPosition = worked ? 2 * _logic.DbMethods.getSchedulesBreaks(dtSchedule.Rows[0]["idSchedules"].ToString()).Rows.Count + 1 : -1;
 
@@ -505,8 +505,8 @@ namespace time.track.logic
         private DateTime WorkdayOf(string idEmployee, DateTime date)
         {
             DataTable dtSchedule;
-            bool flag;
-            HasEmployeeSchedule(idEmployee, date.Date, out dtSchedule, out flag, out flag);
+            bool isTolerance;
+            HasEmployeeSchedule(idEmployee, date.Date, out dtSchedule, out isTolerance, out isTolerance);
             DateTime startOfDay = dtSchedule.Rows.Count > 0 ? (DateTime)dtSchedule.Rows[0]["startOfDay"] : date.Date;
             if (date < startOfDay)
             {

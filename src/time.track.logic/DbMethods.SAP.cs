@@ -129,7 +129,6 @@ namespace time.track.logic
         /// </summary>
         public string AddOrUpdateSAPSchedule(string code, string name, string weekDays, TimeSpan entryHour, TimeSpan exitHour, TimeSpan? breakExit, TimeSpan? breakEntry)
         {
-            DateTime zero = new DateTime(2001, 1, 1);
             string idSchedules = SaveSAPRow("Schedules", "idSchedules", 1, P("@code", code), P("@name", name));
             Execute("DELETE FROM SchedulesLines WHERE idSchedules = @idSchedules; DELETE FROM SchedulesBreaks WHERE idSchedules = @idSchedules", P("@idSchedules", idSchedules));
             TimeSpan minWorkHours = exitHour - entryHour + (exitHour > entryHour ? TimeSpan.Zero : TimeSpan.FromDays(1));
@@ -137,14 +136,14 @@ namespace time.track.logic
             {
                 minWorkHours -= breakEntry.Value - breakExit.Value;
                 Execute("INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, exitHour, entryHour) VALUES (@idSchedulesBreaks, @idSchedules, @exitHour, @entryHour)",
-                    P("@idSchedulesBreaks", Guid.NewGuid().ToString()), P("@idSchedules", idSchedules), P("@exitHour", zero + breakExit.Value), P("@entryHour", zero + breakEntry.Value));
+                    P("@idSchedulesBreaks", Guid.NewGuid().ToString()), P("@idSchedules", idSchedules), P("@exitHour", DurationBase + breakExit.Value), P("@entryHour", DurationBase + breakEntry.Value));
             }
             foreach (char weekDay in weekDays.Where(char.IsDigit).Distinct())
             {
                 Execute(@"INSERT INTO SchedulesLines (idSchedulesLines, idSchedules, weekDay, entryHour, exitHour, minWorkHours)
                     VALUES (@idSchedulesLines, @idSchedules, @weekDay, @entryHour, @exitHour, @minWorkHours)",
                     P("@idSchedulesLines", Guid.NewGuid().ToString()), P("@idSchedules", idSchedules), P("@weekDay", weekDay - '0'),
-                    P("@entryHour", zero + entryHour), P("@exitHour", zero + exitHour), P("@minWorkHours", zero + minWorkHours));
+                    P("@entryHour", DurationBase + entryHour), P("@exitHour", DurationBase + exitHour), P("@minWorkHours", DurationBase + minWorkHours));
             }
             return idSchedules;
         }
