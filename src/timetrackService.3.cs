@@ -1596,8 +1596,8 @@ namespace time.track
                 //BEGIN SEND SMS
                 try
                 {
-                    DataTable dt5 = _logic.DbMethods.GetSMSToSend();
-                    if (dt5 != null && dt5.Rows.Count > 0)
+                    DataTable dtSMS = _logic.DbMethods.GetSMSToSend();
+                    if (dtSMS != null && dtSMS.Rows.Count > 0)
                     {
                         Licence licence = new Licence();
                         time.track.logic.Version Ver = licence.GetLicenceInfo("Service");
@@ -1616,7 +1616,7 @@ namespace time.track
                             Shared.Log.Debug((UseCloud ? ClientId : "") + " numberOfSMS CLOUD available: " + licence.NumberSMSCloud);
                         }
 
-                        for (int j = 0; j < dt5.Rows.Count; j++)
+                        for (int j = 0; j < dtSMS.Rows.Count; j++)
                         {
                             bool sendNow = false;
                             // The sent count is read again for each message, so the limit accounts
@@ -1626,12 +1626,12 @@ namespace time.track
                             if (numberOfMessageSended >= licence.NumberSms)
                             {
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " No SMS from licence available");
-                                _logic.DbMethods.DeleteAlertsSMS(dt5.Rows[j]["idAlertsSMS"].ToString());
+                                _logic.DbMethods.DeleteAlertsSMS(dtSMS.Rows[j]["idAlertsSMS"].ToString());
                             }
                             else if (UseCloud && numberOfMessageSended >= licence.NumberSMSCloud)
                             {
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " No SMS from CLOUD available");
-                                _logic.DbMethods.DeleteAlertsSMS(dt5.Rows[j]["idAlertsSMS"].ToString());
+                                _logic.DbMethods.DeleteAlertsSMS(dtSMS.Rows[j]["idAlertsSMS"].ToString());
                             }
                             else
                             {
@@ -1643,18 +1643,18 @@ namespace time.track
                                 {
                                     try
                                     {
-                                        if (dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeAccessOnUnauthorizedDoors ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeVisitorRegister ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateLate ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeNetworkFailure ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeTemperature ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateWhenMovementsOutsideSchedule ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateWhenMissingMovementsOnSchedule ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsEnding ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypePackageHoursAvailable ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeReportsAvailaible ||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsNotFilled||
-                                        dt5.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeInfoOfSchedule)
+                                        if (dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeAccessOnUnauthorizedDoors ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeVisitorRegister ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateLate ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeNetworkFailure ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeTemperature ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateWhenMovementsOutsideSchedule ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeImmediateWhenMissingMovementsOnSchedule ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsEnding ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypePackageHoursAvailable ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeReportsAvailaible ||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeDocumentsNotFilled||
+                                        dtSMS.Rows[j]["idAlertType"].ToString() == Oids.oidAlertsTypeInfoOfSchedule)
                                         {
                                             sendNow = true;
                                         }
@@ -1671,13 +1671,13 @@ namespace time.track
                                     // A failed send leaves the SMS unmarked, so it is tried again
                                     // next cycle. A successful send is recorded on _licence, the
                                     // service field, not on the local licence.
-                                    if (Utils.SendSMS(dt5.Rows[j]["numberToSend"].ToString(), dt5.Rows[j]["messageToSend"].ToString(), ClientSMS, ref responseCode))
+                                    if (Utils.SendSMS(dtSMS.Rows[j]["numberToSend"].ToString(), dtSMS.Rows[j]["messageToSend"].ToString(), ClientSMS, ref responseCode))
                                     {
                                         _licence.AddMessage("time Alert SMS",
-                                                            dt5.Rows[j]["numberToSend"].ToString(),
-                                                            dt5.Rows[j]["messageToSend"].ToString(),
+                                                            dtSMS.Rows[j]["numberToSend"].ToString(),
+                                                            dtSMS.Rows[j]["messageToSend"].ToString(),
                                                             ClientSMS);
-                                        _logic.DbMethods.UpdateAlertsSMS(dt5.Rows[j]["idAlertsSMS"].ToString(), DateTime.Now, responseCode);
+                                        _logic.DbMethods.UpdateAlertsSMS(dtSMS.Rows[j]["idAlertsSMS"].ToString(), DateTime.Now, responseCode);
                                     }
                                 }
                             }
@@ -1685,36 +1685,36 @@ namespace time.track
                     }
 
                     //6.4.270+ confirmar que o sms foi enviado
-                    dt5 = _logic.DbMethods.GetManualSMSPendingConfirmation();
-                    if ((dt5 != null) && (dt5.Rows.Count > 0))
+                    dtSMS = _logic.DbMethods.GetManualSMSPendingConfirmation();
+                    if ((dtSMS != null) && (dtSMS.Rows.Count > 0))
                     {
-                        for (int j = 0; j < dt5.Rows.Count; j++)
+                        for (int j = 0; j < dtSMS.Rows.Count; j++)
                         {
-                            Utils.messageOut mess = Utils.GetMessageOut(Convert.ToInt32(dt5.Rows[j]["id"]));
+                            Utils.messageOut mess = Utils.GetMessageOut(Convert.ToInt32(dtSMS.Rows[j]["id"]));
                             // dateSend is nullable. A null value means the gateway has not
                             // confirmed yet, and the row stays pending until a later cycle.
                             if (mess.dateSend != null)
                             {
-                                _logic.DbMethods.UpdateManualSMSConfirmation(dt5.Rows[j]["idManualSMS"].ToString(), mess.dateSend.Value);
+                                _logic.DbMethods.UpdateManualSMSConfirmation(dtSMS.Rows[j]["idManualSMS"].ToString(), mess.dateSend.Value);
                             }
                         }
                     }
 
-                    dt5 = _logic.DbMethods.GetAlertsSMSPendingConfirmation();
-                    if ((dt5 != null) && (dt5.Rows.Count > 0))
+                    dtSMS = _logic.DbMethods.GetAlertsSMSPendingConfirmation();
+                    if ((dtSMS != null) && (dtSMS.Rows.Count > 0))
                     {
-                        for (int j = 0; j < dt5.Rows.Count; j++)
+                        for (int j = 0; j < dtSMS.Rows.Count; j++)
                         {
-                            Utils.messageOut mess = Utils.GetMessageOut(Convert.ToInt32(dt5.Rows[j]["id"]));
+                            Utils.messageOut mess = Utils.GetMessageOut(Convert.ToInt32(dtSMS.Rows[j]["id"]));
                             if (mess.dateSend != null)
                             {
-                                _logic.DbMethods.UpdateAlertsSMSConfirmation(dt5.Rows[j]["idAlertsSMS"].ToString(), mess.dateSend.Value);
+                                _logic.DbMethods.UpdateAlertsSMSConfirmation(dtSMS.Rows[j]["idAlertsSMS"].ToString(), mess.dateSend.Value);
                             }
                         }
                     }
 
-                    dt5 = _logic.DbMethods.GetManualSMSToSend();
-                    if (dt5 != null && dt5.Rows.Count > 0)
+                    dtSMS = _logic.DbMethods.GetManualSMSToSend();
+                    if (dtSMS != null && dtSMS.Rows.Count > 0)
                     {
                         Licence licence = new Licence();
                         time.track.logic.Version Ver = licence.GetLicenceInfo("Service");
@@ -1733,34 +1733,34 @@ namespace time.track
 
                         // Manual SMS are not held back by the 08:00 rule. They follow only the
                         // quota checks.
-                        for (int j = 0; j < dt5.Rows.Count; j++)
+                        for (int j = 0; j < dtSMS.Rows.Count; j++)
                         {
                             //6.4.260++ Verificar se o cliente tem SMS disponiveis
                             int numberOfMessageSended = _logic.DbMethods.GetTotalOfSMSSended();
                             if (numberOfMessageSended >= licence.NumberSms)
                             {
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " No SMS from licence available");
-                                _logic.DbMethods.DeleteManualSMS(dt5.Rows[j]["idManualSMS"].ToString());
+                                _logic.DbMethods.DeleteManualSMS(dtSMS.Rows[j]["idManualSMS"].ToString());
                             }
                             else if (UseCloud && numberOfMessageSended >= licence.NumberSMSCloud)
                             {
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " No SMS from CLOUD available");
-                                _logic.DbMethods.DeleteManualSMS(dt5.Rows[j]["idManualSMS"].ToString());
+                                _logic.DbMethods.DeleteManualSMS(dtSMS.Rows[j]["idManualSMS"].ToString());
                             }
                             else
                             {
 
                                 Shared.Log.Debug((UseCloud ? ClientId : "") + " Send manual SMS");
                                 int responseCode = 0;
-                                if (Utils.SendSMS(dt5.Rows[j]["number"].ToString(), dt5.Rows[j]["message"].ToString(), ClientSMS, ref responseCode))
+                                if (Utils.SendSMS(dtSMS.Rows[j]["number"].ToString(), dtSMS.Rows[j]["message"].ToString(), ClientSMS, ref responseCode))
                                 {
                                     _licence.AddMessage("time Manual SMS",
-                                                        dt5.Rows[j]["number"].ToString(),
-                                                        dt5.Rows[j]["message"].ToString(),
+                                                        dtSMS.Rows[j]["number"].ToString(),
+                                                        dtSMS.Rows[j]["message"].ToString(),
                                                         ClientSMS);
 
                                     //6.4.280++
-                                    _logic.DbMethods.UpdateManualSMS(dt5.Rows[j]["idManualSMS"].ToString(), DateTime.Now, responseCode);
+                                    _logic.DbMethods.UpdateManualSMS(dtSMS.Rows[j]["idManualSMS"].ToString(), DateTime.Now, responseCode);
                                 }
                             }
                         }
@@ -2281,14 +2281,14 @@ namespace time.track
 
                         for (int i = 0; i < tasks.Count; i++)
                         {
-                            dynamic obj = JObject.Parse(tasks[i].ToString());
-                            string strCodSeccao = obj["strCodSeccao"];
-                            string strCodExercicio = obj["strCodExercicio"];
-                            string strAbrevTpDoc = obj["strAbrevTpDoc"];
-                            string intNumero = obj["intNumero"];
-                            string strDescricao = obj["strDescricao"];
-                            string strDescricaoDet = obj["strDescricaoDet"];
-                            string strNumDescricaoObra = obj["strNumDescricaoObra"];
+                            dynamic task = JObject.Parse(tasks[i].ToString());
+                            string strCodSeccao = task["strCodSeccao"];
+                            string strCodExercicio = task["strCodExercicio"];
+                            string strAbrevTpDoc = task["strAbrevTpDoc"];
+                            string intNumero = task["intNumero"];
+                            string strDescricao = task["strDescricao"];
+                            string strDescricaoDet = task["strDescricaoDet"];
+                            string strNumDescricaoObra = task["strNumDescricaoObra"];
 
                             Shared.Log.Debug("strNumDescricaoObra " + strNumDescricaoObra + " ");
                             // The numbered work description replaces the plain description when it
@@ -2303,7 +2303,7 @@ namespace time.track
                             strDescricao = strDescricao.Replace("'", "");
                             strDescricaoDet = strDescricaoDet.Replace("'", "");
 
-                            string intEmployeeRespNumber = obj["intWorkDirector"];
+                            string intEmployeeRespNumber = task["intWorkDirector"];
                             string idEticadataEmployee = "";
                             int intEmployeeRespNumberInt;
                             if (Int32.TryParse(intEmployeeRespNumber, out intEmployeeRespNumberInt))
@@ -2365,11 +2365,11 @@ namespace time.track
                             //ADICIONAR TAREFAS MULTI CODE
                             if (idTaskManagement != "-1")
                             {
-                                for (int j = 0; j < obj["GopProjectosLines"].Count; j++)
+                                for (int j = 0; j < task["GopProjectosLines"].Count; j++)
                                 {
-                                    string intNumLinha = obj["GopProjectosLines"][j]["intNumLinha"].Value.ToString();
-                                    string strItem = obj["GopProjectosLines"][j]["strItem"].Value.ToString();
-                                    string strDescricaoDetChild = obj["GopProjectosLines"][j]["strDescricao"].Value.ToString();
+                                    string intNumLinha = task["GopProjectosLines"][j]["intNumLinha"].Value.ToString();
+                                    string strItem = task["GopProjectosLines"][j]["strItem"].Value.ToString();
+                                    string strDescricaoDetChild = task["GopProjectosLines"][j]["strDescricao"].Value.ToString();
                                     string childCode = strCodSeccao + "," + strCodExercicio + "," + strAbrevTpDoc + "," + intNumero + "," + strItem + "," + intNumLinha;
 
                                     // Child designations are cut to 50 characters. The full text
@@ -2536,22 +2536,22 @@ namespace time.track
 
                     for (int i = 0; i < employees.Count; i++)
                     {
-                        dynamic obj = JObject.Parse(employees[i].ToString());
-                        int intCodigo = Convert.ToInt32(obj["intCodigo"]);
-                        string strNome = obj["strNome"];
-                        string strMorada1 = obj["strMorada1"];
-                        string strCodPostal = obj["strCodPostal"];
-                        string strCidade = obj["strCidade"];
+                        dynamic employee = JObject.Parse(employees[i].ToString());
+                        int intCodigo = Convert.ToInt32(employee["intCodigo"]);
+                        string strNome = employee["strNome"];
+                        string strMorada1 = employee["strMorada1"];
+                        string strCodPostal = employee["strCodPostal"];
+                        string strCidade = employee["strCidade"];
                         string idCity = Oids.oidCity;
                         DataTable dtCity = _logic.DbMethods.getCitiesByName(strCidade);
                         if (dtCity != null && dtCity.Rows.Count > 0)
                         {
                             idCity = dtCity.Rows[0]["idCity"].ToString();
                         }
-                        string strTelefone = obj["strTelefone"];
-                        string strTelemovel = obj["strTelemovel"];
-                        string strEmail = obj["strEmail"];
-                        bool isActive = !Convert.ToBoolean(obj["bitInativo"]);
+                        string strTelefone = employee["strTelefone"];
+                        string strTelemovel = employee["strTelemovel"];
+                        string strEmail = employee["strEmail"];
+                        bool isActive = !Convert.ToBoolean(employee["bitInativo"]);
 
                         string strShotName;
                         string[] vsName = strNome.Split(new char[] { ' ' });
