@@ -130,7 +130,6 @@ namespace time.track
                 // Absences use fixed columns, so every row returned for absences must have these
                 // six values in this order.
                 DataTable dtAbsences = new DataTable();
-                dtAbsences = new DataTable();
                 dtAbsences.Columns.Add("rhEmployeeNumber", typeof(string));
                 dtAbsences.Columns.Add("emplName", typeof(string));
                 dtAbsences.Columns.Add("startDate", typeof(string));
@@ -606,7 +605,7 @@ namespace time.track
                 {
                     Log.Debug($"Remove employee with number: {d.Value}, and id: {d.Key}");
                     string idEmployee = d.Value.ToString();
-                    var result = _logic.DbMethods.delEmployee(idEmployee, true);
+                    _logic.DbMethods.delEmployee(idEmployee, true);
                     // Each device is handled in its own try block, so a terminal that fails does
                     // not stop removal from the others or the next employee.
                     for (int k = 0; k < _logic.Parameters.AllDevices.Count; k++)

@@ -2201,7 +2201,7 @@ namespace time.track
                             Shared.Log.Debug((UseCloud ? ClientId : "") + " response update 2: " + updateJson.ToString());
                         }
                     }
-                    lastEticadataUpdate = DateTime.Now; ;
+                    lastEticadataUpdate = DateTime.Now;
                     // Seconds are cut off so the next cycle's "since" filter starts at the minute
                     // boundary. For example, 10:42:37 becomes 10:42:00.
                     lastEticadataUpdate = lastEticadataUpdate.AddSeconds(-lastEticadataUpdate.Second);
@@ -2472,7 +2472,7 @@ namespace time.track
                             }
                         }
                     }
-                    lastEticadataUpdate = DateTime.Now; ;
+                    lastEticadataUpdate = DateTime.Now;
                     lastEticadataUpdate = lastEticadataUpdate.AddSeconds(-lastEticadataUpdate.Second);
                 }
 

@@ -42,8 +42,6 @@ namespace time.track
                     {
                         string idVisitor = dtAlerts.Rows[i]["idVisitors"].ToString();
 
-                        DateTime date = DateTime.Now.AddDays(-1);
-
                         if (idAlertType == Oids.oidAlertsTypeApprovedRejectedInfo)
                         {
                             // For these employee alert types, the last-process time is pushed one
