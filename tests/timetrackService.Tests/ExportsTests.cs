@@ -63,8 +63,8 @@ namespace timetrackService.Tests
 
             Assert.True((bool)written);
             // 305419896 is 0x12345678; its bytes reversed, 0x78563412, are 2018915346.
-            string d = yesterday.ToString("yyMMdd");
-            Assert.Equal(new[] { "007002018915346E" + d + "080000", "007002018915346S" + d + "170005" },
+            string day = yesterday.ToString("yyMMdd");
+            Assert.Equal(new[] { "007002018915346E" + day + "080000", "007002018915346S" + day + "170005" },
                 File.ReadAllLines(Path.Combine(service.FolderRenovaExport, "Renova.txt")));
         }
 

@@ -142,10 +142,10 @@ namespace timetrackService.Tests
         void Process(string report, params string[] employees)
         {
             DataTable requests = (DataTable)ServiceFixture.PrivateField("_dtEmployeesReport").GetValue(service);
-            foreach (string id in new[] { "idEmployees", "idSuperior", "sendToEmployees", "employeesSubjectTemplate", "employeesBodyTemplate", "idEmployeesAlerts",
+            foreach (string column in new[] { "idEmployees", "idSuperior", "sendToEmployees", "employeesSubjectTemplate", "employeesBodyTemplate", "idEmployeesAlerts",
                                           "sendToSuperior", "superiorSubjectTemplate", "superiorBodyTemplate", "report", "sendToSpecificEmail" }.Where(c => !requests.Columns.Contains(c)))
             {
-                requests.Columns.Add(id);
+                requests.Columns.Add(column);
             }
             requests.Rows.Clear();
             foreach (string employee in employees)

@@ -11,7 +11,7 @@ namespace timetrackService.Tests
     [Collection("service")]
     public class SAPTests
     {
-        static readonly DateTime Y = DateTime.Today.AddDays(-1);
+        static readonly DateTime Yesterday = DateTime.Today.AddDays(-1);
         static readonly string In = Path.Combine(ServiceFixture.Bin, "sap", "in");
         static readonly string Out = Path.Combine(ServiceFixture.Bin, "sap", "out");
 
@@ -55,17 +55,17 @@ namespace timetrackService.Tests
                 INSERT INTO CloudService (idCloudService, idCloudServiceType, allEmployees) VALUES ('exp', 'service-export-files', 0);
                 INSERT INTO CloudServiceEmployees (idCloudService, idEmployees) VALUES ('exp', 'e1');
                 INSERT INTO CloudServiceTask (idCloudServiceTask, idCloudService, createdAt) VALUES ('t1', 'exp', '{0}');",
-                D(Y), D(Y, "23:59:59"), D(Y, "21:00:00"), D(Y.AddDays(1), "02:00:00"), Y.Year));
+                D(Yesterday), D(Yesterday, "23:59:59"), D(Yesterday, "21:00:00"), D(Yesterday.AddDays(1), "02:00:00"), Yesterday.Year));
 
             ServiceFixture.RunWorker(service);
 
-            string day = Y.ToString("yyyy-MM-dd");
-            Assert.Equal(new[] { "R1;Ana;" + D(Y) + ";" + D(Y, "23:59:59") + ";Falta;F" }, Lines("3_ausencias.txt"));
+            string day = Yesterday.ToString("yyyy-MM-dd");
+            Assert.Equal(new[] { "R1;Ana;" + D(Yesterday) + ";" + D(Yesterday, "23:59:59") + ";Falta;F" }, Lines("3_ausencias.txt"));
             Assert.Equal(new[] { "R1;Ana;" + day + ";1.5" }, Lines("6_TrabalhoSuplementar.txt"));
-            Assert.Equal(new[] { "R1;Ana;" + D(Y, "21:00:00") + ";Entrada;Default" }, Lines("8_marcacoes.txt"));
+            Assert.Equal(new[] { "R1;Ana;" + D(Yesterday, "21:00:00") + ";Entrada;Default" }, Lines("8_marcacoes.txt"));
             Assert.Equal(new[] { "R1;Ana;" + day + ";4" }, Lines("7_TrabalhoNocturno.txt"));
             Assert.Equal(new[] { "R1;Ana;" + day + ";5" }, Lines("4_presencas.txt"));
-            Assert.Equal(new[] { "R1;Ana;" + Y.Year + "-08-03;" + Y.Year + "-08-07;5" }, Lines("5_contingentes.txt"));
+            Assert.Equal(new[] { "R1;Ana;" + Yesterday.Year + "-08-03;" + Yesterday.Year + "-08-07;5" }, Lines("5_contingentes.txt"));
             Assert.Equal(new[] { "R1;Ana;;Default;" + day + ";" }, Lines("2_Subst.txt"));
             Assert.Equal(new[] { "R1;Ana;1;C1" }, Lines("9_IDs.txt"));
             Assert.Empty(Lines("2_AltHorario.txt"));
@@ -75,12 +75,12 @@ namespace timetrackService.Tests
         [Fact]
         public void TheMonthNamesTakeTheMonthAndTheMonthToDateQueriesAndAnEmptyNameSkipsItsFile()
         {
-            DateTime first = new DateTime(Y.Year, Y.Month, 1);
+            DateTime first = new DateTime(Yesterday.Year, Yesterday.Month, 1);
             var service = NewService(Employees + string.Format(@"
                 INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('a1', 'e1', 'reason-late', '{0}', '{0}');
                 INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate, approved) VALUES ('a2', 'e1', 'reason-fault', '{1}', '{1}', 0);
                 INSERT INTO WorkResume (idWorkResume, idEmployees, date, extraHours) VALUES ('w1', 'e1', '{0}', '2001-01-01 02:00:00');",
-                D(first, "09:00:00"), D(Y, "09:00:00")));
+                D(first, "09:00:00"), D(Yesterday, "09:00:00")));
             foreach (PropertyInfo property in service.GetType().GetProperties().Where(p => p.Name.StartsWith("NameFile")))
             {
                 property.SetValue(service, "");
@@ -104,7 +104,7 @@ namespace timetrackService.Tests
             File.WriteAllLines(Path.Combine(In, "departamentos.txt"), new[] { "D1;Vendas;", "D2;Loja Norte;D1", "" });
             File.WriteAllLines(Path.Combine(In, "PlanHorTrabDiario.txt"), new[] { "S7;Todos os dias;1234567;09:00;18:00;13:00;14:00", "S5;Semana;23456;08:00;12:00" });
             File.WriteAllText(Path.Combine(In, "other.txt"), "R9;9;Nobody;D1;;;");
-            File.WriteAllText(Path.Combine(In, string.Format("Funcionarios{0:MMdd}.txt", Y)), "R9;Nobody;D1;;;");
+            File.WriteAllText(Path.Combine(In, string.Format("Funcionarios{0:MMdd}.txt", Yesterday)), "R9;Nobody;D1;;;");
 
             ServiceFixture.RunWorker(service);
             File.WriteAllLines(Path.Combine(In, "colaboradores.txt"), new[] { "R7;7;Eva Lopes;D2;eva@empresa.pt;2020-01-01;", "R8;8;New Name;;;;" });
@@ -137,12 +137,12 @@ namespace timetrackService.Tests
                 for (int i = 0; i < 6; i++)
                 {
                     sql.Add(string.Format("INSERT INTO WorkResume (idWorkResume, idEmployees, date, late) VALUES ('a{0}', 'e1', '{1}', {2}), ('b{0}', 'e2', '{1}', {3});",
-                        i, D(Y.AddDays(i - 5)), i > 0 ? 1 : 0, i > 1 ? 1 : 0));
+                        i, D(Yesterday.AddDays(i - 5)), i > 0 ? 1 : 0, i > 1 ? 1 : 0));
                 }
-                sql.Add(string.Format("UPDATE WorkResume SET extraHours = CASE idEmployees WHEN 'e1' THEN '2001-01-01 02:30:00' ELSE '2001-01-01 02:00:00' END WHERE date = '{0}';", D(Y)));
+                sql.Add(string.Format("UPDATE WorkResume SET extraHours = CASE idEmployees WHEN 'e1' THEN '2001-01-01 02:30:00' ELSE '2001-01-01 02:00:00' END WHERE date = '{0}';", D(Yesterday)));
                 for (int i = 0; i < 4; i++)
                 {
-                    sql.Add(string.Format("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f{0}', 'e2', 'reason-fault', '{1}', '{1}');", i, D(Y)));
+                    sql.Add(string.Format("INSERT INTO Absences (idAbsences, idEmployees, idReason, startDate, endDate) VALUES ('f{0}', 'e2', 'reason-fault', '{1}', '{1}');", i, D(Yesterday)));
                 }
                 var service = NewService(string.Join("\n", sql));
 
